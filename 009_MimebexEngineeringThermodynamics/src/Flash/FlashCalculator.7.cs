@@ -1,0 +1,6 @@
+namespace Mimebex.Engineering.Thermodynamics.Flash
+{
+    public partial class FlashCalculator
+    {
+    }
+}

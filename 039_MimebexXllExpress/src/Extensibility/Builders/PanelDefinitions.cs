@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+namespace Mimebex.XllExpress.Extensibility.Builders;
+
+/// <summary>
+/// Registration record for a task pane.
+/// </summary>
+public sealed record TaskPaneRegistration(
+    Type HostType,
+    string Id,
+    string Title,
+    Func<IServiceProvider, object> ViewModelFactory,
+    TaskPanePosition Position,
+    int Width);
+
+/// <summary>
+/// Registration record for a "Single View" pane.
+/// ViewFactory creates the view; AssemblyHints and an optional ToolBar accompany it.
+/// </summary>
+public sealed record SingleViewPaneRegistration(
+    string PaneId,
+    string Title,
+    System.Func<FrameworkElement> ViewFactory,
+    Func<IServiceProvider, object> ViewModelFactory,
+    TaskPanePosition Position,
+    int Width,
+    Type[] AssemblyHints,
+    IReadOnlyList<PaneToolBarItem>? ToolBar = null);
+
+/// <summary>
+/// Descriptor for one child view of a "Multiple Views" pane;
+/// each child has its own view, ViewModel, and optional small/large image pair.
+/// </summary>
+public sealed record ChildViewDescriptor(
+    string PaneId,
+    string ViewId,
+    string Title,
+    int Order,
+    Func<FrameworkElement> ViewFactory,
+    Func<IServiceProvider, object> ViewModelFactory,
+    string? ImageLarge,
+    string? ImageSmall,
+    Type[] AssemblyHints);
+
+/// <summary>
+/// Registration record for a "Multiple Views" pane.
+/// </summary>
+public sealed record MultiViewPaneRegistration(
+    string PaneId,
+    string Title,
+    TaskPanePosition Position,
+    int Width,
+    List<ChildViewDescriptor> Children);

@@ -1,0 +1,142 @@
+namespace Mimebex.Excel.WorkbookEngine;
+
+/// <summary>Engine-level chart type, independent of upstream IronCalc Y.Doc.Data models.</summary>
+public enum EngineChartType
+{
+    /// <summary>Line chart.</summary>
+    Line,
+    /// <summary>Column chart.</summary>
+    Column,
+    /// <summary>Bar chart.</summary>
+    Bar,
+    /// <summary>Pie chart.</summary>
+    Pie,
+    /// <summary>Scatter chart.</summary>
+    Scatter,
+    /// <summary>Area chart.</summary>
+    Area,
+    /// <summary>Bubble chart.</summary>
+    Bubble
+}
+
+/// <summary>Engine-level chart legend position, independent of upstream IronCalc Y.Doc.Data models.</summary>
+public enum EngineLegendPosition
+{
+    /// <summary>Below the chart.</summary>
+    Bottom,
+    /// <summary>Left side of the chart.</summary>
+    Left,
+    /// <summary>Right side of the chart.</summary>
+    Right,
+    /// <summary>Above the chart.</summary>
+    Top
+}
+
+/// <summary>Engine-level chart series marker shape.</summary>
+public enum EngineMarkerStyle
+{
+    /// <summary>Circular marker.</summary>
+    Circle
+}
+
+/// <summary>Axis group assigned to a chart series.</summary>
+public enum EngineAxisGroup
+{
+    /// <summary>Primary axis group.</summary>
+    Primary,
+    /// <summary>Secondary axis group, usually opposite the primary axis.</summary>
+    Secondary
+}
+
+/// <summary>Axis position for a cartesian chart axis.</summary>
+public enum EngineAxisPosition
+{
+    /// <summary>Use the renderer/default axis placement.</summary>
+    Automatic,
+    /// <summary>Place the axis at the bottom.</summary>
+    Bottom,
+    /// <summary>Place the axis at the top.</summary>
+    Top,
+    /// <summary>Place the axis on the left.</summary>
+    Left,
+    /// <summary>Place the axis on the right.</summary>
+    Right
+}
+
+/// <summary>Where tick labels should be placed relative to a cartesian axis.</summary>
+public enum EngineTickLabelPosition
+{
+    /// <summary>Render tick labels next to the axis line.</summary>
+    NextToAxis,
+    /// <summary>Hide tick labels.</summary>
+    None,
+    /// <summary>Place tick labels at the low end of the plot area.</summary>
+    Low,
+    /// <summary>Place tick labels at the high end of the plot area.</summary>
+    High
+}
+
+/// <summary>Engine-level chart model for readback and future chart authoring.</summary>
+public sealed record EngineChart(
+    string Name,
+    string Sheet,
+    EngineChartType? Type,
+    string Position,
+    string Title,
+    EngineLegendPosition? Legend,
+    IReadOnlyList<EngineChartSeries> Series
+);
+
+/// <summary>Engine-level chart series model.</summary>
+public sealed record EngineChartSeries(
+    string Name,
+    EngineChartType? Type,
+    EngineAxisGroup AxisGroup,
+    string Values,
+    string? Categories,
+    string? BubbleSizes
+);
+
+/// <summary>Engine-level cartesian chart axis model.</summary>
+public sealed record EngineChartAxis(
+    string? Title,
+    double? Minimum,
+    double? Maximum,
+    double? MajorUnit,
+    double? MinorUnit,
+    bool Logarithmic,
+    double LogBase,
+    string? NumberFormat,
+    EngineAxisPosition Position = EngineAxisPosition.Automatic,
+    bool Reversed = false,
+    bool MajorGridlines = false,
+    EngineTickLabelPosition TickLabels = EngineTickLabelPosition.NextToAxis
+);
+
+/// <summary>Engine-level chart series visual style.</summary>
+public sealed record EngineSeriesStyle
+{
+    /// <summary>
+    /// All properties are init-only, so a style is fixed once built; a with expression derives a
+    /// changed copy, and record equality compares all seven values. Null means no value was given,
+    /// and nothing separates an omitted value from an explicit null. Colours are held as plain
+    /// text, with no format checked here.
+    /// </summary>
+    public string? LineColor { get; init; }
+    /// <summary>
+    /// Width is fractional, unlike the integer marker size and gap width, and no range is enforced,
+    /// so zero or negative values are kept as given.
+    /// </summary>
+    public double? LineWidth { get; init; }
+    public string? FillColor { get; init; }
+    /// <summary>
+    /// Circle is the only shape named in EngineMarkerStyle.
+    /// </summary>
+    public EngineMarkerStyle? Marker { get; init; }
+    public int? MarkerSize { get; init; }
+    public string? MarkerColor { get; init; }
+    /// <summary>
+    /// Gap width is stored as given, with no bounds check on zero, negative or large values.
+    /// </summary>
+    public int? GapWidth { get; init; }
+}

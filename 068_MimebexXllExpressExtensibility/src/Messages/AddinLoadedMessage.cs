@@ -1,0 +1,8 @@
+namespace Mimebex.XllExpress.Extensibility.Messages;
+
+/// <summary>
+/// Carries no data. Sealed, so only its type signals the event.
+/// </summary>
+public sealed class AddinLoadedMessage
+{
+}

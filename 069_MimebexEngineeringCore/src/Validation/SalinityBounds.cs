@@ -1,0 +1,28 @@
+using Mimebex.Engineering.Core.Measures;
+
+namespace Mimebex.Engineering.Core.Validation;
+
+/// <summary>
+/// Canonical salinity bounds, evaluated in base unit (weight fraction) and in
+/// <c>%</c> so the message can report the value in the display unit a user
+/// would recognise.
+/// </summary>
+public static class SalinityBounds
+{
+    private static Func<Salinity, double> Percent => s => s.Percent;
+
+    /// <summary>
+    /// Physically plausible envelope for any salinity, in percent (weight).
+    /// Lower bound of 0 % covers freshwater; upper bound covers saturation
+    /// brine limits. The typical band covers the 0 % to 26 % range
+    /// commonly seen in produced water and reservoir brine.
+    /// </summary>
+    public static readonly MeasureBounds<Salinity> Any = new(
+        name: "Salinity",
+        fromValue: Percent,
+        displayUnit: "%",
+        min: 0.0,
+        max: 35.0,
+        typicalMin: 0.0,
+        typicalMax: 26.0);
+}

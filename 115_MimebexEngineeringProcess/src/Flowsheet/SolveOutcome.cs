@@ -1,0 +1,9 @@
+namespace Mimebex.Engineering.Process.Flowsheet;
+
+using System;
+
+internal readonly record struct SolveOutcome(
+    SolveStatus Status,
+    NotConvergedReason? Reason,
+    string? FailedUnit,
+    Exception? Failure);
