@@ -3,9 +3,9 @@ namespace Mimebex.XllExpress.Module.Licensing.Contracts;
 public enum LicenseGatingMode
 {
     /// <summary>
-    /// Hide is zero, so an unassigned value means Hide.
+    /// HideUntilLicensed is zero, so an unassigned value means HideUntilLicensed.
     /// </summary>
-    Hide = 0,
+    HideUntilLicensed = 0,
 
-    Disable = 1,
+    EntitlementRequired = 1,
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
 
+[assembly: AssemblyVersion(Mimebex.PO.Version.Product.AssemblyVersion)]
+
 namespace Mimebex.PO.Version
 {
     public static class Product

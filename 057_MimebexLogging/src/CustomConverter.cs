@@ -14,7 +14,7 @@ namespace Mimebex.Logging
     /// </summary>
     public class CustomConverter : EventTelemetryConverter
     {
-        public override IEnumerable<ITelemetry> Convert(Serilog.Events.LogEvent logEvent, IFormatProvider formatProvider)
+        public override IEnumerable<ITelemetry> Convert(global::Serilog.Events.LogEvent logEvent, IFormatProvider formatProvider)
         {
             //Create the base event telemetry
             //A converter that creates ISupportProperties can do this to emit request properties.

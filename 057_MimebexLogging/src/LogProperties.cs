@@ -3,6 +3,8 @@ namespace Mimebex.Logging
     /// <summary>
     /// Standard structured logging property keys for consistency across the framework.
     /// Use these constants in log messages for queryable, aggregatable telemetry.
+    /// Property-name keys shared by enrichers and the converter; renaming one breaks the match on
+    /// the string literals used there.
     /// </summary>
     public static class LogProperties
     {
@@ -13,6 +15,7 @@ namespace Mimebex.Logging
 
         /// <summary>
         /// Date this version was installed (UTC).
+        /// InstallDate and AppVersion are not set by the enrichers in this assembly.
         /// </summary>
         public const string InstallDate = nameof(InstallDate);
 
@@ -30,6 +33,8 @@ namespace Mimebex.Logging
         /// Whether the add-in process is 64-bit.
         /// </summary>
         public const string Is64BitProcess = nameof(Is64BitProcess);
+
+        public const string Is64BitOperatingSystem = "Is64BitOperatingSystem";
 
         /// <summary>
         /// Whether a managed debugger is attached.
@@ -135,5 +140,9 @@ namespace Mimebex.Logging
         /// Application setting key.
         /// </summary>
         public const string SettingKey = nameof(SettingKey);
+
+        public const string UserName = "UserName";
+        public const string MachineName = "MachineName";
+        public const string IPAddresses = "IPAddresses";
     }
 }

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mimebex.Features;
-using Mimebex.ModuleExpress.Abstractions;
 using Mimebex.ModuleExpress.Exceptions;
 
 namespace Mimebex.ModuleExpress;
@@ -99,21 +98,21 @@ public class ModuleManager
     ///     Gets the current state of a module by its ID.
     /// </summary>
     /// <param name="moduleId">The module ID (typically the type name).</param>
-    /// <returns>The lifecycle state of the module, or <see cref="ModuleState.Unloaded" /> if not found.</returns>
+    /// <returns>The lifecycle state of the module, or <see cref="ModuleState.NotStarted" /> if not found.</returns>
     public ModuleState GetModuleState(string moduleId)
     {
-        return _moduleStates.TryGetValue(moduleId, out var state) ? state : ModuleState.Unloaded;
+        return _moduleStates.TryGetValue(moduleId, out var state) ? state : ModuleState.NotStarted;
     }
 
     /// <summary>
     ///     Gets the current state of a module by its type.
     /// </summary>
     /// <param name="moduleType">The type of the module.</param>
-    /// <returns>The lifecycle state of the module, or <see cref="ModuleState.Unloaded" /> if not found.</returns>
+    /// <returns>The lifecycle state of the module, or <see cref="ModuleState.NotStarted" /> if not found.</returns>
     public ModuleState GetModuleState(Type moduleType)
     {
         var entry = _modules.FirstOrDefault(e => e.Module.GetType() == moduleType);
-        return entry is null ? ModuleState.Unloaded : GetModuleState(entry.Attribute.Id);
+        return entry is null ? ModuleState.NotStarted : GetModuleState(entry.Attribute.Id);
     }
 
     /// <summary>
@@ -266,7 +265,7 @@ public class ModuleManager
             }
             catch (Exception ex)
             {
-                HandleError(entry, ModuleLifecyclePhase.Configuration, ex);
+                HandleError(entry, ModuleLifecyclePhase.Configuring, ex);
             }
         }
 
@@ -309,7 +308,7 @@ public class ModuleManager
             {
                 _moduleStates[moduleId] = ModuleState.Initializing;
                 entry.Module.OnInitialized(serviceProvider);
-                _moduleStates[moduleId] = ModuleState.Loaded;
+                _moduleStates[moduleId] = ModuleState.Initialized;
                 _loadResult.AddLoadedModule(moduleId);
 
                 moduleSw.Stop();
@@ -319,7 +318,7 @@ public class ModuleManager
             }
             catch (Exception ex)
             {
-                HandleError(entry, ModuleLifecyclePhase.Initialization, ex);
+                HandleError(entry, ModuleLifecyclePhase.Initializing, ex);
             }
         }
 
@@ -365,7 +364,7 @@ public class ModuleManager
         {
             var moduleId = entry.Attribute.Id;
 
-            if (GetModuleState(moduleId) != ModuleState.Loaded)
+            if (GetModuleState(moduleId) != ModuleState.Initialized)
             {
                 continue;
             }
@@ -379,14 +378,14 @@ public class ModuleManager
                     moduleId, timeout.TotalMilliseconds);
                 _loadResult.AddError(new ModuleError(
                     moduleId,
-                    ModuleLifecyclePhase.Shutdown,
+                    ModuleLifecyclePhase.ShuttingDown,
                     new OperationCanceledException("Shutdown budget exhausted before module '" + moduleId + "' was torn down.")));
                 continue;
             }
 
             try
             {
-                _moduleStates[moduleId] = ModuleState.Unloading;
+                _moduleStates[moduleId] = ModuleState.ShuttingDown;
 
                 var teardown = entry.Module.OnShutdownAsync(budget.Token).AsTask();
 
@@ -417,7 +416,7 @@ public class ModuleManager
 
                 await teardown.ConfigureAwait(false);
 
-                _moduleStates[moduleId] = ModuleState.Unloaded;
+                _moduleStates[moduleId] = ModuleState.ShutDown;
                 shutDownCount++;
                 _logger?.LogDebug("Shut down module {ModuleId}", moduleId);
             }
@@ -425,12 +424,12 @@ public class ModuleManager
             {
                 _logger?.LogWarning("Module {ModuleId} did not finish shutting down within the {TimeoutMs}ms budget",
                     moduleId, timeout.TotalMilliseconds);
-                _loadResult.AddError(new ModuleError(moduleId, ModuleLifecyclePhase.Shutdown, ex));
+                _loadResult.AddError(new ModuleError(moduleId, ModuleLifecyclePhase.ShuttingDown, ex));
             }
             catch (Exception ex)
             {
                 _logger?.LogWarning(ex, "Module {ModuleId} failed during shutdown", moduleId);
-                _loadResult.AddError(new ModuleError(moduleId, ModuleLifecyclePhase.Shutdown, ex));
+                _loadResult.AddError(new ModuleError(moduleId, ModuleLifecyclePhase.ShuttingDown, ex));
             }
         }
 
@@ -505,7 +504,7 @@ public class ModuleManager
             {
                 // Disabled modules are never constructed, so their constructor
                 // dependencies are never resolved from the service provider either.
-                _moduleStates[attribute.Id] = ModuleState.Absent;
+                _moduleStates[attribute.Id] = ModuleState.Disabled;
                 _logger?.LogInformation(
                     "Module {ModuleId} is turned off by a feature flag — skipping creation, configuration, and initialization",
                     attribute.Id);
@@ -513,7 +512,7 @@ public class ModuleManager
             }
 
             var moduleName = moduleType.Name;
-            _moduleStates[moduleName] = ModuleState.Loading;
+            _moduleStates[moduleName] = ModuleState.Creating;
 
             try
             {
@@ -524,16 +523,16 @@ public class ModuleManager
                 _allRegistered[attribute.Id] = new RegisteredModule(moduleType, attribute, descriptor);
 
                 _moduleStates.Remove(moduleName);
-                _moduleStates[attribute.Id] = ModuleState.Loading;
+                _moduleStates[attribute.Id] = ModuleState.NotStarted;
 
                 _logger?.LogDebug("Created module {ModuleType}", moduleType.Name);
             }
             catch (Exception ex)
             {
-                _moduleStates[moduleName] = ModuleState.Error;
+                _moduleStates[moduleName] = ModuleState.Failed;
                 _logger?.LogError(ex, "Failed to create module {ModuleType}", moduleName);
 
-                var error = new ModuleError(moduleName, ModuleLifecyclePhase.Creation, ex);
+                var error = new ModuleError(moduleName, ModuleLifecyclePhase.Creating, ex);
                 _loadResult.AddError(error);
 
                 if (ErrorPolicy == ModuleErrorPolicy.FailFast)
@@ -550,7 +549,7 @@ public class ModuleManager
         var error = new ModuleError(moduleId, phase, ex);
         _loadResult.AddError(error);
         _loadResult.AddFailedModule(moduleId);
-        _moduleStates[moduleId] = ModuleState.Error;
+        _moduleStates[moduleId] = ModuleState.Failed;
 
         _logger?.LogError(ex, "Module {ModuleId} failed during {Phase}", moduleId, phase);
 

@@ -1,5 +1,3 @@
-using Mimebex.ModuleExpress.Abstractions;
-
 namespace Mimebex.ModuleExpress;
 
 /// <summary>

@@ -62,7 +62,7 @@ public sealed class MsalSecureStore : ISecureStore
         ValidateKey(key);
         ct.ThrowIfCancellationRequested();
         var storage = ResolveStorage(key);
-        storage.Clear(raiseEvents: false);
+        storage.Clear(ignoreExceptions: false);
         // Dropping the cached Storage makes the next access for this key rebuild it and re-run
         // VerifyPersistence.
         _storages.TryRemove(key, out _);

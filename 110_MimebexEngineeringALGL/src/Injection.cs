@@ -23,7 +23,7 @@ public static class Injection
         double zFactor)
     {
         // With γg 0.65, p 1000 psia, T 540 °R and Z 0.9 the gradient is
-        // 0.01875·0.65·1000/(540·0.9) ≈ 0.0226 psi/ft.
+        // 0.01875·0.65·1000/(540·0.9) ≈ 0.0251 psi/ft.
         if (gasSpecificGravity <= 0)
         {
             throw new ArgumentException("Gas specific gravity must be positive.", nameof(gasSpecificGravity));

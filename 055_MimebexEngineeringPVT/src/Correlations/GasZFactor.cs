@@ -20,11 +20,11 @@ public static class GasZFactor
     /// below 1.
     /// </summary>
     public static readonly MeasureBounds<GasReducedTemperature> NitrogenDomeReducedTemperature = new(
-        name: "Nitrogen dome reduced temperature",
-        value: static t => t.Dmnl,
-        units: "-",
-        minimum: 1,
-        maximum: 5.105080119739391D);
+        Name: "Nitrogen dome reduced temperature",
+        Measure: static t => t.Dmnl,
+        Unit: "-",
+        Min: 1,
+        Max: 5.105080119739391D);
 
     /// <summary>
     /// Solves DAK iteratively for Z. Ppr and Tpr are checked against the general reduced-property
@@ -197,11 +197,13 @@ public static class GasZFactor
         DranchukAbouKassemResidual residualFunction =
             new(ppr, tpr, coefficients);
 
-        return Solver.Brent(
-                in residualFunction,
+        // Brent through the public bracketing entry point (the struct-generic Brent of
+        // Mimebex.Numerics is internal to that assembly).
+        return Solver.FindRoot(
+                residualFunction.At,
                 0.1,
                 5d,
-                1e-6)
+                new SolverOptions { Tolerance = 1e-6 })
             .ValueOrThrow();
     }
 
@@ -288,7 +290,6 @@ public static class GasZFactor
         double ppr,
         double tpr,
         DranchukAbouKassemCoefficients coefficients)
-        : IRootFunction
     {
         private readonly double reducedPressure = ppr;
 

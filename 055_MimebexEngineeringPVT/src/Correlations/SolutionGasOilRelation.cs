@@ -174,7 +174,7 @@ public static class SolutionGasOilRelation
         ValidateGorInputs(SGgas , SGoilAPI , P , T);
 
         double c1 = 0.000004869960;
-        double c2 = 5.7309825539;
+        double c2 = 5.730982539;
         double c3 = 0.0099251;
         double c4 = 1.776179364;
         double c5 = 44.2500268;

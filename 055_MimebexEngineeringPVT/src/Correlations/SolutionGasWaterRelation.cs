@@ -25,7 +25,7 @@ public static class SolutionGasWaterRelation
         double T3 = T2 * T.DegF;
         double T4 = T3 * T.DegF;
 
-        double A = 8.15836 - 0.0612265 * T.DegF + 0.000191663 * T2 - 0.00000021654 * T3;
+        double A = 8.15839 - 0.0612265 * T.DegF + 0.000191663 * T2 - 0.00000021654 * T3;
         double B = 0.0101021 - 0.0000744241 * T.DegF + 0.000000305553 * T2 - 0.000000000294883 * T3;
         // The leading -1e-7 scales the whole quartic, so C stays a small pressure-squared
         // coefficient.

@@ -20,7 +20,7 @@ public class Acceleration : MeasureBase
     public double MPerS2 => this.Value;
 
     /// <summary>Gets the value in feet per second squared.</summary>
-    public double FtPerS2 => this.To("");
+    public double FtPerS2 => this.To("ft/s2");
 
     #endregion
 

@@ -21,10 +21,10 @@ public class Density : MeasureBase
     public double KgPerM3 => this.Value;
 
     /// <summary>Gets the value in pounds per cubic foot.</summary>
-    public double LbPerFt3 => this.To("");
+    public double LbPerFt3 => this.To("lb/ft3");
 
     /// <summary>Gets the value in grams per cubic centimeter.</summary>
-    public double GPerCm3 => this.To("");
+    public double GPerCm3 => this.To("g/cm3");
 
     #endregion
 

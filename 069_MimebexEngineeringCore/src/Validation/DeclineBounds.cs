@@ -26,7 +26,7 @@ public static class DeclineBounds
     public static readonly ScalarBounds TimePositive = Time with
     {
         Min = Epsilon,
-        Wider = Time,
+        Parent = Time,
     };
 
     /// <summary>
@@ -117,7 +117,7 @@ public static class DeclineBounds
     public static readonly ScalarBounds VolumePositive = Volume with
     {
         Min = Epsilon,
-        Wider = Volume,
+        Parent = Volume,
     };
 
     /// <summary>

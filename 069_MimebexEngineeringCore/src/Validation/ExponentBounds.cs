@@ -13,21 +13,21 @@ public static class ExponentBounds
     /// negative).
     /// </summary>
     public static readonly ScalarBounds Corey = new(
-        name: "Corey Exponent",
-        unit: "dimensionless",
-        min: Epsilon,
-        max: 20.0,
-        typicalMin: 1.0,
-        typicalMax: 6.0);
+        Name: "Corey Exponent",
+        Unit: "dimensionless",
+        Min: Epsilon,
+        Max: 20.0,
+        OperationalMin: 1.0,
+        OperationalMax: 6.0);
 
     /// <summary>
     /// Lomeland–Ebeltoft–Thomas exponents (L, E, T). Hard floor of 1e-15.
     /// </summary>
     public static readonly ScalarBounds LET = new(
-        name: "LET Parameter",
-        unit: "dimensionless",
-        min: Epsilon,
-        max: 100.0,
-        typicalMin: 0.5,
-        typicalMax: 8.0);
+        Name: "LET Parameter",
+        Unit: "dimensionless",
+        Min: Epsilon,
+        Max: 100.0,
+        OperationalMin: 0.5,
+        OperationalMax: 8.0);
 }

@@ -66,16 +66,16 @@ public static class LengthBounds
     /// </summary>
     public static readonly MeasureBounds<Length> ChokeDiameter =
         new("Choke Diameter", d => d.Inches, "in", 0.0156250, 2.0,
-            typicalMin: 0.125, typicalMax: 1.0, parent: Diameter);
+            OperationalMin: 0.125, OperationalMax: 1.0, Wider: Diameter);
 
     /// <summary>
     /// Checked in miles: the 0.01 mi minimum is 52.8 ft.
     /// </summary>
     public static readonly MeasureBounds<Length> Transmission =
-        new("Transmission Length", l => l.Miles, "mi", 0.01, 1_000.0, typicalMin: 1, typicalMax: 100);
+        new("Transmission Length", l => l.Miles, "mi", 0.01, 1_000.0, OperationalMin: 1, OperationalMax: 100);
 
     public static readonly MeasureBounds<Length> AbsoluteRoughness =
-        new("Absolute Roughness", l => l.Inches, "in", 0.0, 0.5, typicalMin: 0.00006, typicalMax: 0.01);
+        new("Absolute Roughness", l => l.Inches, "in", 0.0, 0.5, OperationalMin: 0.00006, OperationalMax: 0.01);
 }
 
 public static class ReynoldsNumberBounds
@@ -120,7 +120,7 @@ public static class PressureGradientBounds
     /// </summary>
     public static readonly MeasureBounds<PressureGradient> MultiPhase =
         new("Multi-Phase Pressure Gradient", PsiPerFt, "psi/ft", -10.0, 10.0,
-            typicalMin: 0.01, typicalMax: 0.5, parent: Any);
+            OperationalMin: 0.01, OperationalMax: 0.5, Wider: Any);
 }
 
 public static class VelocityBounds

@@ -8,7 +8,7 @@ namespace Mimebex.Engineering.Core.Validation;
 /// display unit: set <c>Min</c>/<c>Max</c> in that unit (inclusive). An optional
 /// parent bound is checked before this one.
 /// </summary>
-public sealed class MeasureBounds<T> where T : MeasureBase
+public sealed record MeasureBounds<T> where T : MeasureBase
 {
     /// <summary>
     /// Applies at both Min and Max; the typical edges and IsTypical compare exactly, with no
@@ -19,12 +19,12 @@ public sealed class MeasureBounds<T> where T : MeasureBase
     private readonly Func<T, double> _accessor;
 
     public string Name { get; }
-    public double Min { get; }
-    public double Max { get; }
+    public double Min { get; init; }
+    public double Max { get; init; }
     public double? TypicalMin { get; }
     public double? TypicalMax { get; }
     public string Unit { get; }
-    public MeasureBounds<T>? Parent { get; }
+    public MeasureBounds<T>? Parent { get; init; }
 
     /// <summary>
     /// The accessor must return the value in the unit named by unit. Min, Max and the typical edges
@@ -32,23 +32,23 @@ public sealed class MeasureBounds<T> where T : MeasureBase
     /// check that min &lt;= max or that the typical range lies inside it.
     /// </summary>
     public MeasureBounds(
-        string name,
-        Func<T, double> accessor,
-        string unit,
-        double min,
-        double max,
-        double? typicalMin = null,
-        double? typicalMax = null,
-        MeasureBounds<T>? parent = null)
+        string Name,
+        Func<T, double> Measure,
+        string Unit,
+        double Min,
+        double Max,
+        double? OperationalMin = null,
+        double? OperationalMax = null,
+        MeasureBounds<T>? Wider = null)
     {
-        Name = name;
-        _accessor = accessor;
-        Unit = unit;
-        Min = min;
-        Max = max;
-        TypicalMin = typicalMin;
-        TypicalMax = typicalMax;
-        Parent = parent;
+        this.Name = Name;
+        _accessor = Measure;
+        this.Unit = Unit;
+        this.Min = Min;
+        this.Max = Max;
+        TypicalMin = OperationalMin;
+        TypicalMax = OperationalMax;
+        Parent = Wider;
     }
 
     /// <summary>
@@ -157,7 +157,7 @@ public static class InterfacialTensionBounds
     /// <summary>Crude oil against water: typical 5–30 dyne/cm.</summary>
     public static readonly MeasureBounds<InterfacialTension> Oil =
         new("Oil Interfacial Tension", DynesPerCm, "dyne/cm", PhysicalMinimumDynesPerCm, 40.0,
-            typicalMin: 5, typicalMax: 30, parent: Any);
+            OperationalMin: 5, OperationalMax: 30, Wider: Any);
 }
 
 /// <summary>
@@ -174,5 +174,5 @@ public static class AngleBounds
 
     /// <summary>Pipe angle: -90° to +90°.</summary>
     public static readonly MeasureBounds<Angle> Pipe =
-        new("Pipe Angle", Degrees, "dega", -90.0, 90.0, parent: Any);
+        new("Pipe Angle", Degrees, "dega", -90.0, 90.0, Wider: Any);
 }

@@ -26,7 +26,7 @@ public static class PorosityBounds
     {
         Min = Epsilon,
         Max = 1.0 - Epsilon,
-        Wider = Any,
+        Parent = Any,
     };
 
     /// <summary>Reservoir rock porosity.</summary>

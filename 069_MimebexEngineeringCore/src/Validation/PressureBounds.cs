@@ -16,14 +16,14 @@ public static class PressureBounds
     /// Reservoir and Wellhead start at 14.7 psi, so 0 psi is rejected.
     /// </summary>
     public static readonly MeasureBounds<Pressure> Reservoir =
-        new("Reservoir Pressure", Psi, "psi", 14.7, 25_000, typicalMin: 500, typicalMax: 10_000, parent: Any);
+        new("Reservoir Pressure", Psi, "psi", 14.7, 25_000, OperationalMin: 500, OperationalMax: 10_000, Wider: Any);
     /// <summary>
     /// This repeats Any's allowed range and adds only a typical range.
     /// </summary>
     public static readonly MeasureBounds<Pressure> BubblePoint =
-        new("Bubble Point Pressure", Psi, "psi", 0, 30_000, typicalMin: 500, typicalMax: 6_000, parent: Any);
+        new("Bubble Point Pressure", Psi, "psi", 0, 30_000, OperationalMin: 500, OperationalMax: 6_000, Wider: Any);
     public static readonly MeasureBounds<Pressure> Wellhead =
-        new("Wellhead Pressure", Psi, "psi", 14.7, 15_000, typicalMin: 100, typicalMax: 5_000, parent: Any);
+        new("Wellhead Pressure", Psi, "psi", 14.7, 15_000, OperationalMin: 100, OperationalMax: 5_000, Wider: Any);
     public static readonly MeasureBounds<Pressure> Atmospheric =
-        new("Atmospheric Pressure", Psi, "psi", 14.0, 15.5, parent: Any);
+        new("Atmospheric Pressure", Psi, "psi", 14.0, 15.5, Wider: Any);
 }

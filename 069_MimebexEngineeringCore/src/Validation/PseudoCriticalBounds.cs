@@ -24,7 +24,7 @@ public static class PseudoCriticalBounds
     public static readonly MeasureBounds<Pressure> PressurePositive = Pressure with
     {
         Min = 1e-15,
-        Wider = Pressure,
+        Parent = Pressure,
     };
 
     /// <summary>

@@ -14,35 +14,35 @@ public static class RelPermBounds
     /// Strict [0, 1] dimensionless bound.
     /// </summary>
     public static readonly ScalarBounds Any = new(
-        name: "Relative Permeability",
-        unit: "dimensionless",
-        min: 0.0,
-        max: 1.0);
+        Name: "Relative Permeability",
+        Unit: "dimensionless",
+        Min: 0.0,
+        Max: 1.0);
 
     /// <summary>
     /// Identical [0, 1] bound under an endpoint-specific name, with
     /// <see cref="Any"/> as its parent.
     /// </summary>
     public static readonly ScalarBounds Endpoint = new(
-        name: "Relative Permeability Endpoint",
-        unit: "dimensionless",
-        min: 0.0,
-        max: 1.0,
-        parent: Any);
+        Name: "Relative Permeability Endpoint",
+        Unit: "dimensionless",
+        Min: 0.0,
+        Max: 1.0,
+        Wider: Any);
 
     public static readonly ScalarBounds ViscosityRatio = new(
-        name: "Viscosity Ratio",
-        unit: "dimensionless",
-        min: 0.1,
-        max: 1000.0,
-        typicalMin: 0.5,
-        typicalMax: 100.0);
+        Name: "Viscosity Ratio",
+        Unit: "dimensionless",
+        Min: 0.1,
+        Max: 1000.0,
+        OperationalMin: 0.5,
+        OperationalMax: 100.0);
 
     public static readonly ScalarBounds EndpointFraction = new(
-        name: "Endpoint Fraction",
-        unit: "fraction",
-        min: 0.5,
-        max: 1.0,
-        typicalMin: 0.9,
-        typicalMax: 1.0);
+        Name: "Endpoint Fraction",
+        Unit: "fraction",
+        Min: 0.5,
+        Max: 1.0,
+        OperationalMin: 0.9,
+        OperationalMax: 1.0);
 }

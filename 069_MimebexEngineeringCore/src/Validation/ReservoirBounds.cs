@@ -8,14 +8,14 @@ public static class PermeabilityBounds
         new("Permeability", "md", 0.0, 50_000.0);
 
     public static readonly ScalarBounds Positive =
-        new("Permeability", "md", Epsilon, 50_000.0, parent: Any);
+        new("Permeability", "md", Epsilon, 50_000.0, Wider: Any);
 
     /// <summary>
     /// Any runs first, but Matrix's 0.001–10,000 md range lies inside it. Any only decides the
     /// message for values below 0 or above 50,000 md.
     /// </summary>
     public static readonly ScalarBounds Matrix =
-        new("Matrix Permeability", "md", 0.001, 10_000.0, 1.0, 1000.0, parent: Any);
+        new("Matrix Permeability", "md", 0.001, 10_000.0, 1.0, 1000.0, Wider: Any);
 
     /// <summary>
     /// There is no parent because Any caps at 50,000 md, which would reject fracture values that
@@ -38,19 +38,19 @@ public static class ReservoirLengthBounds
     /// </summary>
     public static readonly ScalarBounds FormationThicknessPositive =
         new("Formation Thickness", "ft", Epsilon, 2000.0, 10.0, 500.0,
-            parent: FormationThickness);
+            Wider: FormationThickness);
 
     public static readonly ScalarBounds WellboreRadius =
         new("Wellbore Radius", "ft", 0.0, 2.0);
 
     public static readonly ScalarBounds WellboreRadiusPositive =
-        new("Wellbore Radius", "ft", Epsilon, 2.0, 0.25, 0.5, parent: WellboreRadius);
+        new("Wellbore Radius", "ft", Epsilon, 2.0, 0.25, 0.5, Wider: WellboreRadius);
 
     public static readonly ScalarBounds Distance =
         new("Distance", "ft", 0.0, 1e5);
 
     public static readonly ScalarBounds DistancePositive =
-        new("Distance", "ft", Epsilon, 1e5, parent: Distance);
+        new("Distance", "ft", Epsilon, 1e5, Wider: Distance);
 }
 
 public static class StorageBounds

@@ -7,86 +7,86 @@ namespace Mimebex.Engineering.Core.Validation;
 public static class RodPumpBounds
 {
     public static readonly ScalarBounds StrokeLength = new(
-        name: "Rod-Pump Stroke Length",
-        unit: "in",
-        min: 24.0, max: 240.0,
-        typicalMin: 54.0, typicalMax: 120.0);
+        Name: "Rod-Pump Stroke Length",
+        Unit: "in",
+        Min: 24.0, Max: 240.0,
+        OperationalMin: 54.0, OperationalMax: 120.0);
 
     public static readonly ScalarBounds PumpingSpeed = new(
-        name: "Pumping Speed",
-        unit: "1/min",
-        min: 2.0, max: 20.0,
-        typicalMin: 5.0, typicalMax: 12.0);
+        Name: "Pumping Speed",
+        Unit: "1/min",
+        Min: 2.0, Max: 20.0,
+        OperationalMin: 5.0, OperationalMax: 12.0);
 
     public static readonly ScalarBounds RodDiameter = new(
-        name: "Sucker-Rod Diameter",
-        unit: "in",
-        min: 0.5, max: 1.125,
-        typicalMin: 0.625, typicalMax: 1.0);
+        Name: "Sucker-Rod Diameter",
+        Unit: "in",
+        Min: 0.5, Max: 1.125,
+        OperationalMin: 0.625, OperationalMax: 1.0);
 
     public static readonly ScalarBounds PlungerDiameter = new(
-        name: "Plunger Diameter",
-        unit: "in",
-        min: 1.0625, max: 4.75,
-        typicalMin: 1.25, typicalMax: 2.25);
+        Name: "Plunger Diameter",
+        Unit: "in",
+        Min: 1.0625, Max: 4.75,
+        OperationalMin: 1.25, OperationalMax: 2.25);
 
     public static readonly ScalarBounds Fillage = new(
-        name: "Pump Fillage",
-        unit: "fraction",
-        min: 0.0, max: 1.0,
-        typicalMin: 0.5, typicalMax: 0.95);
+        Name: "Pump Fillage",
+        Unit: "fraction",
+        Min: 0.0, Max: 1.0,
+        OperationalMin: 0.5, OperationalMax: 0.95);
 
     public static readonly ScalarBounds StaticFluidGradient = new(
-        name: "Static Fluid Gradient",
-        unit: "psi/ft",
-        min: 0.25, max: 0.50,
-        typicalMin: 0.30, typicalMax: 0.45);
+        Name: "Static Fluid Gradient",
+        Unit: "psi/ft",
+        Min: 0.25, Max: 0.50,
+        OperationalMin: 0.30, OperationalMax: 0.45);
 
     public static readonly ScalarBounds FactorF1OverSkr = new(
-        name: "API RP 11L F1/Skr",
-        unit: "-",
-        min: 0.0, max: 1.00,
-        typicalMin: 0.20, typicalMax: 0.50);
+        Name: "API RP 11L F1/Skr",
+        Unit: "-",
+        Min: 0.0, Max: 1.00,
+        OperationalMin: 0.20, OperationalMax: 0.50);
 
     public static readonly ScalarBounds FactorF2OverSkr = new(
-        name: "API RP 11L F2/Skr",
-        unit: "-",
-        min: 0.0, max: 0.60,
-        typicalMin: 0.10, typicalMax: 0.40);
+        Name: "API RP 11L F2/Skr",
+        Unit: "-",
+        Min: 0.0, Max: 0.60,
+        OperationalMin: 0.10, OperationalMax: 0.40);
 
     public static readonly ScalarBounds SkrLoad = new(
-        name: "API RP 11L Skr",
-        unit: "lbf",
-        min: 0.0, max: 80_000,
-        typicalMin: 5_000, typicalMax: 25_000);
+        Name: "API RP 11L Skr",
+        Unit: "lbf",
+        Min: 0.0, Max: 80_000,
+        OperationalMin: 5_000, OperationalMax: 25_000);
 
     public static readonly ScalarBounds FluidLevel = new(
-        name: "Fluid Level Above Pump",
-        unit: "ft",
-        min: 0.0, max: 100000,
-        typicalMin: 0.0, typicalMax: 8000);
+        Name: "Fluid Level Above Pump",
+        Unit: "ft",
+        Min: 0.0, Max: 100000,
+        OperationalMin: 0.0, OperationalMax: 8000);
 
     public static readonly ScalarBounds TubingStretch = new(
-        name: "Tubing Stretch",
-        unit: "in",
-        min: 0.0, max: 10,
-        typicalMin: 0.0, typicalMax: 5);
+        Name: "Tubing Stretch",
+        Unit: "in",
+        Min: 0.0, Max: 10,
+        OperationalMin: 0.0, OperationalMax: 5);
 
     public static readonly ScalarBounds RodLoad = new(
-        name: "Rod Load",
-        unit: "lbf",
-        min: 0.0, max: 80_000,
-        typicalMin: 2_000, typicalMax: 25_000);
+        Name: "Rod Load",
+        Unit: "lbf",
+        Min: 0.0, Max: 80_000,
+        OperationalMin: 2_000, OperationalMax: 25_000);
 
     public static readonly ScalarBounds RodStress = new(
-        name: "Rod Stress",
-        unit: "psi",
-        min: 0.0, max: 50_000,
-        typicalMin: 5_000, typicalMax: 35_000);
+        Name: "Rod Stress",
+        Unit: "psi",
+        Min: 0.0, Max: 50_000,
+        OperationalMin: 5_000, OperationalMax: 35_000);
 
     public static readonly ScalarBounds GearboxTorque = new(
-        name: "Gearbox Torque",
-        unit: "lbf.in",
-        min: 0.0, max: 1_000_000,
-        typicalMin: 10_000, typicalMax: 300_000);
+        Name: "Gearbox Torque",
+        Unit: "lbf.in",
+        Min: 0.0, Max: 1_000_000,
+        OperationalMin: 10_000, OperationalMax: 300_000);
 }

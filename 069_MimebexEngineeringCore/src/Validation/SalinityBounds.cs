@@ -18,11 +18,11 @@ public static class SalinityBounds
     /// commonly seen in produced water and reservoir brine.
     /// </summary>
     public static readonly MeasureBounds<Salinity> Any = new(
-        name: "Salinity",
-        fromValue: Percent,
-        displayUnit: "%",
-        min: 0.0,
-        max: 35.0,
-        typicalMin: 0.0,
-        typicalMax: 26.0);
+        Name: "Salinity",
+        Measure: Percent,
+        Unit: "%",
+        Min: 0.0,
+        Max: 35.0,
+        OperationalMin: 0.0,
+        OperationalMax: 26.0);
 }

@@ -14,25 +14,25 @@ namespace Mimebex.Engineering.Core.Validation;
 /// supplied, its <see cref="Validate"/> is evaluated first so that transitive bounds
 /// compose naturally (see <see cref="TimeBounds.HoursPositive"/>).
 /// </remarks>
-public sealed class ScalarBounds
+public sealed record ScalarBounds
 {
     public string Name { get; }
-    public double Min { get; }
-    public double Max { get; }
+    public double Min { get; init; }
+    public double Max { get; init; }
     public double? TypicalMin { get; }
     public double? TypicalMax { get; }
     public string? Unit { get; }
-    public ScalarBounds? Parent { get; }
+    public ScalarBounds? Parent { get; init; }
 
-    public ScalarBounds(string name, string? unit, double min, double max, double? typicalMin = null, double? typicalMax = null, ScalarBounds? parent = null)
+    public ScalarBounds(string Name, string? Unit, double Min, double Max, double? OperationalMin = null, double? OperationalMax = null, ScalarBounds? Wider = null)
     {
-        Name = name;
-        Unit = unit;
-        Min = min;
-        Max = max;
-        TypicalMin = typicalMin;
-        TypicalMax = typicalMax;
-        Parent = parent;
+        this.Name = Name;
+        this.Unit = Unit;
+        this.Min = Min;
+        this.Max = Max;
+        TypicalMin = OperationalMin;
+        TypicalMax = OperationalMax;
+        Parent = Wider;
     }
 
     public void Validate(double value, [CallerArgumentExpression(nameof(value))] string? paramName = null)

@@ -19,40 +19,40 @@ public static class TemperatureBounds
     /// Expressed in Fahrenheit: -40 to 700 degF.
     /// </summary>
     public static readonly MeasureBounds<Temperature> Any = new(
-        name: "Temperature",
-        fromValue: Fahrenheit,
-        displayUnit: "degF",
-        min: -40.0,
-        max: 700.0);
+        Name: "Temperature",
+        Measure: Fahrenheit,
+        Unit: "degF",
+        Min: -40.0,
+        Max: 700.0);
 
     /// <summary>
     /// Reservoir temperature envelope: 60 to 450 degF with a typical band of
     /// 100 to 300 degF.
     /// </summary>
     public static readonly MeasureBounds<Temperature> Reservoir = new(
-        name: "Reservoir Temperature",
-        fromValue: Fahrenheit,
-        displayUnit: "degF",
-        min: 60.0,
-        max: 450.0,
-        typicalMin: 100.0,
-        typicalMax: 300.0,
-        parent: Any);
+        Name: "Reservoir Temperature",
+        Measure: Fahrenheit,
+        Unit: "degF",
+        Min: 60.0,
+        Max: 450.0,
+        OperationalMin: 100.0,
+        OperationalMax: 300.0,
+        Wider: Any);
 
     public static readonly MeasureBounds<Temperature> AnyRankine = new(
-        name: "Temperature",
-        fromValue: Rankine,
-        displayUnit: "degR",
-        min: 420.0,
-        max: 1160.0);
+        Name: "Temperature",
+        Measure: Rankine,
+        Unit: "degR",
+        Min: 420.0,
+        Max: 1160.0);
 
     public static readonly MeasureBounds<Temperature> ReservoirRankine = new(
-        name: "Reservoir Temperature",
-        fromValue: Rankine,
-        displayUnit: "degR",
-        min: 520.0,
-        max: 910.0,
-        typicalMin: 560.0,
-        typicalMax: 760.0,
-        parent: AnyRankine);
+        Name: "Reservoir Temperature",
+        Measure: Rankine,
+        Unit: "degR",
+        Min: 520.0,
+        Max: 910.0,
+        OperationalMin: 560.0,
+        OperationalMax: 760.0,
+        Wider: AnyRankine);
 }

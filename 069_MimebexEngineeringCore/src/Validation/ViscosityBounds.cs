@@ -15,63 +15,63 @@ public static class ViscosityBounds
     /// Physically plausible envelope for any viscosity, in cP.
     /// </summary>
     public static readonly MeasureBounds<Viscosity> Any = new(
-        name: "Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.001,
-        max: 1.0E7);
+        Name: "Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.001,
+        Max: 1.0E7);
 
     /// <summary>
     /// Oil viscosity envelope, in cP. Used as the parent of dead and live
     /// oil bounds.
     /// </summary>
     public static readonly MeasureBounds<Viscosity> Oil = new(
-        name: "Oil Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.05,
-        max: 1.0E7,
-        typicalMin: 0.2,
-        typicalMax: 100.0,
-        parent: Any);
+        Name: "Oil Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.05,
+        Max: 1.0E7,
+        OperationalMin: 0.2,
+        OperationalMax: 100.0,
+        Wider: Any);
 
     public static readonly MeasureBounds<Viscosity> DeadOil = new(
-        name: "Dead Oil Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.05,
-        max: 1.0E7,
-        typicalMin: 1.0,
-        typicalMax: 1000.0,
-        parent: Oil);
+        Name: "Dead Oil Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.05,
+        Max: 1.0E7,
+        OperationalMin: 1.0,
+        OperationalMax: 1000.0,
+        Wider: Oil);
 
     public static readonly MeasureBounds<Viscosity> LiveOil = new(
-        name: "Live Oil Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.05,
-        max: 1.0E7,
-        typicalMin: 0.2,
-        typicalMax: 50.0,
-        parent: Oil);
+        Name: "Live Oil Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.05,
+        Max: 1.0E7,
+        OperationalMin: 0.2,
+        OperationalMax: 50.0,
+        Wider: Oil);
 
     public static readonly MeasureBounds<Viscosity> Gas = new(
-        name: "Gas Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.005,
-        max: 0.2,
-        typicalMin: 0.01,
-        typicalMax: 0.04,
-        parent: Any);
+        Name: "Gas Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.005,
+        Max: 0.2,
+        OperationalMin: 0.01,
+        OperationalMax: 0.04,
+        Wider: Any);
 
     public static readonly MeasureBounds<Viscosity> Water = new(
-        name: "Water Viscosity",
-        fromValue: Cp,
-        displayUnit: "cP",
-        min: 0.05,
-        max: 40.0,
-        typicalMin: 0.2,
-        typicalMax: 1.0,
-        parent: Any);
+        Name: "Water Viscosity",
+        Measure: Cp,
+        Unit: "cP",
+        Min: 0.05,
+        Max: 40.0,
+        OperationalMin: 0.2,
+        OperationalMax: 1.0,
+        Wider: Any);
 }

@@ -64,13 +64,13 @@ public static class ProductionBounds
     /// here.
     /// </summary>
     public static readonly ScalarBounds LengthPositive =
-        new("Length", "ft", Epsilon, 1e6, parent: Length);
+        new("Length", "ft", Epsilon, 1e6, Wider: Length);
 
     public static readonly ScalarBounds FractureConductivity =
         new("Fracture Conductivity", "dimensionless", Epsilon, 1e6, 0.1, 100.0);
 
     public static readonly ScalarBounds FlowRatePositive =
-        new("Flow Rate", "STB/d", Epsilon, 1e9, parent: FlowRate);
+        new("Flow Rate", "STB/d", Epsilon, 1e9, Wider: FlowRate);
 
     /// <summary>
     /// The unit depends on the flow exponent n; no typical range is set.
@@ -98,7 +98,7 @@ public static class PtaDimensionlessBounds
     /// upper edge, and this bound catches zero.
     /// </summary>
     public static readonly ScalarBounds TimePositive =
-        new("Dimensionless Time", "-", Epsilon, 1e15, parent: Time);
+        new("Dimensionless Time", "-", Epsilon, 1e15, Wider: Time);
 
     public static readonly ScalarBounds Radius =
         new("Dimensionless Radius", "-", 0.0, 1e10);
@@ -107,7 +107,7 @@ public static class PtaDimensionlessBounds
         new("Dimensionless Distance", "-", 0.0, 1e10);
 
     public static readonly ScalarBounds DistancePositive =
-        new("Dimensionless Distance", "-", Epsilon, 1e10, parent: Distance);
+        new("Dimensionless Distance", "-", Epsilon, 1e10, Wider: Distance);
 
     public static readonly ScalarBounds Storage =
         new("Dimensionless Storage", "-", 0.0, 1e10);
@@ -134,7 +134,7 @@ public static class PtaFluidBounds
 
     /// <summary>Strictly positive pressure for model inversions / divisions.</summary>
     public static readonly ScalarBounds PositivePressure =
-        new("Pressure", "psi", Epsilon, 30000.0, parent: Pressure);
+        new("Pressure", "psi", Epsilon, 30000.0, Wider: Pressure);
 
     /// <summary>Dynamic viscosity (cP).</summary>
     public static readonly ScalarBounds Viscosity =

@@ -66,8 +66,9 @@ public static partial class FrontmatterParser
 
 		var raw = deserializer.Deserialize<FrontmatterYaml>(yaml);
 
-		// Both fields must be non-empty, otherwise the whole header is rejected.
-		if (string.IsNullOrEmpty(raw.Cid) || string.IsNullOrEmpty(raw.Hub))
+		// Both fields must be non-empty, otherwise the whole header is rejected. An empty or
+		// comment-only header deserialises to null and is rejected the same way.
+		if (string.IsNullOrEmpty(raw?.Cid) || string.IsNullOrEmpty(raw.Hub))
 		{
 			return null;
 		}

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimebex.Numerics;
 
-using CubicSpline = MathNet.Numerics.Interpolation.CubicSpline;
+using MathNetCubicSpline = MathNet.Numerics.Interpolation.CubicSpline;
 
 /// <summary>
-/// Akima spline interpolation using MathNet.Numerics <see cref="CubicSpline.InterpolateAkima"/>.
+/// Akima spline interpolation using MathNet.Numerics <see cref="MathNetCubicSpline.InterpolateAkima"/>.
 /// </summary>
 /// <remarks>
 /// <para>
@@ -21,12 +21,12 @@ public sealed class AkimaSpline : IInterpolation
 	/// Every call forwards to MathNet, so argument checks and behaviour outside the data range are
 	/// MathNet's. This wrapper adds none.
 	/// </summary>
-	private readonly CubicSpline _inner;
+	private readonly MathNetCubicSpline _inner;
 
 	/// <summary>
 	/// The only constructor is private, so an instance always wraps a spline built by Create.
 	/// </summary>
-	private AkimaSpline(CubicSpline inner) => _inner = inner;
+	private AkimaSpline(MathNetCubicSpline inner) => _inner = inner;
 
 	/// <summary>
 	/// Builds an Akima spline from the given data points.
@@ -35,7 +35,7 @@ public sealed class AkimaSpline : IInterpolation
 	/// <param name="y">Data points' dependent variable values.</param>
 	/// <returns>Configured spline interpolator.</returns>
 	public static AkimaSpline Create(IEnumerable<double> x, IEnumerable<double> y)
-		=> new(CubicSpline.InterpolateAkima(x, y));
+		=> new(MathNetCubicSpline.InterpolateAkima(x, y));
 
 	/// <inheritdoc />
 	public double Interpolate(double t) => _inner.Interpolate(t);

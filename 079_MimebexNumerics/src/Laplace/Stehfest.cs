@@ -121,6 +121,9 @@ public static partial class Stehfest
 			throw new ArgumentException("Stehfest N should not exceed 30 for numerical stability.", nameof(n));
 	}
 
+	/// <summary>Weights for an even, validated <paramref name="n"/>, built once per term count.</summary>
+	private static double[] Weights(int n) => WeightTables[n / 2 - 1] ??= BuildWeights(n);
+
 	/// <summary>
 	/// Precomputes Stehfest weights using the classic weight formula.
 	/// </summary>

@@ -78,7 +78,7 @@ public sealed class RelPermTable
     /// <param name="method">Interpolation method (default: Monotone Hermite for shape preservation)</param>
     /// <param name="endpointFraction">Fraction of maximum used for endpoint detection (default: 0.99)</param>
     public RelPermTable(double[] sw, double[] kro, double[] krw,
-        InterpolationMethod method = InterpolationMethod.MonotoneHermite,
+        InterpolationMethod method = InterpolationMethod.MonotonicCubic,
         double endpointFraction = 0.99)
     {
         if (sw is null)
@@ -303,8 +303,8 @@ public sealed class RelPermTable
             swiPoint,
             lastPoint,
             numberOfDivisions,
-            lowerSlope: swiPoint,
-            upperSlope: 0.0);
+            origin: swiPoint,
+            minimumChordLength: 0.0);
 
         // Only accept the root if the tangent is strictly above the starting slope.
         // Otherwise, no real shock front exists (the curve is unfavorable throughout).
@@ -325,7 +325,7 @@ public sealed class RelPermTable
     /// <param name="endpointFraction">Fraction of maximum used for endpoint detection</param>
     /// <returns>The loaded <see cref="RelPermTable"/></returns>
     public static RelPermTable LoadCsv(string filePath,
-        InterpolationMethod method = InterpolationMethod.MonotoneHermite,
+        InterpolationMethod method = InterpolationMethod.MonotonicCubic,
         double endpointFraction = 0.99)
     {
         var (sw, kro, krw) = ReadCsv(filePath);
@@ -341,7 +341,7 @@ public sealed class RelPermTable
     /// <param name="endpointFraction">Fraction of maximum used for endpoint detection</param>
     /// <param name="cancellationToken">Optional cancellation token</param>
     public static async Task<RelPermTable> LoadCsvAsync(string filePath,
-        InterpolationMethod method = InterpolationMethod.MonotoneHermite,
+        InterpolationMethod method = InterpolationMethod.MonotonicCubic,
         double endpointFraction = 0.99,
         CancellationToken cancellationToken = default)
     {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using Mimebex.Excel.Core.Cells.Values;
-using Mimebex.Excel.Core.Charts;
 
 namespace Mimebex.Excel.Core.Snapshots.Wire;
 

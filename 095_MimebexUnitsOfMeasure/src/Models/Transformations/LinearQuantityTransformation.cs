@@ -56,13 +56,15 @@ public class LinearQuantityTransformation : QuantityTransformation
             return false;
 
         // Factor and Offset are compared with exact double equality, so values that differ only by
-        // rounding are not equal.
-        return Factor == @lin.Factor && Offset == @lin.Offset && base.Equals(other);
+        // rounding are not equal. The target is compared but not the source: Unit.Equals compares
+        // two units by their transformations to coherent, whose sources are those very units, so
+        // comparing sources would recurse without end.
+        return Factor == @lin.Factor && Offset == @lin.Offset && TargetUnit.Equals(@lin.TargetUnit);
     }
 
     public override int GetHashCode()
     {
-        return base.GetHashCode() ^ Factor.GetHashCode() ^ Offset.GetHashCode();
+        return TargetUnit.GetHashCode() ^ Factor.GetHashCode() ^ Offset.GetHashCode();
     }
 
     public override string ToString()
