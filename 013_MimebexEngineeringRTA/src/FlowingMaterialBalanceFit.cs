@@ -80,3 +80,46 @@ public sealed class GasLinearFlowFit
 		Points = points;
 	}
 }
+
+/// <summary>One gas specialized-plot point: elapsed and superposition pseudotime in days, √t<sub>LS</sub>,
+/// the inverse normalized pseudopressure and the normalized rate.</summary>
+public readonly record struct GasLinearFlowPoint(
+	double TimeDays,
+	double LinearSuperpositionTimeDays,
+	double SqrtLinearSuperpositionTime,
+	double InverseNormalizedPressure,
+	double NormalizedRate);
+
+/// <summary>Gas SRV / permeability / xf / ye panel, the gas counterpart of <see cref="OilLinearFlowSrv"/>.</summary>
+public sealed class GasLinearFlowSrv
+{
+	public GasLinearFlowFit LinearPortion { get; }
+	public double EndOfLinearFlowDays { get; }
+	public Mimebex.Engineering.Core.Measures.Length DistanceOfInvestigation { get; }
+	public Mimebex.Engineering.Core.Measures.Length FractureHalfLength { get; }
+	public double Permeability { get; }
+	public double StimulatedReservoirVolume { get; }
+	public double WaterSaturation { get; }
+	public bool DepartureObserved { get; }
+	public int OnLineCount { get; }
+
+	internal GasLinearFlowSrv(
+		GasLinearFlowFit linearPortion,
+		double endOfLinearFlowDays,
+		Mimebex.Engineering.Core.Measures.Length distanceOfInvestigation,
+		Mimebex.Engineering.Core.Measures.Length fractureHalfLength,
+		double permeability,
+		double stimulatedReservoirVolume, double waterSaturation,
+		bool departureObserved, int onLineCount)
+	{
+		LinearPortion = linearPortion;
+		EndOfLinearFlowDays = endOfLinearFlowDays;
+		DistanceOfInvestigation = distanceOfInvestigation;
+		FractureHalfLength = fractureHalfLength;
+		Permeability = permeability;
+		StimulatedReservoirVolume = stimulatedReservoirVolume;
+		WaterSaturation = waterSaturation;
+		DepartureObserved = departureObserved;
+		OnLineCount = onLineCount;
+	}
+}

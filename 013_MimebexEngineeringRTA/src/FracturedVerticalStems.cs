@@ -119,12 +119,12 @@ internal sealed class FracturedVerticalStems
     /// <summary>The fracture's pseudo-skin -ln(r<sub>w</sub>'/x<sub>f</sub> * x<sub>fD</sub>).</summary>
     internal static double PseudoSkin(FracturedVerticalKind kind, double fractureHalfLengthD, double? fcd = null)
     {
-        // Example: LinearFlow with fractureHalfLengthD = 200 gives -ln(0.5 · 200) = -ln(100) ≈
+        // Example: InfiniteConductivity with fractureHalfLengthD = 200 gives -ln(0.5 · 200) = -ln(100) ≈
         // -4.61. For FiniteConductivity, ValidateKindAndFcd either throws or returns a value, so
         // the null-forgiving access holds. Every other kind takes the default arm.
         double skinPerXf = kind switch
         {
-            FracturedVerticalKind.LinearFlow => 0.5,
+            FracturedVerticalKind.InfiniteConductivity => 0.5,
             FracturedVerticalKind.FiniteConductivity => FracturedVerticalParameters.EquivalentWellboreRadiusOverXf(ValidateKindAndFcd(kind, fcd)!.Value),
             _ => 0.36787944117144233,
         };

@@ -1,6 +1,7 @@
 using System;
 using Mimebex.Engineering.Core.Measures;
 using Mimebex.Engineering.Core.Validation;
+using Mimebex.Engineering.PTA.Gas;
 
 namespace Mimebex.Engineering.RTA;
 
@@ -55,17 +56,17 @@ public sealed class GasPseudoTimeOptions
                 "Water saturation must be a fraction between zero and one.");
         }
 
-        // Saturations sum to one with no gas. The non-water fraction sits in the oil slot at zero
-        // compressibility, so only water and rock contribute here, and the gas term is added per
-        // pressure below.
+        // Saturations sum to one with no oil. The non-water fraction is gas; its compressibility
+        // is held at zero here and substituted per pressure below, where it is weighted by that
+        // gas saturation, so ct = (1 − Sw)·cg(p) + Sw·cw + cf.
         var multiphase = MultiphaseTotalCompressibility.FromSaturations(
-            gasSaturation: 0d,
-            oilSaturation: 1d - waterSaturation,
+            gasSaturation: 1d - waterSaturation,
+            oilSaturation: 0d,
             waterSaturation: waterSaturation,
-            cg: Compressibility.From1PerPsi(0d),
-            co: Compressibility.From1PerPsi(0d),
-            cw: waterCompressibility,
-            cf: rockCompressibility);
+            gasCompressibility: Compressibility.From1PerPsi(0d),
+            oilCompressibility: Compressibility.From1PerPsi(0d),
+            waterCompressibility: waterCompressibility,
+            rockCompressibility: rockCompressibility);
 
         return new GasPseudoTimeOptions(null, multiphase);
     }

@@ -63,7 +63,7 @@ public static class HyperbolicStem
     /// </summary>
     private static double Expm1(double x) => Math.Abs(x) > 1e-5d
         ? Math.Exp(x) - 1d
-        : x + x * x / 2d + x * x * x / 6d + x * x * x * x / 4d;
+        : x + x * x / 2d + x * x * x / 6d + x * x * x * x / 24d;
 
     private static void ValidateTime(double dimensionlessDeclineTime)
     {

@@ -115,8 +115,9 @@ internal sealed class HorizontalWellStems
     /// <summary>Only the infinite-reservoir horizontal stem is shipped.</summary>
     internal static void ValidateShippedKind(HorizontalWellKind kind)
     {
-        // ClosedBox is refused here, ahead of ValidateKind, so it gets its own message.
-        if (kind == HorizontalWellKind.ClosedBox)
+        // The closed-box (FiniteReservoir) kind is refused here, ahead of ValidateKind, so it gets
+        // its own message.
+        if (kind == HorizontalWellKind.FiniteReservoir)
             throw new ArgumentOutOfRangeException(nameof(kind), kind,
                 "The closed-box horizontal stem is not shipped: its boundary problem is different " +
                 "and its skin band has not been measured. Use InfiniteReservoir.");

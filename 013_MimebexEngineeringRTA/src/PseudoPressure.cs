@@ -15,7 +15,7 @@ public static class GasPseudoPressure
     {
         ArgumentNullException.ThrowIfNull(surface);
         return PseudoPressure.FromPsiSquaredPerCp(
-            PTA.Gas.Pseudopressure.Evaluate(pressure, surface, referencePressure: 0));
+            PTA.Gas.Pseudopressure.Evaluate(pressure, surface, pRef: 0));
     }
 
     /// <summary>

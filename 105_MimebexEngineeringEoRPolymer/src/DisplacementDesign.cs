@@ -221,14 +221,14 @@ public static class DisplacementDesign
         // The intercept is the saturation where the tangent line meets fw = 0. A delay of dEff
         // moves it to −dEff.
         var intercept = -dEff;
-        var front = WelgeTangent.Find(in fw, swc, swMax, 400, intercept);
+        var (swf, fwf, tangentSlope) = WelgeTangent.Find(in fw, swc, swMax, 400, intercept, minimumChordLength: 0.0);
         // A tangent touching at fw ≤ 0 would give a zero or negative front velocity later on.
-        if (!double.IsFinite(front.Slope) || front.Fwf <= 0.0)
+        if (!double.IsFinite(tangentSlope) || fwf <= 0.0)
         {
             throw new PhysicsConstraintException("No polymer-front tangent with positive fractional flow.");
         }
 
-        return (front.Swf, front.Fwf);
+        return (swf, fwf);
     }
 
     /// <summary>

@@ -225,10 +225,10 @@ public static class Injectivity
         // A deviation of exactly ±25% still counts as the expected signature, because the
         // comparisons are strict.
         var signature = relative > HallSignatureRelativeBand
-            ? HallPlotSignature.ViscosityDominated
+            ? HallPlotSignature.Plugging
             : relative < -HallSignatureRelativeBand
-                ? HallPlotSignature.WaterFractureDominated
-                : HallPlotSignature.ExpectedPolymer;
+                ? HallPlotSignature.Fracturing
+                : HallPlotSignature.ConsistentWithViscosity;
         return new HallPlotInterpretation(observedRatio, expectedSlopeRatio, signature);
     }
 

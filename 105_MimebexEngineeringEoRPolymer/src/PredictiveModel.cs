@@ -195,20 +195,20 @@ public static class PredictiveModel
         double oilProductivity = 1.0 / injectivityRatio;
 
         return new PfpmEstimate(
-            mobilityRatioWaterBank: waterpattern.MobilityRatio,
-            mobilityRatio: polymer.MobilityRatio,
-            arealSweepWaterBank: waterpattern.ArealSweep,
-            arealSweep: polymer.ArealSweep,
-            verticalSweepWaterBank: waterpattern.VerticalSweep,
-            verticalSweep: polymer.VerticalSweep,
-            recoveryWaterBank: waterpattern.Recovery,
-            recovery: recovery,
-            sweepEnhancement: enhancement,
-            slugSufficiency: slugSufficiency,
+            waterMobilityRatio: waterpattern.MobilityRatio,
+            polymerMobilityRatio: polymer.MobilityRatio,
+            waterArealSweep: waterpattern.ArealSweep,
+            polymerArealSweep: polymer.ArealSweep,
+            waterVerticalSweep: waterpattern.VerticalSweep,
+            polymerVerticalSweep: polymer.VerticalSweep,
+            waterfloodRecoveryOoip: waterpattern.Recovery,
+            polymerRecoveryOoip: recovery,
+            incrementalOoip: enhancement,
+            slugFactor: slugSufficiency,
             injectivityRatio: injectivityRatio,
-            oilProductivity: oilProductivity,
-            displacementWaterBank: waterpattern.Displacement,
-            displacement: polymer.Displacement);
+            throughputTimeRatio: oilProductivity,
+            waterDisplacementEfficiency: waterpattern.Displacement,
+            polymerDisplacementEfficiency: polymer.Displacement);
     }
 
     // Welge front state of one displacing fluid through Corey rock: fractional flow, saturation end points, front saturation and water cut, breakthrough pore volumes and mobility ratio.

@@ -106,7 +106,7 @@ public class SimulationResults
             Max: values.Max(),
             Skewness: CalculateSkewness(values),
             Kurtosis: CalculateKurtosis(values),
-            N: values.Length
+            Count: values.Length
         );
     }
 

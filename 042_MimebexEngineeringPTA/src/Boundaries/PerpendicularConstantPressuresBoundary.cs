@@ -23,9 +23,11 @@ public class PerpendicularConstantPressuresBoundary : BoundaryBase
     public override double PwDb(double td)
     {
         // The third term is the corner image, whose squared dimensionless distance is Ld1² + Ld2².
+        // Reflected across both boundaries it is a producer, so it enters with the opposite sign
+        // to the two injecting images.
         return 0.5 * (
             MathFunctions.ExponentialIntegral.Evaluate(-_ld1 * _ld1 / td) +
-            MathFunctions.ExponentialIntegral.Evaluate(-_ld2 * _ld2 / td) +
+            MathFunctions.ExponentialIntegral.Evaluate(-_ld2 * _ld2 / td) -
             MathFunctions.ExponentialIntegral.Evaluate(-(_ld1 * _ld1 + _ld2 * _ld2) / td));
     }
 }

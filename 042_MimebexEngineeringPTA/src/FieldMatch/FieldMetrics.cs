@@ -127,8 +127,9 @@ public static class Regression
             {
                 Tolerance = resolved.Tolerance,
                 MaximumEvaluations = resolved.MaximumEvaluations,
-                // Bounds are enforced inside the search, at every probe it makes.
-                BoundHandling = Mimebex.Numerics.Optimization.BoundHandling.Enforce,
+                // Bounds are enforced inside the search, at every probe it makes: a probe outside
+                // the box is scored infeasible and never reaches the objective.
+                BoundHandling = Mimebex.Numerics.Optimization.BoundHandling.Infeasible,
                 InitialStep = span,
             });
 

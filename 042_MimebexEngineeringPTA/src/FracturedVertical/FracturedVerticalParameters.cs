@@ -2,22 +2,6 @@ using Mimebex.Engineering.Core.Validation;
 
 namespace Mimebex.Engineering.PTA.FracturedVertical;
 
-/// <summary>Built-in vertical-fracture conductivity behavior.</summary>
-public enum FracturedVerticalKind
-{
-    /// <summary>Uniform flux along the fracture face.</summary>
-    UniformFlux,
-
-    /// <summary>Uniform pressure along the fracture (equalized face potential).</summary>
-    InfiniteConductivity,
-
-    /// <summary>
-    /// Finite dimensionless conductivity
-    /// <c>FCD = kf wf / (k xf)</c>.
-    /// </summary>
-    FiniteConductivity,
-}
-
 /// <summary>
 /// Vertical-fracture inputs (kind, half-length, dimensionless conductivity) with
 /// static helpers for dimensionless groups and flow-regime asymptotes.

@@ -21,7 +21,7 @@ using Mimebex.Numerics.Special;
 /// psi     =  (lambda·I_0(σ) + K_0(σ)) / ( σ·(K_1(σ) − lambda·I_1(σ)) )
 /// lambda  =  (K_1(x1) − ξ·K_0(x1)) / (I_1(x1) + ξ·I_0(x1))
 /// ξ       =  σ2 / (M·σ) · K_1(x2) / K_0(x2)
-/// σ = sqrt(s),  σ2 = sqrt(s·F / M),  x1 = σ·r_fD,  x2 = σ2·r_fD
+/// σ = sqrt(s),  σ2 = sqrt(s·M / F),  x1 = σ·r_fD,  x2 = σ2·r_fD
 /// </code>
 /// <para>
 /// Where the interface terms cannot be evaluated, psi falls back to the homogeneous
@@ -175,8 +175,10 @@ public sealed class RadialCompositeModel : PtaModelBase
     double frontRadiusD)
   {
     var sqrtS = Math.Sqrt(s);
-    // σ2 = sqrt(s·F/M). Validation guarantees M > 0, so there is no division by zero.
-    var sqrtRatio = Math.Sqrt((s * storativityRatio) / mobilityRatio);
+    // σ2 = sqrt(s·M/F): on the inner-zone time scale the outer zone diffuses at
+    // η_outer/η_inner = F/M of the inner rate (the inverse of the diffusivity ratio M/F).
+    // Validation guarantees F > 0, so there is no division by zero.
+    var sqrtRatio = Math.Sqrt((s * mobilityRatio) / storativityRatio);
 
     var x1 = sqrtS * frontRadiusD;
     var x2 = sqrtRatio * frontRadiusD;

@@ -24,8 +24,8 @@ public static class UnifiedFractureDesignBounds
         "lbm",
         1.0,
         10_000_000.0,
-        reasonableLow: 1_000.0,
-        reasonableHigh: 4_000_000.0);
+        OperationalMin: 1_000.0,
+        OperationalMax: 4_000_000.0);
 
     /// <summary>
     /// Propped fracture volume in pay bounds (ft3): hard limits 0.01 to
@@ -36,6 +36,6 @@ public static class UnifiedFractureDesignBounds
         "ft3",
         0.01,
         10_000_000.0,
-        reasonableLow: 1.0,
-        reasonableHigh: 100_000.0);
+        OperationalMin: 1.0,
+        OperationalMax: 100_000.0);
 }
