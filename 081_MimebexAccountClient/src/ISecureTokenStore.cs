@@ -22,7 +22,7 @@ public interface ISecureTokenStore
     /// <param name="storageKey">The key to load.</param>
     /// <param name="ct">Cancellation token.</param>
     /// <returns>The stored <see cref="TokenBag"/>, or null if no tokens are stored.</returns>
-    Task<TokenBag> LoadAsync(string storageKey, CancellationToken ct = default);
+    Task<TokenBag?> LoadAsync(string storageKey, CancellationToken ct = default);
 
     /// <summary>
     /// Save token bag to secure storage.

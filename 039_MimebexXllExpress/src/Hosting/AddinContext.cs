@@ -4,7 +4,6 @@ using Mimebex.XllExpress.Extensibility.Builders;
 using Mimebex.XllExpress.Extensibility.Dialogs;
 using Mimebex.XllExpress.Extensibility.Hosting;
 using Mimebex.XllExpress.Extensibility.Services;
-using Mimebex.XllExpress.Services.WinForms;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 

@@ -10,7 +10,6 @@ using Mimebex.Excel.Core;
 using Mimebex.Excel.Core.Compatibility;
 using Mimebex.Logging.Framework;
 using Mimebex.ModuleExpress;
-using Mimebex.ModuleExpress.Abstractions;
 using Mimebex.XllExpress.Actipro;
 using Mimebex.XllExpress.Dialogs;
 using Mimebex.XllExpress.Dialogs.Views;
@@ -97,10 +96,10 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
     protected virtual TimeSpan ShutdownBudget => TimeSpan.FromSeconds(5);
 
     /// <summary>
-    /// The error policy applied by the module manager (default <see cref="ModuleErrorPolicy.Warn"/>).
+    /// The error policy applied by the module manager (default <see cref="ModuleErrorPolicy.ContinueAndCollect"/>).
     /// A load with errors is passed to <see cref="OnModuleLoadPartialFailure"/>.
     /// </summary>
-    protected virtual ModuleErrorPolicy ErrorPolicy => ModuleErrorPolicy.Warn;
+    protected virtual ModuleErrorPolicy ErrorPolicy => ModuleErrorPolicy.ContinueAndCollect;
 
     /// <summary>
     /// Hook called after a module load that reported one or more errors. The default

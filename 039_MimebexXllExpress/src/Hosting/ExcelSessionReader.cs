@@ -23,8 +23,8 @@ internal static class ExcelSessionReader
             Field(() => Convert.ToString(app.Build, CultureInfo.InvariantCulture)),
             Environment.Is64BitProcess ? "64-bit" : "32-bit",
             Field(() => UiLanguage(app)),
-            Field(() => (string)app[XlApplicationInternational.xlDecimalSeparator]),
-            Field(() => (string)app[XlApplicationInternational.xlListSeparator]),
+            Field(() => (string)app.International[XlApplicationInternational.xlDecimalSeparator]),
+            Field(() => (string)app.International[XlApplicationInternational.xlListSeparator]),
             Field(() => app.UseSystemSeparators ? "on" : "off"),
             CultureInfo.CurrentCulture.Name,
             missingFunctions.Count == 0 ? "none" : string.Join(",", missingFunctions));

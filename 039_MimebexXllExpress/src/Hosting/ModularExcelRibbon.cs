@@ -100,6 +100,17 @@ public abstract class ModularExcelRibbon : ExcelRibbon
 		// skipped.
 		Logger = context?.CreateLogger(GetType());
 
+		// Hear Excel's selection, sheet and workbook events, which the handlers below pass on as
+		// messages. Without Excel there is nothing to listen to.
+		_excelApplication = ExcelDnaUtil.Application as Microsoft.Office.Interop.Excel.Application;
+		if (_excelApplication is not null)
+		{
+			_excelApplication.SheetSelectionChange += OnSheetSelectionChange;
+			_excelApplication.WorkbookActivate += OnWorkbookActivate;
+			_excelApplication.SheetActivate += OnSheetActivate;
+			_excelApplication.WorkbookBeforeClose += OnWorkbookBeforeClose;
+		}
+
 		// Register product-specific images.
 		RegisterProductImages();
 

@@ -5,6 +5,7 @@ using ActiproSoftware.Windows.Controls;
 using ActiproSoftware.Windows.Controls.Bars;
 using ActiproSoftware.Windows.Controls.Docking;
 using Mimebex.XllExpress.Extensibility.Builders;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
@@ -409,7 +410,7 @@ public partial class DockSitePaneContent : UserControl
     private void PopulateClassicToolbar()
     {
         ShowToolRow(PaneToolBarFactory.CreateToolBar(
-            id: "ClassicPane",
+            key: "ClassicPane",
             items: new PaneToolBarItem[]
             {
                 new PaneToolBarButton("PinAllCommand") { Key = "PinAll", Label = "Pin All", ToolTip = "Restore all auto-hidden tool windows", IsLabelVisible = true },

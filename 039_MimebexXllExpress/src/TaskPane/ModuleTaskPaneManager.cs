@@ -9,13 +9,14 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mimebex.Excel.Core;
 
-using Excel = Microsoft.Office.Interop.Excel;
 using IServiceProvider = System.IServiceProvider;
 using Mimebex.XllExpress.Extensibility.Builders;
 using CommunityToolkit.Mvvm.Messaging;
 using Mimebex.XllExpress.Extensibility.Messages;
 
 namespace Mimebex.XllExpress.TaskPane;
+
+using Excel = Microsoft.Office.Interop.Excel;
 
 /// <summary>
 /// Manages module-registered task panes and resolves views/view-models

@@ -1,7 +1,7 @@
 using ActiproSoftware.Windows.Controls.Bars;
-using ActiproSoftware.Windows.Controls.Editors;
 using ActiproSoftware.Windows.Themes;
 using Mimebex.XllExpress.Extensibility.Builders;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;

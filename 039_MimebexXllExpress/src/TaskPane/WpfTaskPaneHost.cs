@@ -6,6 +6,7 @@ using System.Windows.Forms.Integration;
 using Microsoft.Extensions.Logging;
 using Mimebex.Excel.Core;
 using Mimebex.XllExpress.Extensibility.Builders;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 
 namespace Mimebex.XllExpress.TaskPane;
 

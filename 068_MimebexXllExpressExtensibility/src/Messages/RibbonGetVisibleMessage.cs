@@ -1,4 +1,3 @@
-using Mimebex.ModuleExpress.Abstractions;
 
 namespace Mimebex.XllExpress.Extensibility.Messages
 {

@@ -88,9 +88,9 @@ public sealed class ValidationErrorDisplayItem
 	/// </summary>
 	public string TypeDisplay => _error.Type switch
 	{
-		ValidationErrorType.CellConflict => "Cell Conflict",
-		ValidationErrorType.NameConflict => "Name Conflict",
-		ValidationErrorType.SheetConflict => "Sheet Conflict",
+		ValidationErrorType.CellNotEmpty => "Cell Conflict",
+		ValidationErrorType.NameExists => "Name Conflict",
+		ValidationErrorType.SheetExists => "Sheet Conflict",
 		_ => "Unknown"
 	};
 
@@ -99,9 +99,9 @@ public sealed class ValidationErrorDisplayItem
 	/// </summary>
 	public string Location => _error.Type switch
 	{
-		ValidationErrorType.CellConflict => _error.CellAddress ?? "",
-		ValidationErrorType.NameConflict => _error.ConflictingName ?? "",
-		ValidationErrorType.SheetConflict => _error.ConflictingName ?? "",
+		ValidationErrorType.CellNotEmpty => _error.CellAddress ?? "",
+		ValidationErrorType.NameExists => _error.ConflictingName ?? "",
+		ValidationErrorType.SheetExists => _error.ConflictingName ?? "",
 		_ => ""
 	};
 
@@ -115,8 +115,8 @@ public sealed class ValidationErrorDisplayItem
 	/// </summary>
 	public string CurrentValueFull => _error.Type switch
 	{
-		ValidationErrorType.CellConflict => _error.CurrentValue ?? "",
-		ValidationErrorType.NameConflict => _error.ExistingFormula ?? "",
+		ValidationErrorType.CellNotEmpty => _error.CurrentValue ?? "",
+		ValidationErrorType.NameExists => _error.ExistingFormula ?? "",
 		_ => ""
 	};
 
@@ -130,8 +130,8 @@ public sealed class ValidationErrorDisplayItem
 	/// </summary>
 	public string BlueprintValueFull => _error.Type switch
 	{
-		ValidationErrorType.CellConflict => _error.BlueprintValue ?? "",
-		ValidationErrorType.NameConflict => _error.BlueprintFormula ?? "",
+		ValidationErrorType.CellNotEmpty => _error.BlueprintValue ?? "",
+		ValidationErrorType.NameExists => _error.BlueprintFormula ?? "",
 		_ => ""
 	};
 

@@ -1,6 +1,7 @@
 namespace Mimebex.XllExpress.Extensibility.Builders;
 
 using Mimebex.XllExpress.Extensibility.Hosting;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -4,8 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Extensions.Logging;
-using Mimebex.XllExpress.Extensibility.WpfHost;
-using Mimebex.XllExpress.Extensibility.TaskPane;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 
 namespace Mimebex.XllExpress.Extensibility.Builders;
 
@@ -277,3 +276,45 @@ public sealed record ChildViewDescriptor(
     string? ImageLarge,
     string? ImageSmall,
     Type[]? AssemblyHints);
+
+/// <summary>
+/// Default values shared across pane-registration APIs.
+/// </summary>
+public static class TaskPaneDefaults
+{
+    /// <summary>
+    /// Default width in DPX for task panes / tool windows. Used when a
+    /// registration method doesn't specify an explicit width.
+    /// </summary>
+    public const int Width = 400;
+}
+
+/// <summary>
+/// Which edge a tool-window pane should dock to.
+/// </summary>
+public enum ToolDockSide
+{
+    /// <summary>
+    /// Left is the first member and so has the value 0. This means default(ToolDockSide) and any
+    /// unset field of this type stand for Left, and reordering the members would change that. Left
+    /// is also the default dockSide of RegisterDockingPane, while RegisterDockingTool defaults to
+    /// Right. For Left, a dockSize passed to RegisterDockingTool sets the initial width of the dock
+    /// edge.
+    /// </summary>
+    Left,
+    /// <summary>
+    /// Right is the default edge for RegisterDockingTool. As with Left, the dockSize given with
+    /// this side is read as a width. Tools registered with the same side appear as tabs of one
+    /// tabbed window rather than as separate windows.
+    /// </summary>
+    Right,
+    /// <summary>
+    /// For Top, the dockSize passed to RegisterDockingTool sets the initial height of the dock
+    /// edge, not its width.
+    /// </summary>
+    Top,
+    /// <summary>
+    /// As with Top, dockSize is read as a height for Bottom.
+    /// </summary>
+    Bottom,
+}

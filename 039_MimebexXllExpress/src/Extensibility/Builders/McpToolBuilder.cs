@@ -1,4 +1,3 @@
-using Mimebex.XllExpress.Extensibility.Mcp;
 
 namespace Mimebex.XllExpress.Extensibility.Builders;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 
 namespace Mimebex.XllExpress.Extensibility.Builders;
 
@@ -28,21 +29,6 @@ public sealed record SingleViewPaneRegistration(
     int Width,
     Type[] AssemblyHints,
     IReadOnlyList<PaneToolBarItem>? ToolBar = null);
-
-/// <summary>
-/// Descriptor for one child view of a "Multiple Views" pane;
-/// each child has its own view, ViewModel, and optional small/large image pair.
-/// </summary>
-public sealed record ChildViewDescriptor(
-    string PaneId,
-    string ViewId,
-    string Title,
-    int Order,
-    Func<FrameworkElement> ViewFactory,
-    Func<IServiceProvider, object> ViewModelFactory,
-    string? ImageLarge,
-    string? ImageSmall,
-    Type[] AssemblyHints);
 
 /// <summary>
 /// Registration record for a "Multiple Views" pane.

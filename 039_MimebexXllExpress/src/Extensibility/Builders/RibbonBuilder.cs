@@ -26,13 +26,13 @@ public class RibbonBuilder : IRibbonBuilder
   public IRibbonBuilder AddGroupToTab(
     string tabId,
     RibbonGroup group,
-    RibbonPosition position = RibbonPosition.Last,
+    RibbonPosition position = RibbonPosition.AtEnd,
     string? referenceGroupId = null)
   {
     ArgumentException.ThrowIfNullOrEmpty(tabId);
     ArgumentNullException.ThrowIfNull(group);
 
-    if (position is RibbonPosition.BeforeReference or RibbonPosition.AfterReference)
+    if (position is RibbonPosition.Before or RibbonPosition.After)
     {
       if (string.IsNullOrEmpty(referenceGroupId))
       {
@@ -52,7 +52,7 @@ public class RibbonBuilder : IRibbonBuilder
   public IRibbonBuilder AddButtonToGroup(
     string groupId,
     RibbonButton button,
-    RibbonPosition position = RibbonPosition.Last,
+    RibbonPosition position = RibbonPosition.AtEnd,
     string? referenceButtonId = null)
   {
     ArgumentException.ThrowIfNullOrEmpty(groupId);
@@ -68,7 +68,7 @@ public class RibbonBuilder : IRibbonBuilder
   public IRibbonBuilder AddMenuToGroup(
     string groupId,
     RibbonMenu menu,
-    RibbonPosition position = RibbonPosition.Last,
+    RibbonPosition position = RibbonPosition.AtEnd,
     string? referenceItemId = null)
   {
     ArgumentException.ThrowIfNullOrEmpty(groupId);
@@ -192,15 +192,15 @@ public class RibbonBuilder : IRibbonBuilder
   {
     switch (position)
     {
-    case RibbonPosition.First:
+    case RibbonPosition.AtStart:
       items.Insert(0, newItem);
       break;
 
-    case RibbonPosition.Last:
+    case RibbonPosition.AtEnd:
       items.Add(newItem);
       break;
 
-    case RibbonPosition.BeforeReference:
+    case RibbonPosition.Before:
       var beforeIndex = items.FindIndex(i => idSelector(i) == referenceId);
       if (beforeIndex >= 0)
       {
@@ -212,7 +212,7 @@ public class RibbonBuilder : IRibbonBuilder
       }
       break;
 
-    case RibbonPosition.AfterReference:
+    case RibbonPosition.After:
       var afterIndex = items.FindIndex(i => idSelector(i) == referenceId);
       if (afterIndex >= 0)
       {
@@ -238,11 +238,11 @@ public class RibbonBuilder : IRibbonBuilder
   {
     switch (position)
     {
-    case RibbonPosition.First:
+    case RibbonPosition.AtStart:
       items.Insert(0, newItem);
       break;
 
-    case RibbonPosition.BeforeReference:
+    case RibbonPosition.Before:
       var beforeIndex = items.FindIndex(i => i.Id == referenceItemId);
       if (beforeIndex >= 0)
       {
@@ -254,7 +254,7 @@ public class RibbonBuilder : IRibbonBuilder
       }
       break;
 
-    case RibbonPosition.AfterReference:
+    case RibbonPosition.After:
       var afterIndex = items.FindIndex(i => i.Id == referenceItemId);
       if (afterIndex >= 0)
       {

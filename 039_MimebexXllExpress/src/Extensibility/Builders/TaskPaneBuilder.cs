@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Mimebex.XllExpress.Extensibility.WpfHost;
-using Mimebex.XllExpress.Extensibility.TaskPane;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 using Microsoft.Extensions.Logging;
 
 namespace Mimebex.XllExpress.Extensibility.Builders
@@ -342,7 +341,8 @@ namespace Mimebex.XllExpress.Extensibility.Builders
                 Title: pane.Title,
                 ViewFactory: pane.ViewFactory,
                 ViewModelFactory: pane.ViewModelFactory,
-                DockSide: pane.DockSide);
+                DockSide: pane.DockSide,
+                DockSize: null);
 
             // The synthesized primary is always first, so callers treat index 0 as the section
             // primary.

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
-using Mimebex.XllExpress.Extensibility.Ribbon.Providers;
 
 namespace Mimebex.XllExpress.Extensibility.Services;
 

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
 using Mimebex.XllExpress.Extensibility.Dialogs;
 using Mimebex.XllExpress.Extensibility.Settings.Messages;
