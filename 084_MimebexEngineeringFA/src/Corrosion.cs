@@ -42,7 +42,7 @@ public static class Corrosion
     /// Calculates CO2 partial pressure from total pressure and mole fraction.
     /// </summary>
     /// <param name="totalPressure">Total pressure in psia.</param>
-    /// <param name="co2MoleFraction">CO₂ mole fraction (0-100).</param>
+    /// <param name="co2MoleFraction">CO₂ mole fraction (0-1).</param>
     /// <returns>CO₂ partial pressure in psia.</returns>
     public static double Co2PartialPressure(double totalPressure, double co2MoleFraction)
     {

@@ -62,8 +62,8 @@ public static class Erosion
     /// <summary>
     /// Calculates mixture velocity in pipe.
     /// </summary>
-    /// <param name="gasVolumetricRate">Gas rate in bbl/d.</param>
-    /// <param name="liquidVolumetricRate">Liquid rate in bbl/d.</param>
+    /// <param name="gasVolumetricRate">Gas rate at flowing conditions in ft³/s.</param>
+    /// <param name="liquidVolumetricRate">Liquid rate at flowing conditions in ft³/s.</param>
     /// <param name="pipeInternalDiameter">Pipe internal diameter in inches.</param>
     /// <returns>Mixture velocity in ft/s.</returns>
     public static double MixtureVelocity(
@@ -156,7 +156,7 @@ public static class Erosion
     /// <summary>
     /// Calculates minimum pipe internal diameter.
     /// </summary>
-    /// <param name="totalVolumetricRate">Total rate in bbl/d.</param>
+    /// <param name="totalVolumetricRate">Total rate at flowing conditions in ft³/s.</param>
     /// <param name="erosionalVelocity">Erosional velocity in ft/s.</param>
     /// <returns>Minimum internal diameter in inches.</returns>
     public static double MinimumPipeDiameter(double totalVolumetricRate, double erosionalVelocity)

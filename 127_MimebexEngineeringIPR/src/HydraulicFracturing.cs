@@ -104,10 +104,12 @@ public static class HydraulicFracturing
         ReservoirLengthBounds.WellboreRadiusPositive.Validate(Rw, nameof(Rw));
         var a = Log(fcd);
         var a2 = a * a;
-        // Rational fit in u = ln(Cfd). Example: Cfd=1 gives u=0 and a value of 1.65; with Xf=500
-        // and Rw=0.3 the skin is 1.65 − ln(1666.7) ≈ −5.77.
+        // Rational fit in u = ln(Cfd), with 0.005·u³ in the denominator as published (0.05 made the
+        // fit fall far below ln 2 at high Cfd). Example: Cfd=1 gives u=0 and a value of 1.65; with
+        // Xf=500 and Rw=0.3 the skin is 1.65 − ln(1666.7) ≈ −5.77. At Cfd=1000 the fit gives
+        // ≈ 0.71, near the infinite-conductivity limit ln 2.
         var numerator = 1.65 - 0.328 * a + 0.116 * a2;
-        var denominator = 1 + 0.18 * a + 0.064 * a2 + 0.05 * a2 * a;
+        var denominator = 1 + 0.18 * a + 0.064 * a2 + 0.005 * a2 * a;
         var result = numerator / denominator - Log(Xf / Rw);
         // Reported under the name "skin" rather than under a parameter name.
         ProductionBounds.SkinFactor.Validate(result, "skin");

@@ -49,7 +49,7 @@ namespace Mimebex.Engineering.IPR
         /// <summary>
         /// Calculate productivity index based on Borisov's model
         /// </summary>
-        /// <param name="L">Half of the wellbore length in ft</param>
+        /// <param name="L">Well length in ft</param>
         /// <param name="Rw">Wellbore radius in ft</param>
         /// <param name="Re">Drainage radius in ft</param>
         /// <param name="h">Formation thiclness in ft</param>
@@ -68,7 +68,8 @@ namespace Mimebex.Engineering.IPR
             PtaFluidBounds.Viscosity.Validate(Ul);
 
             // Both log arguments must be positive, so 4·Re/L and h/(2π·Rw) set the valid geometry.
-            // With L written as half the well length, h/L weights the vertical-flow term.
+            // L is the whole horizontal length, as in Borisov's ln(4·Re/L); h/L weights the
+            // vertical-flow term.
             double J = 0.00708 * h * K / (Ul * Bl)
                 / (Math.Log(4 * Re / L) + h / L * Math.Log(h / (2 * Math.PI * Rw)));
             ProductionBounds.ProductivityIndex.Validate(J, "result");

@@ -47,6 +47,12 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
     // shutdown sequence runs only once. Interlocked because both paths can race.
     private static int _cleanupPerformed;
 
+    // Excel always brings the Windows desktop runtime. A host without it (the console host on
+    // Linux) starts the add-in without task panes, dialogs and message boxes, whose types
+    // cannot be loaded there.
+    private static readonly bool DesktopUiAvailable =
+        Type.GetType("System.Windows.Forms.UserControl, System.Windows.Forms", throwOnError: false) is not null;
+
     #region Protected Members
 
     /// <summary>
@@ -166,7 +172,8 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
             // Modules are resolved from the final provider in both passes, so they are constructed
             // before moduleManager.Initialize runs.
             RunContributionPass(services);
-            ConfigureTaskPanes(services);
+            if (DesktopUiAvailable)
+                ConfigureTaskPanes(services);
 
             var loadResult = moduleManager.Initialize(services);
             if (!loadResult.Success)
@@ -239,8 +246,9 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
         services.AddSingleton(mcpToolBuilder);
         services.AddSingleton<IMcpToolBuilder>(mcpToolBuilder);
         // The task-pane builder is registered by concrete type only, and ConfigureTaskPanes
-        // resolves it that way.
-        services.AddSingleton(taskPaneBuilder);
+        // resolves it that way. It is null where the desktop runtime is absent.
+        if (taskPaneBuilder is not null)
+            services.AddSingleton(taskPaneBuilder);
 
         services.AddSingleton<ModuleTaskPaneManager>();
     }
@@ -265,7 +273,7 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
             new SettingsPanelBuilder(null!),
             new McpToolBuilder(),
             new RibbonItemMetadataProvider(),
-            new TaskPaneBuilder(null!));
+            DesktopUiAvailable ? new TaskPaneBuilder(null!) : null!);
 
         services.AddLogging(builder => builder.AddDebug());
         services.AddSingleton<ICellWriter, ExcelDnaService>();
@@ -278,12 +286,8 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
         // The dialog service bound to the Excel host.
         services.AddDialogService<ExcelDialogService>();
 
-        // Register standard dialogs.
-        services.AddStandardDialogs();
-
-        // Register the validation errors dialog by its key.
-        services.RegisterDialog<ValidationErrorsView, ValidationErrorsDialogViewModel>(
-            "ValidationErrors");
+        if (DesktopUiAvailable)
+            RegisterDialogs(services);
 
         // The AddinContext is constructed later, once the intermediate provider exists;
         // the registrations below resolve it lazily through this holder.
@@ -352,6 +356,16 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
         // holder.
         contextHolder.Value!.Services = provider;
         return (contextHolder.Value, moduleManager);
+    }
+
+    private static void RegisterDialogs(IServiceCollection services)
+    {
+        // Register standard dialogs.
+        services.AddStandardDialogs();
+
+        // Register the validation errors dialog by its key.
+        services.RegisterDialog<ValidationErrorsView, ValidationErrorsDialogViewModel>(
+            "ValidationErrors");
     }
 
     #endregion
@@ -490,7 +504,12 @@ public abstract class ExcelDnaBootstrap : IExcelAddIn
     {
         // If the failure happened before the logger was created, only the dialog reports it.
         _logger?.AddInError("AutoOpen", ex);
+        if (DesktopUiAvailable)
+            ShowFatalErrorDialog(ex);
+    }
 
+    private void ShowFatalErrorDialog(Exception ex)
+    {
         // The dialog is modal, so AutoOpen blocks until the user dismisses it.
         System.Windows.Forms.MessageBox.Show(
             $"Failed to load {ProductName}:\n\n{ex.Message}",

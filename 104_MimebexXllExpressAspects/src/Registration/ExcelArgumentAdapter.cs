@@ -155,9 +155,9 @@ public static class ExcelArgumentAdapter
         }
     }
 
-    // Vectors are boxed as a spill: a single row for RowMajor, a single column otherwise.
+    // Vectors are boxed as a spill: a single row for Horizontal, a single column otherwise.
     public static object?[,] ToSpill<T>(T[] values, SpillOrientation orientation) =>
-        orientation == SpillOrientation.RowMajor
+        orientation == SpillOrientation.Horizontal
             ? ExcelSpillArray.ToRowArray(values)
             : ExcelSpillArray.ToColumnArray(values);
 

@@ -110,7 +110,10 @@ public class ExcelUdfRegistrationMapper
         // Uses registered function name (with potential prefix) for handler registration
         RegisterLogicalTypes(excelFunctionName, udf);
 
-        return new ExcelFunctionRegistration(lambda, description, parameters);
+        var registration = new ExcelFunctionRegistration(lambda, description, parameters);
+        // The method's attributes ride along for the handler selector, which looks for [Memoized].
+        registration.CustomAttributes.AddRange(methodInfo.GetCustomAttributes(true));
+        return registration;
     }
 
     /// <summary>

@@ -149,10 +149,10 @@ public sealed class CompositeAnomalyDetector : IAnomalyDetector
         // threshold.
         return new CompositeAnomalyDetector(
             // Physical bounds - most common anomalies in production data
-            new PhysicalBoundsDetector(minRate: 0.0, allowNegative: false),
+            new PhysicalBoundsDetector(minRate: 0.0),
 
             // Z-score for outliers
-            new ZScoreDetector(windowSize: 10, threshold: 3.0),
+            new ZScoreDetector(windowSize: 10, nSigma: 3.0),
 
             // Rate of change for sudden spikes
             new RateOfChangeDetector(maxRelativeChange: 0.5)

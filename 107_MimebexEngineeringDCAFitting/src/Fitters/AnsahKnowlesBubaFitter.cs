@@ -61,7 +61,7 @@ public static class AnsahKnowlesBubaFitter
     private static FitterBuilder CreateBuilder()
     {
         var builder = new FitterBuilder()
-            .WithNelderMead(maxIterations: 1000, convergenceTolerance: 1e-8);
+            .WithNelderMead(maxIterations: 1000, tolerance: 1e-8);
 
         // UseLogError is get-only and initialised to true, so the log objective is the one used.
         return UseLogError ? builder.WithLogSse(1e-9) : builder.WithSse();

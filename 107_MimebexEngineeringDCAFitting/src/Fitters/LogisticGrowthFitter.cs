@@ -55,7 +55,7 @@ public static class LogisticGrowthFitter
     /// </summary>
     private static FitterBuilder CreateBuilder()
     {
-        var builder = new FitterBuilder().WithNelderMead(maxEvaluations: 1000, relativeTolerance: 1e-8);
+        var builder = new FitterBuilder().WithNelderMead(1000, 1e-8);
         return UseLogError ? builder.WithLogSse(1e-9) : builder.WithSse();
     }
 

@@ -65,7 +65,7 @@ public static class ModifiedHyperbolicFitter
     {
         // This ties index 2 (Dlim) to index 1 (Di). Reordering the parameter arrays would attach
         // the constraint to the wrong pair.
-        return RelationalPenalty.LessThan(paramIndexA: 2, paramIndexB: 1);
+        return RelationalPenalty.LessThan(2, 1);
     }
 
     /// <summary>
@@ -284,7 +284,7 @@ public static class ModifiedHyperbolicFitter
 
         // The single start gets 5000 evaluations, against 3000 per start in the multi-start loop.
         var builder = new FitterBuilder()
-            .WithNelderMead(maxEvaluations: 5000, relativeTolerance: 1e-8);
+            .WithNelderMead(5000, 1e-8);
         
         builder = UseLogError ? builder.WithLogSse(1e-9) : builder.WithSse();
 
@@ -341,7 +341,7 @@ public static class ModifiedHyperbolicFitter
                     startPoint[0], startPoint[1], startPoint[2], startPoint[3]);
 
                 var builder = new FitterBuilder()
-                    .WithNelderMead(maxEvaluations: 3000, relativeTolerance: 1e-8);
+                    .WithNelderMead(3000, 1e-8);
                 
                 builder = UseLogError ? builder.WithLogSse(1e-9) : builder.WithSse();
                 builder.WithBounds(lower, upper).WithPenalty(dlimPenalty);
@@ -398,7 +398,7 @@ public static class ModifiedHyperbolicFitter
             initialGuess[0], initialGuess[1], initialGuess[2], initialGuess[3]);
 
         var builder = new FitterBuilder()
-            .WithNelderMead(maxEvaluations: 5000, relativeTolerance: 1e-8);
+            .WithNelderMead(5000, 1e-8);
         
         builder = UseLogError ? builder.WithLogSse(1e-9) : builder.WithSse();
 

@@ -599,7 +599,7 @@ public static class TransientHyperbolicFitter
                 startModel,
                 time,
                 rate,
-                initialGuess: init);
+                initial: init);
         }
 
         // Convert result to TransientHyperbolicDecline

@@ -27,13 +27,13 @@ public class NelderMeadOptimizer : IOptimizer
  /// <inheritdoc />
  public double[] Minimize(Func<double[], double> objective, double[] initial, double[] lower, double[] upper)
  {
-  // Parameters are clamped into bounds rather than penalized. MaxIterations is passed as the cap
-  // on objective evaluations.
+  // The objective is evaluated at the point clamped into bounds, plus BoxPenaltyWeight times the
+  // squared excursion. MaxIterations is passed as the cap on objective evaluations.
   return [.. Minimizer.Minimize(objective, initial, lower, upper, new MinimizerOptions
   {
    Tolerance = ConvergenceTolerance,
    MaximumEvaluations = MaxIterations,
-   BoundHandling = BoundHandling.Clamp,
+   BoundHandling = BoundHandling.Penalty,
    BoxPenaltyWeight = BoxPenaltyWeight
   }).PointOrThrow()];
  }

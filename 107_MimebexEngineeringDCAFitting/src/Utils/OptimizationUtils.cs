@@ -133,7 +133,7 @@ public static class OptimizationUtils
   double[] initial,
   double[] lowerBounds,
   double[] upperBounds)
-  => Minimizer.Minimize(objective, initial, lowerBounds, upperBounds, SimplexOptions(Numerics.Optimization.BoundHandling.Clamp)).Point.ToArray();
+  => Minimizer.Minimize(objective, initial, lowerBounds, upperBounds, SimplexOptions(Numerics.Optimization.BoundHandling.Penalty)).Point.ToArray();
 
  /// <summary>
  /// Use the Nelder-Mead simplex minimizer on the supplied objective wrapped with box penalties.
@@ -158,10 +158,10 @@ public static class OptimizationUtils
    SimplexOptions(Numerics.Optimization.BoundHandling.Penalty)).Point.ToArray();
 
  /// <summary>
- /// MaxIterations is passed as the cap on objective evaluations, not on simplex iterations. Clamp
- /// is the default handling.
+ /// MaxIterations is passed as the cap on objective evaluations, not on simplex iterations. Penalty
+ /// (the objective at the clamped point plus a box penalty) is the default handling.
  /// </summary>
- private static MinimizerOptions SimplexOptions(Numerics.Optimization.BoundHandling handling = Numerics.Optimization.BoundHandling.Clamp)
+ private static MinimizerOptions SimplexOptions(Numerics.Optimization.BoundHandling handling = Numerics.Optimization.BoundHandling.Penalty)
   => new()
   {
    Tolerance = NelderMeadSimplexOptions.ConvergenceTolerance,

@@ -38,7 +38,7 @@ public interface ITaskPaneBuilder
         Func<IServiceProvider, object> viewModelFactory,
         TaskPanePosition position = TaskPanePosition.Right,
         int width = 400)
-        where THost : global::System.Windows.Forms.UserControl, new();
+        where THost : class, new();
 
     /// <summary>
     /// Registers a task pane with an explicit host type (non-generic variant for runtime Type resolution).

@@ -71,10 +71,10 @@ namespace Mimebex.XllExpress.Extensibility.Builders
             Func<IServiceProvider, object> viewModelFactory,
             TaskPanePosition position = TaskPanePosition.Right,
             int width = 400)
-            where THost : global::System.Windows.Forms.UserControl, new()
+            where THost : class, new()
         {
-            // The generic constraint is enforced at compile time. The Type overload below
-            // re-checks only the UserControl base, not the parameterless constructor.
+            // The constraint names no WinForms type, so the builder loads where WinForms is
+            // absent; the Type overload below checks the UserControl base at run time.
             return RegisterTaskPane(typeof(THost), id, title, viewModelFactory, position, width);
         }
 
