@@ -55,7 +55,7 @@ public sealed class FunctionDocFromUdfMapper
             Theory = null,
             References = [],
             SourceContent = "",
-            Source = FunctionDocSource.AttributeDriven
+            Source = FunctionDocSource.UdfFallback
         };
     }
 

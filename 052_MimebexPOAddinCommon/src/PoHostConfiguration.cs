@@ -22,19 +22,21 @@ public static class PoHostConfiguration
     /// </summary>
     public static IServiceCollection AddPoHostConfiguration(
         this IServiceCollection services,
-        IFeedbackConfiguration feedback)
+        IFeedbackConfiguration feedback,
+        string? accountServerUrl = null)
     {
         ArgumentNullException.ThrowIfNull(services);
         ArgumentNullException.ThrowIfNull(feedback);
 
-        AddShellConfiguration(services, feedback);
+        AddShellConfiguration(services, feedback, accountServerUrl);
         AddLibraryPaneConfiguration(services);
         return services;
     }
 
     private static void AddShellConfiguration(
         IServiceCollection services,
-        IFeedbackConfiguration feedback)
+        IFeedbackConfiguration feedback,
+        string? accountServerUrl)
     {
         services.AddSingleton<ISettingsConfiguration>(new SettingsConfiguration
         {
@@ -75,7 +77,7 @@ public static class PoHostConfiguration
             GatingMode = LicenseGatingMode.EntitlementRequired,
             AccountUrl = redirectManager.GetUrl(RedirectKeys.Account),
             ProfileUrl = redirectManager.GetUrl("profile"),
-            AccountServerUrl = "https://accounts.example",
+            AccountServerUrl = accountServerUrl ?? "https://accounts.example",
             AccountProductId = "po_addin",
             SecureStoreServiceName = "Mimebex.PO",
         });

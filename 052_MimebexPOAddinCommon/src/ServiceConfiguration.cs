@@ -16,6 +16,7 @@ public static class ServiceConfiguration
 {
     internal const string TelemetryConnectionStringSetting = "Telemetry.ConnectionString";
     internal const string AssumeMissingExcelFunctionsSetting = "Compatibility.AssumeMissingFunctions";
+    internal const string AccountServerUrlSetting = "Account.ServerUrl";
 
     /// <summary>
     /// Used only when the telemetry connection string setting is missing or empty.
@@ -83,6 +84,6 @@ public static class ServiceConfiguration
         CompatibilityKeys.Assume((settingService.Get<string>(AssumeMissingExcelFunctionsSetting) ?? string.Empty).Split(','));
 
         // PO-specific configuration
-        services.AddPoHostConfiguration(feedback);
+        services.AddPoHostConfiguration(feedback, settingService.Get<string>(AccountServerUrlSetting));
     }
 }

@@ -430,8 +430,9 @@ public sealed partial class FunctionDocParser : IFunctionDocParser
     }
 
     /// <summary>
-    /// Joins the first paragraph's lines with single spaces. It stops at a heading or at a bold
-    /// label line such as "**Note:**". Returns null when nothing comes before the stop.
+    /// Joins the first paragraph's lines with single spaces. It stops at a blank line after text, at
+    /// a heading or at a bold label line such as "**Note:**". Returns null when nothing comes before
+    /// the stop.
     /// </summary>
     private static string? ExtractFirstParagraph(string? text)
     {
@@ -441,7 +442,7 @@ public sealed partial class FunctionDocParser : IFunctionDocParser
         }
 
         // Take text up to first blank line or heading
-        string[] lines = text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        string[] lines = text.Split('\n');
         List<string> paragraphLines = [];
 
         foreach (string line in lines)

@@ -108,8 +108,8 @@ public static class LinearSplineFunctions
     {
         (LinearSpline spline1, LinearSpline spline2) = Splines(xValues1, yValues1, xValues2, yValues2);
         // The default 0 is how an omitted occurrence arrives, and the function description treats
-        // that as the first crossing. With xOnly set, only the x of the crossing is returned.
-        return CurveCrossing.Find(spline1.Interpolate, spline2.Interpolate, xValues1, xValues2, xOnly: true, occurrence);
+        // that as the first crossing. With linear set, a sign change is pinned by straight-line interpolation.
+        return CurveCrossing.Find(spline1.Interpolate, spline2.Interpolate, xValues1, xValues2, linear: true, occurrence);
     }
 
     [ExcelUDF(
@@ -127,7 +127,7 @@ public static class LinearSplineFunctions
     {
         (LinearSpline spline1, LinearSpline spline2) = Splines(xValues1, yValues1, xValues2, yValues2);
         // The array is returned to Excel as a single column of crossing x values, in x order.
-        return CurveCrossing.All(spline1.Interpolate, spline2.Interpolate, xValues1, xValues2, xOnly: true);
+        return CurveCrossing.All(spline1.Interpolate, spline2.Interpolate, xValues1, xValues2, linear: true);
     }
 
     /// <summary>

@@ -106,7 +106,7 @@ public static class CurveFunctions
     [ExcelUDF(
         UnicodeName = "PO.ESP.Curve.CatalogueRange",
         Description = "Returns the first and last flow rate of the manufacturer curve, the range PO.ESP.Curve.Head, Efficiency and Power answer in without extrapolating; spills across a row (first, last), [bbl/d].",
-        Spill = SpillOrientation.Row)]
+        Spill = SpillOrientation.Horizontal)]
     public static double[] CurveCatalogueRange(
         [ExcelUDFParameter(UnicodeName = "curve_Q", Description = "Array of flow rates from the curve, ascending, [bbl/d].")] double[] curveFlowRates)
     {

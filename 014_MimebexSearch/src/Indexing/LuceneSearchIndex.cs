@@ -5,6 +5,8 @@ using Lucene.Net.Index;
 using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
+using Directory = Lucene.Net.Store.Directory;
+using FieldType = Mimebex.Search.Models.FieldType;
 using Lucene.Net.Util;
 using Mimebex.Search.Models;
 

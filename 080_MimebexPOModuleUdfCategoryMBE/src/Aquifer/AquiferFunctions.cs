@@ -205,10 +205,10 @@ namespace Mimebex.PO.Module.Udf.Category.MBE.Aquifer
         }
 
         /// <summary>
-        /// Example: k 100, t 365, phi 0.2, Uw 0.5, ct 1e-5 and rr 2000 give 231.41 / 4 ≈ 57.9. The
-        /// 0.00634 factor goes with the units stated here: t in days, k in mD, rr in ft.
+        /// Example: k 100, t 365, phi 0.2, Uw 0.5, ct 1e-5 and rr 2000 give 230.97 / 4 ≈ 57.7. The
+        /// 0.006328 factor goes with the units stated here: t in days, k in mD, rr in ft.
         /// </summary>
-        [ExcelUDF(UnicodeName = MbeFunctionNames.AqVehTd, Description = "Calculates dimensionless time for VEH aquifer, [dimensionless]. tD = 0.00634*k*t / (phi*muw*ct*rr^2).")]
+        [ExcelUDF(UnicodeName = MbeFunctionNames.AqVehTd, Description = "Calculates dimensionless time for VEH aquifer, [dimensionless]. tD = 0.006328*k*t / (phi*muw*ct*rr^2).")]
         [Memoized]
         public static double VehDimensionlessTime(
             [ExcelUDFParameter(UnicodeName = "K", Description = "Permeability, [mD].")]
