@@ -123,7 +123,7 @@ public class AspectsTests
     {
         ErrorMappingHandler.AddMapping<DivideByZeroException>(ExcelError.ExcelErrorDiv0);
         var mapped = new FunctionExecutionArgs("f", []) { Exception = new DivideByZeroException() };
-        var derived = new FunctionExecutionArgs("f", []) { Exception = new ArgumentNullException() };
+        var derived = new FunctionExecutionArgs("f", []) { Exception = new DerivedArgumentException() };
         ErrorMappingHandler.AddMapping<ArgumentException>(ExcelError.ExcelErrorValue);
 
         ErrorMappingHandler.Instance.OnException(mapped);
@@ -133,6 +133,9 @@ public class AspectsTests
         Assert.Equal(FlowBehavior.Return, mapped.FlowBehavior);
         Assert.Equal(FlowBehavior.Default, derived.FlowBehavior);
     }
+
+    // Derived from a mapped type, and in no map the add-in seeds.
+    private sealed class DerivedArgumentException : ArgumentException;
 
     [Fact]
     public void FactoryMapsHelpTopicCategoryPrefixAndExcelFacingArguments()
