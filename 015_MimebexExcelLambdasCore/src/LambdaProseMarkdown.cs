@@ -72,7 +72,7 @@ public sealed partial class LambdaProseMarkdown
     /// </summary>
     private static string ReadSlug(string markdownContent)
     {
-        var frontmatter = FrontmatterParser.ExtractRaw(markdownContent).Frontmatter;
+        var frontmatter = FrontmatterParser.ExtractRaw(markdownContent).Yaml;
         if (string.IsNullOrWhiteSpace(frontmatter))
         {
             return string.Empty;

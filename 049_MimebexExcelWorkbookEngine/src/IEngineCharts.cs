@@ -10,9 +10,9 @@ public interface IEngineCharts
     /// <summary>Plots a chart from a new source range — the source replacing whatever it plotted before is all it changes.</summary>
     void SetChartData(string sheet, string chart, string source, EngineSeriesBy seriesBy);
     /// <summary>Updates a chart's name, shape and/or position — each a <c>null</c> that leaves it alone.</summary>
-    void SetChart(string sheet, string chart, string? name, EngineChartType? type, string? position);
+    void SetChart(string sheet, string chart, string? name, EngineChartType? type, string? position = null);
     /// <summary>Shows/hides a chart's title and/or replaces its text — each <c>null</c> leaves it alone.</summary>
-    void SetChartTitle(string sheet, string chart, bool? visible, string? text);
+    void SetChartTitle(string sheet, string chart, bool? visible, string? text = null);
     /// <summary>Shows/hides a chart's legend and/or moves it — each <c>null</c> leaves it alone.</summary>
     void SetChartLegend(string sheet, string chart, bool? visible, EngineLegendPosition? position);
     /// <summary>Reads one of a chart's axes — <see langword="null"/> when the chart has none.</summary>

@@ -30,7 +30,7 @@ public interface IEngineTables
     /// <param name="showHeaders">Whether to show a header row, or <see langword="null"/> to leave it.</param>
     /// <param name="showTotals">Whether to show a total row, or <see langword="null"/> to leave it.</param>
     /// <param name="style">The Table style name, or <see langword="null"/> to leave it.</param>
-    void SetTable(string sheet, string table, string? name, bool? showHeaders, bool? showTotals, string? style);
+    void SetTable(string sheet, string table, string? name = null, bool? showHeaders = null, bool? showTotals = null, string? style = null);
 
     /// <summary>Resizes an Excel Table (ListObject) to a new range.</summary>
     /// <param name="sheet">The sheet.</param>

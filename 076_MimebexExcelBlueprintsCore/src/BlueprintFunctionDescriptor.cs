@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Mimebex.Excel.Blueprints.Core.Canonical;
+using Mimebex.Excel.Functions.Core;
 
 namespace Mimebex.Excel.Blueprints.Core
 {

@@ -209,7 +209,7 @@ public sealed partial class BlueprintParser : IBlueprintParser
                 // The rule is chosen by whether the message text contains "deprecated", so the
                 // wording of the deprecated-columns message in ParseLambdaTable decides the
                 // classification. Table problems are only warnings.
-                Warn(error.Contains("deprecated") ? BlueprintValidationRule.LambdasTableLegacyHeaders : BlueprintValidationRule.LambdasTableHeaders, error);
+                Warn(error.Contains("deprecated") ? BlueprintValidationRule.LambdasColumnDeprecated : BlueprintValidationRule.LambdasTableHeaderMismatch, error);
             }
             // The table wins. The simple format is tried only when the table yields no rows.
             if (tableLambdas.Count > 0)
@@ -260,7 +260,7 @@ public sealed partial class BlueprintParser : IBlueprintParser
             var tableNames = ParseNamedRangeTable(sectionContent, nameTableErrors);
             foreach (var error in nameTableErrors)
             {
-                Warn(error.Contains("deprecated") ? BlueprintValidationRule.NamesTableLegacyHeaders : BlueprintValidationRule.NamesTableHeaders, error);
+                Warn(error.Contains("deprecated") ? BlueprintValidationRule.NamesColumnDeprecated : BlueprintValidationRule.NamesTableHeaderMismatch, error);
             }
             if (tableNames.Count > 0)
             {
@@ -309,7 +309,7 @@ public sealed partial class BlueprintParser : IBlueprintParser
             var baseName = name.Split(':')[0].Trim();
             if (!knownSections.Contains(baseName))
             {
-                Warn(BlueprintValidationRule.UnrecognizedSections,
+                Warn(BlueprintValidationRule.UnrecognizedSection,
                     $"Unrecognized section '## {name}'. " +
                     $"Allowed sections: {string.Join(", ", knownSections.Order().Select(s => $"## {s}"))}.");
             }
@@ -383,9 +383,10 @@ public sealed partial class BlueprintParser : IBlueprintParser
         // CellAddress is built from. A value starting with '=' becomes the formula with the '='
         // removed and no value. Anything else is typed by LiteralValue.
         var cells = parsed.Cells.Select(c => new CellState(
-            Reference: new CellAddress(c.Column + 1, c.Row + 1).ToA1(),
+            Address: new CellAddress(c.Column + 1, c.Row + 1).ToA1(),
             Value: c.Value.StartsWith('=') ? null : LiteralValue(c.Value),
-            Formula: c.Value.StartsWith('=') ? c.Value[1..] : null)).ToList();
+            Formula: c.Value.StartsWith('=') ? c.Value[1..] : null,
+            Format: null)).ToList();
 
         // Lambdas come first, then named ranges, in one list. Lambda formulas only get a leading
         // '='. Named-range references are qualified with the sheet name.
@@ -405,8 +406,8 @@ public sealed partial class BlueprintParser : IBlueprintParser
                     Name: sheetName,
                     Cells: cells,
                     Charts: Array.Empty<ChartDefinition>(),
-                    Widths: new Dictionary<int, double>(),
-                    Heights: new Dictionary<int, double>())
+                    ColumnWidths: new Dictionary<int, double>(),
+                    RowHeights: new Dictionary<int, double>())
             };
 
         var state = new ExcelStateSnapshot(sheet, namedRanges);

@@ -56,7 +56,7 @@ public static class BlueprintProviderExtensions
     {
         ArgumentNullException.ThrowIfNull(provider);
 
-        var listings = await provider.ListAsync(includeDrafts: null, cancellationToken).ConfigureAwait(false);
+        var listings = await provider.ListAsync(text: null, cancellationToken).ConfigureAwait(false);
         var details = new List<BlueprintDetail>(listings.Count);
         foreach (var listing in listings)
         {

@@ -242,13 +242,13 @@ public sealed class EngineSpreadsheet
         }
 
         return RangeGrid.Compose(
-            sheetName: target,
+            sheet: target,
             address: address,
             values: (object?[,])engine.GetValues(target, address),
             formulas: engine.GetFormulas(target, address),
-            numberFormats: engine.GetNumberFormats(target, address),
+            formats: engine.GetNumberFormats(target, address),
             dates: engine.GetDates(target, address),
-            displays: engine.GetText(target, address));
+            texts: engine.GetText(target, address));
     }
 
     /// <summary>
@@ -1617,7 +1617,7 @@ public sealed class EngineSpreadsheet
         SpreadsheetChartType.BarClustered => EngineChartType.BarClustered,
         SpreadsheetChartType.BarStacked => EngineChartType.BarStacked,
         SpreadsheetChartType.BarStacked100 => EngineChartType.BarStacked100,
-        SpreadsheetChartType.Bar3DClustered => EngineChartType.Bar3DClustered,
+        SpreadsheetChartType.Bar3DClustered => EngineChartType.BarClustered3D,
         SpreadsheetChartType.Line => EngineChartType.Line,
         SpreadsheetChartType.LineMarkers => EngineChartType.LineMarkers,
         SpreadsheetChartType.LineStacked => EngineChartType.LineStacked,
@@ -1659,7 +1659,7 @@ public sealed class EngineSpreadsheet
         EngineChartType.BarClustered => SpreadsheetChartType.BarClustered,
         EngineChartType.BarStacked => SpreadsheetChartType.BarStacked,
         EngineChartType.BarStacked100 => SpreadsheetChartType.BarStacked100,
-        EngineChartType.Bar3DClustered => SpreadsheetChartType.Bar3DClustered,
+        EngineChartType.BarClustered3D => SpreadsheetChartType.Bar3DClustered,
         EngineChartType.Line => SpreadsheetChartType.Line,
         EngineChartType.LineMarkers => SpreadsheetChartType.LineMarkers,
         EngineChartType.LineStacked => SpreadsheetChartType.LineStacked,

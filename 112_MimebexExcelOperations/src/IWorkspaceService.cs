@@ -3,6 +3,13 @@ using Mimebex.Excel.Core;
 namespace Mimebex.Excel.Operations;
 
 /// <summary>
+/// The whole workspace service: reading, writing cells, and structure/object edits.
+/// </summary>
+public interface ISpreadsheetWorkspaceService : IWorkspaceQuery, IWorkspaceCellWriter, IWorkspaceStructureEditor
+{
+}
+
+/// <summary>
 /// Read-side operations. Where a workbook parameter is optional, null leaves the choice of workbook
 /// to the implementation.
 /// </summary>
@@ -71,9 +78,7 @@ public enum NameAction { Add, Update, Delete }
 public enum NoteAction { Set, Get, Delete }
 public enum SpreadsheetObjectType { Chart, Table }
 public enum ObjectOperation { Create, Update, Delete }
-public enum SearchScope { Workbook, Sheet }
-public enum SearchTarget { Values, Formulas, Both }
-public enum TraceDirection { Precedents, Dependents, Both }
+public enum ClearType { Contents, Formats, All }
 public enum RangeReadFormat { Compact, Csv, Detailed, Json }
 /// <summary>
 /// Categories used to report why a macro did not complete. Other covers anything outside the listed

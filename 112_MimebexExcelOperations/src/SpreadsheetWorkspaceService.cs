@@ -278,7 +278,7 @@ public class SpreadsheetWorkspaceService : ISpreadsheetWorkspaceService, IWorksp
             string? sheet = null;
             // Sheet scope means the active sheet, or the first sheet when none is active. Any
             // other scope passes no sheet.
-            if (request.Scope == SearchScope.Sheet)
+            if (request.Scope == SearchScope.CurrentSheet)
             {
                 var sheets = _book.GetSheets(request.Workbook);
                 sheet = sheets.FirstOrDefault(s => s.IsActive)?.Name
