@@ -21,6 +21,8 @@ using Module = Mimebex.XllExpress.Module.Licensing.LicensingModule;
 using LicenseChangedMessage = Mimebex.XllExpress.Extensibility.Messages.LicenseChangedMessage;
 
 /// <summary>Refusal paths only. No test sends AddinLoadedMessage, so the account server is never called.</summary>
+// Shares the telemetry user context and the messenger with the start tests.
+[Collection("Aspects")]
 public class LicensingModuleTests
 {
     private sealed class Context : IAddinContext

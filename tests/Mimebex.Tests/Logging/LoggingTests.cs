@@ -15,6 +15,8 @@ using SerilogEvent = Serilog.Events.LogEvent;
 
 namespace Mimebex.Tests.Logging;
 
+// Shares the telemetry user context with the licensing module, which the start tests run.
+[Collection("Aspects")]
 public class LoggingTests
 {
     private sealed class MemorySink : ILogEventSink
