@@ -43,19 +43,19 @@ using Mimebex.XllExpress.Extensibility.Messages;
 using Mimebex.XllExpress.Extensibility.Services;
 using Mimebex.XllExpress.Hosting;
 using Mimebex.XllExpress.Licensing;
-// using Mimebex.XllExpress.Module.About;
-// using Mimebex.XllExpress.Module.AddinSearch;
+using Mimebex.XllExpress.Module.About;
+using Mimebex.XllExpress.Module.AddinSearch;
 // using Mimebex.XllExpress.Module.Blueprints;
 // using Mimebex.XllExpress.Module.ContentRefresh;
 // using Mimebex.XllExpress.Module.ExcelInterop;
 // using Mimebex.XllExpress.Module.Functions;
 // using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
-// using Mimebex.XllExpress.Module.ProductFeedback;
-// using Mimebex.XllExpress.Module.Settings;
+using Mimebex.XllExpress.Module.ProductFeedback;
+using Mimebex.XllExpress.Module.Settings;
 using Mimebex.XllExpress.Module.Telemetry;
 using Mimebex.XllExpress.Module.UdfRuntime;
-// using Mimebex.XllExpress.Module.Updates;
+using Mimebex.XllExpress.Module.Updates;
 using Mimebex.XllExpress.TaskPane;
 
 namespace Mimebex.PO.Addin;
@@ -95,10 +95,10 @@ public class VelneBexAddIn : ExcelDnaBootstrap
     public override IEnumerable<Type> GetModuleTypes()
     {
         yield return typeof(LicensingModule);
-//         yield return typeof(SettingsModule);
+        yield return typeof(SettingsModule);
         yield return typeof(TelemetryModule);
 //         yield return typeof(ExcelInteropModule);
-//         yield return typeof(AddinSearchModule);
+        yield return typeof(AddinSearchModule);
         yield return typeof(UdfRuntimeModule);
 //         yield return typeof(TaxonomyContentModule);
 //         yield return typeof(SnippetContentModule);
@@ -123,7 +123,7 @@ public class VelneBexAddIn : ExcelDnaBootstrap
         yield return typeof(RpFunctionsModule);
 //         yield return typeof(SfFunctionsModule);
         yield return typeof(UdfLibraryModule);
-//         yield return typeof(UpdatesModule);
+        yield return typeof(UpdatesModule);
 //         yield return typeof(UnitConverterModule);
 //         yield return typeof(FunctionBrowserModule);
 //         yield return typeof(LambdaManagerModule);
@@ -131,8 +131,8 @@ public class VelneBexAddIn : ExcelDnaBootstrap
 //         yield return typeof(SimResultImportModule);
 //         yield return typeof(LasImportModule);
 //         yield return typeof(CaseGeneratorModule);
-//         yield return typeof(AboutModule);
-//         yield return typeof(ProductFeedbackModule);
+        yield return typeof(AboutModule);
+        yield return typeof(ProductFeedbackModule);
 //         yield return typeof(ContentRefreshModule);
     }
 

@@ -27,19 +27,19 @@ using Mimebex.PO.Module.Udf.Category.Utilities;
 using Mimebex.PO.Module.Udf.Library;
 // using Mimebex.PO.Module.UnitConverter;
 using Mimebex.XllExpress.Hosting;
-// using Mimebex.XllExpress.Module.About;
-// using Mimebex.XllExpress.Module.AddinSearch;
+using Mimebex.XllExpress.Module.About;
+using Mimebex.XllExpress.Module.AddinSearch;
 // using Mimebex.XllExpress.Module.Blueprints;
 // using Mimebex.XllExpress.Module.ContentRefresh;
 // using Mimebex.XllExpress.Module.ExcelInterop;
 // using Mimebex.XllExpress.Module.Functions;
 // using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
-// using Mimebex.XllExpress.Module.ProductFeedback;
-// using Mimebex.XllExpress.Module.Settings;
+using Mimebex.XllExpress.Module.ProductFeedback;
+using Mimebex.XllExpress.Module.Settings;
 using Mimebex.XllExpress.Module.Telemetry;
 using Mimebex.XllExpress.Module.UdfRuntime;
-// using Mimebex.XllExpress.Module.Updates;
+using Mimebex.XllExpress.Module.Updates;
 
 namespace Mimebex.PO.Addin;
 
@@ -58,10 +58,10 @@ public static class VelneBexFeatures
     public static IReadOnlyDictionary<Type, IFeatureRule> Rules { get; } = new Dictionary<Type, IFeatureRule>
     {
         [typeof(LicensingModule)] = FeatureRules.Always,
-//         [typeof(SettingsModule)] = FeatureRules.Always,
-//         [typeof(AboutModule)] = FeatureRules.Always,
-//         [typeof(ProductFeedbackModule)] = FeatureRules.Always,
-//         [typeof(UpdatesModule)] = FeatureRules.Always,
+        [typeof(SettingsModule)] = FeatureRules.Always,
+        [typeof(AboutModule)] = FeatureRules.Always,
+        [typeof(ProductFeedbackModule)] = FeatureRules.Always,
+        [typeof(UpdatesModule)] = FeatureRules.Always,
         [typeof(PvtFunctionsModule)] = FeatureRules.Always,
         [typeof(DcaFunctionsModule)] = FeatureRules.Always,
 //         [typeof(EosFunctionsModule)] = FeatureRules.Always,
@@ -95,7 +95,7 @@ public static class VelneBexFeatures
         [typeof(TelemetryModule)] = FeatureRules.Always,
 //         [typeof(ExcelInteropModule)] = FeatureRules.Always,
         [typeof(UdfRuntimeModule)] = FeatureRules.Always,
-//         [typeof(AddinSearchModule)] = FeatureRules.Always,
+        [typeof(AddinSearchModule)] = FeatureRules.Always,
 //         [typeof(ContentRefreshModule)] = FeatureRules.Always
     };
 

@@ -11,6 +11,7 @@ namespace Mimebex.XllExpress.Module.AddinSearch;
 /// Module-Express module that exposes a unified Lucene search over the function-doc,
 /// blueprint, and lambda repositories registered by other modules in the same XLL.
 /// </summary>
+[AppModule(Id = "Mimebex.XllExpress.AddinSearch", Name = "Add-in Search")]
 public sealed class AddinSearchModule : ExcelModuleBase
 {
     /// <inheritdoc />

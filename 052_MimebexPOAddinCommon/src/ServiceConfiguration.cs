@@ -17,6 +17,7 @@ public static class ServiceConfiguration
     internal const string TelemetryConnectionStringSetting = "Telemetry.ConnectionString";
     internal const string AssumeMissingExcelFunctionsSetting = "Compatibility.AssumeMissingFunctions";
     internal const string AccountServerUrlSetting = "Account.ServerUrl";
+    internal const string ContentApiBaseUrlSetting = "ContentApi.BaseUrl";
 
     /// <summary>
     /// Used only when the telemetry connection string setting is missing or empty.
@@ -82,6 +83,13 @@ public static class ServiceConfiguration
 
         // Compatibility scope
         CompatibilityKeys.Assume((settingService.Get<string>(AssumeMissingExcelFunctionsSetting) ?? string.Empty).Split(','));
+
+        // The content API clients, when the setting names a server; otherwise the content modules
+        // register the production ones.
+        if (settingService.Get<string>(ContentApiBaseUrlSetting) is { Length: > 0 } contentApiBaseUrl)
+            services.AddTaxonomyApiClient(contentApiBaseUrl).AddSnippetsApiClient(contentApiBaseUrl)
+                .AddBlueprintApiClient(contentApiBaseUrl).AddLambdaApiClient(contentApiBaseUrl)
+                .AddFunctionDocApiClient(contentApiBaseUrl).AddManifestApiClient(contentApiBaseUrl);
 
         // PO-specific configuration
         services.AddPoHostConfiguration(feedback, settingService.Get<string>(AccountServerUrlSetting));

@@ -70,7 +70,7 @@ public class SettingsModule : ExcelModuleBase {
     var group = new RibbonGroup("SettingsGroup", "Settings");
     // The group goes at the end of whatever tab the configuration names. The button below finds it
     // by the "SettingsGroup" id, so both ids must stay the same.
-    builder.Ribbon.AddGroupToTab(_config.TabId, group, RibbonPosition.End);
+    builder.Ribbon.AddGroupToTab(_config.TabId, group, RibbonPosition.AtEnd);
 
     var button = new RibbonButton("SettingsButton", "Settings") {
       Size = "large",
@@ -78,7 +78,7 @@ public class SettingsModule : ExcelModuleBase {
       Keytip = "S",
       OnAction = "OnAction"
     };
-    builder.Ribbon.AddButtonToGroup("SettingsGroup", button, RibbonPosition.End);
+    builder.Ribbon.AddButtonToGroup("SettingsGroup", button, RibbonPosition.AtEnd);
   }
 
   // --- Lifecycle ---------------------------------------------------------

@@ -30,6 +30,7 @@ Namespace Microsoft.Office.Interop.Excel
     Public Interface _Chart
         <Dynamic> ReadOnly Property Parent As Object
         Property ChartType As XlChartType
+        <Dynamic> Property ChartStyle As Object
         Property HasTitle As Boolean
         ReadOnly Property ChartTitle As ChartTitle
         Property HasLegend As Boolean

@@ -81,6 +81,11 @@ Namespace Microsoft.Office.Interop.Excel
         Sub Delete()
     End Interface
 
+    <ComImport, Guid("2d0c8b71-6a5e-4e0f-9d3b-0a1e5c7f2311")>
+    Public Interface TableStyle
+        ReadOnly Property Name As String
+    End Interface
+
     <ComImport, Guid("2d0c8b71-6a5e-4e0f-9d3b-0a1e5c7f2307")>
     Public Interface ListRows
         Inherits IEnumerable
