@@ -49,7 +49,7 @@ using Mimebex.XllExpress.Module.AddinSearch;
 // using Mimebex.XllExpress.Module.ContentRefresh;
 // using Mimebex.XllExpress.Module.ExcelInterop;
 // using Mimebex.XllExpress.Module.Functions;
-// using Mimebex.XllExpress.Module.Lambdas;
+using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
 using Mimebex.XllExpress.Module.ProductFeedback;
 using Mimebex.XllExpress.Module.Settings;
@@ -126,7 +126,7 @@ public class VelneBexAddIn : ExcelDnaBootstrap
         yield return typeof(UpdatesModule);
 //         yield return typeof(UnitConverterModule);
 //         yield return typeof(FunctionBrowserModule);
-//         yield return typeof(LambdaManagerModule);
+        yield return typeof(LambdaManagerModule);
 //         yield return typeof(BlueprintManagerModule);
 //         yield return typeof(SimResultImportModule);
 //         yield return typeof(LasImportModule);

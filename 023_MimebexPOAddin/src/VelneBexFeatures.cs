@@ -33,7 +33,7 @@ using Mimebex.XllExpress.Module.AddinSearch;
 // using Mimebex.XllExpress.Module.ContentRefresh;
 // using Mimebex.XllExpress.Module.ExcelInterop;
 // using Mimebex.XllExpress.Module.Functions;
-// using Mimebex.XllExpress.Module.Lambdas;
+using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
 using Mimebex.XllExpress.Module.ProductFeedback;
 using Mimebex.XllExpress.Module.Settings;
@@ -81,7 +81,7 @@ public static class VelneBexFeatures
         [typeof(UdfLibraryModule)] = FeatureRules.Always,
 //         [typeof(UnitConverterModule)] = FeatureRules.Always,
 //         [typeof(FunctionBrowserModule)] = FeatureRules.Always,
-//         [typeof(LambdaManagerModule)] = FeatureRules.Always,
+        [typeof(LambdaManagerModule)] = FeatureRules.Always,
 //         [typeof(BlueprintManagerModule)] = FeatureRules.Always,
 //         [typeof(SimResultImportModule)] = FeatureRules.Always,
 //         [typeof(LasImportModule)] = FeatureRules.Always,

@@ -23,5 +23,12 @@ public enum BoundHandling
     ///
     /// Intended for diagnostic use only (e.g. plotting the optimizer trajectory).
     /// </summary>
-    Observe = 2
+    Observe = 2,
+
+    /// <summary>
+    /// An out-of-box coordinate is reflected once about the bound it crossed, then clamped
+    /// (in case the reflection overshoots the opposite bound), and the objective is scored
+    /// at that point. The objective is never called outside the box.
+    /// </summary>
+    ReflectOnce = 3
 }

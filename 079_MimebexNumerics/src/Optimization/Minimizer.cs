@@ -150,6 +150,14 @@ public static class Minimizer
                     // recorded above.
                     return objective(x);
 
+                case BoundHandling.ReflectOnce:
+                    if (inBounds) return objective(x);
+                    // x is ScoreObserved's private probe, so reflecting it in place makes the
+                    // recorded best point the point actually scored. Example: x = 1.2 in [0, 1]
+                    // scores at 0.8; x = 3.5 reflects to −1.5 and is clamped to 0.
+                    ReflectIntoBox(x, lower, upper);
+                    return objective(x);
+
                 default:
                     throw new MinimizerException($"Unknown bound handling '{handling}'.");
             }
@@ -161,6 +169,14 @@ public static class Minimizer
         // found is null when the budget ran out. The start is used only when no score fell below
         // positive infinity, for instance when every value was NaN.
         double[] point = found ?? bestPoint ?? [.. start];
+
+        // Under ReflectOnce the search's vertex was scored at its reflection, so that is the
+        // point returned; clamping the unreflected vertex would return a point never scored.
+        if (handling == BoundHandling.ReflectOnce)
+        {
+            point = (double[])point.Clone();
+            ReflectIntoBox(point, lower, upper);
+        }
 
         // Report only points the caller could have accepted.
         var clamped = new double[dim];
@@ -195,6 +211,20 @@ public static class Minimizer
         // Rejects integers cast to the enum that name no member.
         if (!Enum.IsDefined(options.BoundHandling))
             throw new MinimizerException($"Unknown bound handling '{options.BoundHandling}'.");
+    }
+
+    /// <summary>
+    /// Reflects each out-of-box coordinate once about the bound it crossed, then clamps it
+    /// onto the box in case the reflection overshoots the opposite bound.
+    /// </summary>
+    private static void ReflectIntoBox(double[] x, double[] lower, double[] upper)
+    {
+        for (int i = 0; i < x.Length; i++)
+        {
+            if (x[i] < lower[i]) x[i] = 2.0 * lower[i] - x[i];
+            else if (x[i] > upper[i]) x[i] = 2.0 * upper[i] - x[i];
+            x[i] = Math.Clamp(x[i], lower[i], upper[i]);
+        }
     }
 
     /// <summary>

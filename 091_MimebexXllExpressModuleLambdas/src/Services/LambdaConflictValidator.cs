@@ -41,9 +41,9 @@ public sealed class LambdaConflictValidator : ILambdaConflictValidator
 
         var decisions = Mimebex.Excel.Core.LambdaInsertCollision.Evaluate(lambdas, existing);
 
-        // Only Conflict decisions become errors.
+        // Only DifferentFormula decisions (a name already defined with another formula) become errors.
         var errors = decisions
-            .Where(d => d.Kind == Mimebex.Excel.Core.LambdaInsertCollision.Kind.Conflict)
+            .Where(d => d.Kind == Mimebex.Excel.Core.LambdaInsertCollision.Kind.DifferentFormula)
             .Select(d => Mimebex.Excel.Core.ValidationError.NameConflict(d.Name, d.ExistingFormula, d.ProposedFormula))
             .ToList();
 

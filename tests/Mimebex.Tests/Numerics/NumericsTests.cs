@@ -208,6 +208,23 @@ public class NumericsTests
     }
 
     [Fact]
+    public void Minimizer_ReflectOnceScoresOnlyInsideTheBox()
+    {
+        // Start (0.5, 0.9), steps (3, 0.3) on [0, 1]²: the starting vertices (3.5, 0.9) and
+        // (0.5, 1.2) reflect to (−1.5 → clamped 0, 0.9) and (0.5, 0.8) before scoring.
+        var seen = new List<double[]>();
+        var r = Minimizer.Minimize(p => { seen.Add([.. p]); return (p[0] - 3) * (p[0] - 3) + p[1] * p[1]; },
+            [0.5, 0.9], [0, 0], [1, 1],
+            new MinimizerOptions { BoundHandling = BoundHandling.ReflectOnce, InitialStep = [3, 0.3] });
+        Assert.Equal([0.0, 0.9], seen[1]);
+        Assert.Equal(0.8, seen[2][1], 12);
+        Assert.All(seen, p => Assert.True(p[0] is >= 0 and <= 1 && p[1] is >= 0 and <= 1));
+        Assert.Contains(r.Excursions, e => e.Dimension == 0 && e.Proposed == 3.5);
+        Assert.Equal(1, r.Point[0], 3);   // (x − 3)² + y² on the box: least at (1, 0), value 4
+        Assert.Equal(4, r.Value, 2);
+    }
+
+    [Fact]
     public void Minimizer_RejectsIllPosedProblemsAndReportsBudgetStop()
     {
         Func<double[], double> f = p => p[0] * p[0];
