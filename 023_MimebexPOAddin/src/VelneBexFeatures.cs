@@ -1,15 +1,15 @@
 using Mimebex.Features;
-// using Mimebex.PO.Module.Blueprints.Content;
+using Mimebex.PO.Module.Blueprints.Content;
 // using Mimebex.PO.Module.CaseGenerator;
-// using Mimebex.PO.Module.Functions.Content;
-// using Mimebex.PO.Module.Manifest;
+using Mimebex.PO.Module.Functions.Content;
+using Mimebex.PO.Module.Manifest;
 // using Mimebex.PO.Module.LasImport;
-// using Mimebex.PO.Module.Lambdas.Content;
+using Mimebex.PO.Module.Lambdas.Content;
 // using Mimebex.PO.Module.SimResultImport;
-// using Mimebex.PO.Module.Snippets.Content;
-// using Mimebex.PO.Module.Taxonomy.Content;
+using Mimebex.PO.Module.Snippets.Content;
+using Mimebex.PO.Module.Taxonomy.Content;
 using Mimebex.PO.Module.Udf.Category.DCA;
-// using Mimebex.PO.Module.Udf.Category.EoS;
+using Mimebex.PO.Module.Udf.Category.EoS;
 using Mimebex.PO.Module.Udf.Category.FA;
 using Mimebex.PO.Module.Udf.Category.FPP;
 using Mimebex.PO.Module.Udf.Category.Frac;
@@ -64,7 +64,7 @@ public static class VelneBexFeatures
         [typeof(UpdatesModule)] = FeatureRules.Always,
         [typeof(PvtFunctionsModule)] = FeatureRules.Always,
         [typeof(DcaFunctionsModule)] = FeatureRules.Always,
-//         [typeof(EosFunctionsModule)] = FeatureRules.Always,
+        [typeof(EosFunctionsModule)] = FeatureRules.Always,
 //         [typeof(VfpFunctionsModule)] = FeatureRules.Always,
         [typeof(IprFunctionsModule)] = FeatureRules.Always,
         [typeof(PtaFunctionsModule)] = FeatureRules.Always,
@@ -86,12 +86,12 @@ public static class VelneBexFeatures
 //         [typeof(SimResultImportModule)] = FeatureRules.Always,
 //         [typeof(LasImportModule)] = FeatureRules.Always,
 //         [typeof(CaseGeneratorModule)] = FeatureRules.Always,
-//         [typeof(TaxonomyContentModule)] = FeatureRules.Always,
-//         [typeof(SnippetContentModule)] = FeatureRules.Always,
-//         [typeof(BlueprintContentModule)] = FeatureRules.Always,
-//         [typeof(LambdaContentModule)] = FeatureRules.Always,
-//         [typeof(FunctionDocContentModule)] = FeatureRules.Always,
-//         [typeof(ManifestApiModule)] = FeatureRules.Always,
+        [typeof(TaxonomyContentModule)] = FeatureRules.Always,
+        [typeof(SnippetContentModule)] = FeatureRules.Always,
+        [typeof(BlueprintContentModule)] = FeatureRules.Always,
+        [typeof(LambdaContentModule)] = FeatureRules.Always,
+        [typeof(FunctionDocContentModule)] = FeatureRules.Always,
+        [typeof(ManifestApiModule)] = FeatureRules.Always,
         [typeof(TelemetryModule)] = FeatureRules.Always,
 //         [typeof(ExcelInteropModule)] = FeatureRules.Always,
         [typeof(UdfRuntimeModule)] = FeatureRules.Always,

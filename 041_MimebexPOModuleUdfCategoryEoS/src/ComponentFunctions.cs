@@ -15,7 +15,7 @@ public static class ComponentFunctions
     private const string RiaziDaubertMethod = "RiaziDaubert";
     [ExcelUDF(
         UnicodeName = "PO.EoS.Component.Props",
-        Spill = SpillOrientation.ColumnToRow,
+        Spill = SpillOrientation.Horizontal,
         Description = "Returns component properties (Tc, Pc, omega, Mw) as a row array from the database. Spills horizontally into 4 cells.")]
     public static double[] ComponentProps(
         [ExcelUDFParameter(UnicodeName = "name", Description = "Component name or alias (e.g., 'methane', 'C1', 'CO2').")] string name)
@@ -28,7 +28,7 @@ public static class ComponentFunctions
 
     [ExcelUDF(
         UnicodeName = "PO.EoS.SCN.Props",
-        Spill = SpillOrientation.ColumnToRow,
+        Spill = SpillOrientation.Horizontal,
         Description = "Returns Katz-Firoozabadi SCN properties (Tc, Pc, omega, Mw) as a row array. Carbon number range: 6-45.")]
     public static double[] ScnProps(
         [ExcelUDFParameter(UnicodeName = "CN", Description = "Single carbon number (6-45).")] double carbonNumber)
@@ -41,7 +41,7 @@ public static class ComponentFunctions
 
     [ExcelUDF(
         UnicodeName = "PO.EoS.Pseudo.Props",
-        Spill = SpillOrientation.ColumnToRow,
+        Spill = SpillOrientation.Horizontal,
         Description = "Returns pseudo-component Tc [K], Pc [Pa], omega and Mw [kg/mol] of a " +
             "petroleum cut from its Mw [g/mol] and specific gravity by Riazi-Daubert (1987), " +
             "Kesler-Lee (1976) or Twu (1984), as a row of 4 cells in the layout of " +

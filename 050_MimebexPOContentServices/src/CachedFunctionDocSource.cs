@@ -121,7 +121,7 @@ public sealed class CachedFunctionDocSource : CachedPackageSource<FunctionDocPac
 
     protected override string? GetPackageHash(FunctionDocPackageResponse package) => package.Hash;
 
-    protected override (List<FunctionDoc> items, List<string> categories, List<string> tags) MapPackage(FunctionDocPackageResponse package)
+    protected override (List<FunctionDoc> Items, List<string> Categories, List<string> Tags) MapPackage(FunctionDocPackageResponse package)
     {
         var items = package.FunctionDocs.Select(MapToFunctionDoc).ToList();
         var categories = package.Categories.ToList();
@@ -136,7 +136,7 @@ public sealed class CachedFunctionDocSource : CachedPackageSource<FunctionDocPac
         var hub = FunctionDocCid.ExtractHub(dto.Category);
         var cid = FunctionDocCid.Generate(dto.Id, hub);
 
-        // Id also fills Function and Slug. An unrecognised Source string falls back to Docs.
+        // Id also fills Function and Slug. An unrecognised Source string falls back to Markdown.
         // Enum.TryParse compares case-sensitively by default and also accepts numeric strings.
         return new FunctionDoc
         {
@@ -166,7 +166,7 @@ public sealed class CachedFunctionDocSource : CachedPackageSource<FunctionDocPac
             }).ToList(),
             Theory = dto.Theory,
             References = dto.References.ToList(),
-            Source = Enum.TryParse<FunctionDocSource>(dto.Source, out var source) ? source : FunctionDocSource.Docs,
+            Source = Enum.TryParse<FunctionDocSource>(dto.Source, out var source) ? source : FunctionDocSource.Markdown,
         };
     }
 

@@ -59,7 +59,7 @@ public sealed class CachedV2BlueprintSource : CachedPackageSource<BlueprintSnaps
 
     protected override string? GetPackageHash(BlueprintSnapshotPackageResponse package) => package.Hash;
 
-    protected override (List<GetBlueprintSnapshotResponse> items, List<string> categories, List<string> tags) MapPackage(BlueprintSnapshotPackageResponse package)
+    protected override (List<GetBlueprintSnapshotResponse> Items, List<string> Categories, List<string> Tags) MapPackage(BlueprintSnapshotPackageResponse package)
     {
         // Snapshots are kept unchanged. Categories and tags are copied into new lists, so the
         // cache does not hold the response's collections.

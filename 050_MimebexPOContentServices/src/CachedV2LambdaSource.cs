@@ -59,7 +59,7 @@ public sealed class CachedV2LambdaSource : CachedPackageSource<LambdaSnapshotPac
 
     protected override string? GetPackageHash(LambdaSnapshotPackageResponse package) => package.Hash;
 
-    protected override (List<GetLambdaSnapshotResponse> items, List<string> categories, List<string> tags) MapPackage(LambdaSnapshotPackageResponse package)
+    protected override (List<GetLambdaSnapshotResponse> Items, List<string> Categories, List<string> Tags) MapPackage(LambdaSnapshotPackageResponse package)
     {
         // Lambdas are stored as received. Categories and tags are copied out of the response.
         var items = package.Lambdas.ToList();

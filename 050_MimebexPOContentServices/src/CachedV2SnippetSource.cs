@@ -48,7 +48,7 @@ public sealed class CachedV2SnippetSource : CachedPackageSource<SnippetPackageRe
 
     protected override string? GetPackageHash(SnippetPackageResponse package) => package.Hash;
 
-    protected override (List<Mimebex.PO.Snippets.SnippetDocument> items, List<string> categories, List<string> tags) MapPackage(SnippetPackageResponse package)
+    protected override (List<Mimebex.PO.Snippets.SnippetDocument> Items, List<string> Categories, List<string> Tags) MapPackage(SnippetPackageResponse package)
     {
         var items = (package.Snippets ?? new List<SnippetEntryDto>())
             .Where(s => !string.IsNullOrWhiteSpace(s?.Id))

@@ -47,7 +47,7 @@ public sealed class CachedV2TaxonomySource : CachedPackageSource<TaxonomyPackage
     protected override string GetPackageHash(TaxonomyPackageResponse package) => package.Hash;
 
     /// <summary>The wire DTO → the runtime tree, recursive; the package carries the whole tree, so there are no per-item IDs.</summary>
-    protected override (List<TaxonomyNode> Items, List<string> Ids, List<string> FunctionIds) MapPackage(TaxonomyPackageResponse package)
+    protected override (List<TaxonomyNode> Items, List<string> Categories, List<string> Tags) MapPackage(TaxonomyPackageResponse package)
     {
         // A null Roots list gives an empty tree. Roots without a slug are dropped and the rest are
         // sorted by Order.
@@ -56,7 +56,7 @@ public sealed class CachedV2TaxonomySource : CachedPackageSource<TaxonomyPackage
             .OrderBy(r => r.Order)
             .Select(ToNode)
             .ToList();
-        // The package hash versions the whole tree, so both ID lists stay empty.
+        // The package hash versions the whole tree, so the category and tag lists stay empty.
         return (roots, [], []);
     }
 

@@ -42,10 +42,10 @@ public sealed class FunctionDocSourceManager : FallbackSourceManager<FunctionDoc
     public override string StatusMessage => Status switch
     {
         DataSourceStatus.Loading => "Loading...",
-        DataSourceStatus.Synced => "Cache up to date",
-        DataSourceStatus.Stale => "Using cache (API offline)",
-        DataSourceStatus.Offline => _cachedSource.UpdatesEnabled ? "Using local docs (API offline)" : "Using built-in docs (updates off)",
-        DataSourceStatus.Failed => "No function docs available",
+        DataSourceStatus.CacheUpToDate => "Cache up to date",
+        DataSourceStatus.CacheOffline => "Using cache (API offline)",
+        DataSourceStatus.UsingFallback => _cachedSource.UpdatesEnabled ? "Using local docs (API offline)" : "Using built-in docs (updates off)",
+        DataSourceStatus.Unavailable => "No function docs available",
         _ => string.Empty,
     };
 

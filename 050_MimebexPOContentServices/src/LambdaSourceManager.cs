@@ -54,10 +54,10 @@ public sealed class LambdaSourceManager : FallbackSourceManager<LambdaItem>, ILa
     public override string StatusMessage => Status switch
     {
         DataSourceStatus.Loading => "Loading...",
-        DataSourceStatus.Synced => "Cache up to date",
-        DataSourceStatus.Stale => "Using cache (API offline)",
-        DataSourceStatus.Offline => _cache.UpdatesEnabled ? "Using local lambdas (API offline)" : "Using built-in lambdas (updates off)",
-        DataSourceStatus.Failed => "No lambdas available",
+        DataSourceStatus.CacheUpToDate => "Cache up to date",
+        DataSourceStatus.CacheOffline => "Using cache (API offline)",
+        DataSourceStatus.UsingFallback => _cache.UpdatesEnabled ? "Using local lambdas (API offline)" : "Using built-in lambdas (updates off)",
+        DataSourceStatus.Unavailable => "No lambdas available",
         _ => string.Empty,
     };
 

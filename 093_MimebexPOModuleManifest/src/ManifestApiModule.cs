@@ -32,8 +32,10 @@ public sealed class ManifestApiModule : ExcelModuleBase
     public override void ConfigureServices(IServiceCollection services)
     {
         // Registers the IManifestApiClient that both adapter factories below resolve; without it
-        // their GetRequiredService calls throw.
-        services.AddProductionManifestApiClient();
+        // their GetRequiredService calls throw. A client the host registered first (pointed at the
+        // "ContentApi.BaseUrl" setting) is kept.
+        if (!services.Any(d => d.ServiceType == typeof(IManifestApiClient)))
+            services.AddProductionManifestApiClient();
 
         // Singletons: every consumer of either contract shares one adapter instance and one
         // client.

@@ -191,8 +191,8 @@ public static class KatzFiroozabadiTable
         // null.
         double? vcM3 = e.VcFt3 is { } v ? v * 6.242796057614462e-05 : null;
 
-        // Zc, the heat-capacity fields and SpecificGravity are left null. The table's gravity is
-        // available only through SpecificGravity(int).
+        // Zc and the heat-capacity fields are left null. The table's gravity is available only
+        // through SpecificGravity(int).
         double? cp = (double?)null;
         return new Component(
             Name: name,
@@ -200,8 +200,7 @@ public static class KatzFiroozabadiTable
             Tb: tbK, Vc: vcM3, Zc: cp,
             Kind: ComponentKind.SCN, CarbonNumber: (int?)cn,
             CpA: cp, CpB: cp, CpC: cp, CpD: cp, CpE: cp,
-            CpTmin: cp, CpTmax: cp,
-            SpecificGravity: cp);
+            CpTmin: cp, CpTmax: cp);
     }
 
     /// <summary>The nearest tabulable row strictly below the target, or null.</summary>

@@ -47,7 +47,7 @@ namespace Mimebex.Engineering.Thermodynamics.Characterization
             // Omega comes from this class's own Tb, Tc and Pc.
             double omega = Edmister.AcentricFactor(Tc, Pc, Tb);
             // Mw / 1000 turns g/mol into the kg/mol that Component holds.
-            return new Component(name, Tc, Pc, omega, Mw / 1000.0, Tb: Tb, Vc: Vc, Vsl: null, Kind: ComponentKind.SCN);
+            return new Component(name, Tc, Pc, omega, Mw / 1000.0, Tb: Tb, Vc: Vc, Kind: ComponentKind.SCN);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Mimebex.Engineering.Thermodynamics.Characterization
         {
             double Tb = BoilingPoint(Mw, sg), Tc = CriticalTemperature(Mw, sg), Pc = CriticalPressure(Mw, sg);
             double omega = AcentricFactor(Mw, sg);
-            return new Component(name, Tc, Pc, omega, Mw / 1000.0, Tb: Tb, Vc: null, Vsl: null, Kind: ComponentKind.SCN);
+            return new Component(name, Tc, Pc, omega, Mw / 1000.0, Tb: Tb, Vc: null, Kind: ComponentKind.SCN);
         }
 
         private static double NAlkaneTc(double Tb) =>

@@ -80,7 +80,7 @@ namespace Mimebex.Engineering.Thermodynamics.Characterization
                 if (zSum <= 0.0) continue;
 
                 groups.Add(new Component($"MCN{g + 1}", TcSum / zSum, PcSum / zSum, omegaSum / zSum, MwSum / zSum,
-                    Tb: allTb ? TbSum / zSum : null, Vc: allVc ? VcSum / zSum : null, Vsl: null, Kind: ComponentKind.MCN));
+                    Tb: allTb ? TbSum / zSum : null, Vc: allVc ? VcSum / zSum : null, Kind: ComponentKind.MCN));
                 zGroups.Add(zSum);
             }
 

@@ -530,6 +530,41 @@ public class MichelsenEnvelopeCalculator : PhaseEnvelopeCalculatorBase
     public override string Name => "Michelsen (Two-Pass)";
 
     /// <summary>
+    /// First pass: the bubble and dew branches traced from their low-pressure starts. Second pass:
+    /// a bubble branch that stalled on a fixed point is traced again from the outer liquid
+    /// boundary, and the retry replaces it when it traces through.
+    /// </summary>
+    public override PhaseEnvelopeResult Calculate(CubicEoS eos, Mixture mixture, PhaseEnvelopeOptions options)
+    {
+        // A pure component has a p(T) line, not an envelope: delegate.
+        if (mixture.N == 1 || TemperatureSweepEnvelopeCalculator.IsSingleComponent(mixture))
+        {
+            return TemperatureSweepEnvelopeCalculator.Default.Calculate(eos, mixture, options);
+        }
+
+        double[] z = mixture.MoleFractionsArray;
+        Component[] components = mixture.ComponentsArray;
+        int maxPointsPerBranch = options.NumberOfPoints / 2;
+
+        BranchTrace bubble = TraceCurve(z, components, eos, options, "bubble", maxPointsPerBranch,
+            outerRetry: false, out bool bubbleStalled);
+        BranchTrace dew = TraceCurve(z, components, eos, options, "dew", maxPointsPerBranch,
+            outerRetry: false, out _);
+
+        if (bubbleStalled)
+        {
+            BranchTrace outer = TraceCurve(z, components, eos, options, "bubble", maxPointsPerBranch,
+                outerRetry: true, out _);
+            if (outer.Status == EnvelopeBranchStatus.Traced)
+            {
+                bubble = outer;
+            }
+        }
+
+        return BuildResult(bubble, dew);
+    }
+
+    /// <summary>
     /// When the feed is unstable just above <paramref name="P"/> at <paramref name="T"/>, finds
     /// the bubble point above that pressure and returns its state as ln K, ln T and ln P.
     /// </summary>

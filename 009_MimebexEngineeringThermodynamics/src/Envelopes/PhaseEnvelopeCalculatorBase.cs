@@ -793,7 +793,8 @@ public abstract class PhaseEnvelopeCalculatorBase : IPhaseEnvelopeCalculator
 
         var allPoints = bubblePoints.Concat(dewPoints).ToList();
         // OrderByDescending is stable, so on ties the first point in bubble-then-dew order is
-        // taken.
+        // taken. The highest pressure is the cricondenbar, the highest temperature the
+        // cricondentherm.
         var maxP = allPoints.OrderByDescending(p => p.P).First();
         var maxT = allPoints.OrderByDescending(p => p.T).First();
 
@@ -818,10 +819,10 @@ public abstract class PhaseEnvelopeCalculatorBase : IPhaseEnvelopeCalculator
             bubblePoints.Select(p => p.P).ToArray(),
             dewPoints.Select(p => p.T).ToArray(),
             dewPoints.Select(p => p.P).ToArray(),
-            maxT.T,
-            maxT.P,
             maxP.T,
             maxP.P,
+            maxT.T,
+            maxT.P,
             critT,
             critP);
     }
@@ -854,11 +855,13 @@ public abstract class PhaseEnvelopeCalculatorBase : IPhaseEnvelopeCalculator
         if (dew.Status != EnvelopeBranchStatus.Traced)
             reasons.Add($"Dew branch {dew.Status}: {dew.Reason}");
 
-        var result = BuildResult(points, criticalCandidates);
-        result.BubbleStatus = bubble.Status;
-        result.DewStatus = dew.Status;
-        // The reason is an empty string when both branches traced.
-        result.Reason = string.Join(" ", reasons);
+        var result = BuildResult(points, criticalCandidates) with
+        {
+            BubbleStatus = bubble.Status,
+            DewStatus = dew.Status,
+            // The reason is an empty string when both branches traced.
+            Reason = string.Join(" ", reasons),
+        };
 
         return result;
     }

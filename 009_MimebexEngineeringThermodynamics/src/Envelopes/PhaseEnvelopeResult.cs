@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 
 using Mimebex.UnitsOfMeasure;
-using Mimebex.UnitsOfMeasure.Quantities;
 
 namespace Mimebex.Engineering.Thermodynamics.Envelopes;
 

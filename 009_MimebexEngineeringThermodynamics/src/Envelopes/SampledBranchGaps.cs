@@ -71,8 +71,7 @@ internal sealed class SampledBranchGaps
         // reason.
         string jump = string.Join(" ", _jumps.Select(j =>
             FormattableString.Invariant(
-                $"{branch} branch jumps from {j.Item1:F2} K to {j.Item2:F2} K: " +
-                $"the points below lie inside a two-phase region, on a metastable branch.")));
+                $"{branch} branch jumps from {j.Item1:F2} K to {j.Item2:F2} K: the points below lie inside a two-phase region, on a metastable branch.")));
 
         if (dropped == 0)
             return new BranchReport(EnvelopeBranchStatus.Sampled, jump);
@@ -80,8 +79,7 @@ internal sealed class SampledBranchGaps
         // The total is the sampled plus dropped count; for example, 40 points and 3 failures read
         // "3 of 43". Invariant culture keeps the decimal point fixed.
         string message = FormattableString.Invariant(
-            $"{branch} branch {EnvelopeBranchStatus.SampledWithGaps}: {dropped} of " +
-            $"{sampled + dropped} temperatures failed; first at {first:F2} K: {cause}.");
+            $"{branch} branch {EnvelopeBranchStatus.SampledWithGaps}: {dropped} of {sampled + dropped} temperatures failed; first at {first:F2} K: {cause}.");
         return new BranchReport(
             EnvelopeBranchStatus.SampledWithGaps, jump.Length > 0 ? message + " " + jump : message);
     }
@@ -91,11 +89,13 @@ internal sealed class SampledBranchGaps
     /// </summary>
     internal static PhaseEnvelopeResult Annotate(PhaseEnvelopeResult result, BranchReport bubble, BranchReport dew)
     {
-        result.BubbleStatus = bubble.Status;
-        result.DewStatus = dew.Status;
-        // Empty reasons are left out, so no stray spaces appear.
-        result.Reason = string.Join(" ", new[] { bubble.Reason, dew.Reason }.Where(reason => reason.Length > 0));
-        return result;
+        return result with
+        {
+            BubbleStatus = bubble.Status,
+            DewStatus = dew.Status,
+            // Empty reasons are left out, so no stray spaces appear.
+            Reason = string.Join(" ", new[] { bubble.Reason, dew.Reason }.Where(reason => reason.Length > 0)),
+        };
     }
 
     /// <summary>

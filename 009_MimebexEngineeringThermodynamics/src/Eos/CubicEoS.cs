@@ -373,6 +373,43 @@ public sealed partial class CubicEoS : IPhaseModel
     }
 
     /// <summary>
+    /// Throws <see cref="ArgumentException"/> when <paramref name="mixture"/> does not have the
+    /// <see cref="N"/> components this model was built for.
+    /// </summary>
+    public void ValidateConsistentWith(Mixture mixture)
+    {
+        System.ArgumentNullException.ThrowIfNull(mixture);
+        if (mixture.N != N)
+            throw new ArgumentException($"The mixture has {mixture.N} component(s) but the EoS was built for {N}.", nameof(mixture));
+    }
+
+    /// <summary>
+    /// Zero-allocation variant of <see cref="FugacityCoefficient"/>: fills <paramref name="phi"/>
+    /// (at least <see cref="N"/>) with the fugacity coefficients on <paramref name="phase"/>'s root
+    /// at composition <paramref name="z"/>, from <paramref name="a"/> and <paramref name="b"/>
+    /// filled by <see cref="FillComponentA"/> and <see cref="FillComponentB"/> at <paramref name="T"/>.
+    /// </summary>
+    public void FillFugacityCoefficient(double T, double P, double[] z, Phase phase, double[] a, double[] b, double[] phi)
+    {
+        System.ArgumentNullException.ThrowIfNull(z);
+        System.ArgumentNullException.ThrowIfNull(a);
+        System.ArgumentNullException.ThrowIfNull(b);
+        System.ArgumentNullException.ThrowIfNull(phi);
+        if (z.Length < N || a.Length < N || b.Length < N || phi.Length < N)
+            throw new ArgumentException("All buffers must be at least N long.");
+        double U = _equation.U, W = _equation.W, d = _equation.SqrtDiscriminant;
+        double am = _mixingRule.Am(T, z, a, b, _kij), bm = _mixingRule.Bm(T, z, a, b);
+        double A = am * P / (R * T * R * T);
+        double B = bm * P / (R * T);
+        // The liquid phase takes the smallest root and the vapor phase the largest, as in Z.
+        CubicRoots.FindZRootPair(U, W, A, B, out double ZL, out double ZV, out _);
+        Span<double> aBarOverAm = stackalloc double[z.Length];
+        Span<double> bBarOverBm = stackalloc double[z.Length];
+        _mixingRule.FillCompositionDerivatives(T, z, a, b, _kij, am, bm, aBarOverAm, bBarOverBm);
+        FillOnRoot(T, P, phase == Phase.Liquid ? ZL : ZV, A, B, U, d, aBarOverAm, bBarOverBm, phi);
+    }
+
+    /// <summary>
     /// Fills <paramref name="phiL"/> and <paramref name="phiV"/> (each at least <see cref="N"/>) with
     /// the fugacity coefficients on the smaller and the larger cubic root at one composition.
     /// Returns <see langword="true"/> when the cubic has a single real root; both arrays then hold
@@ -670,7 +707,7 @@ public sealed partial class CubicEoS : IPhaseModel
             DPdT: p.DPdT,
             DPdV: p.DPdV,
             D2PdT2: p.D2PdT2,
-            VEos: vReported);
+            MolarVolume: vReported);
     }
 
     /// <summary>

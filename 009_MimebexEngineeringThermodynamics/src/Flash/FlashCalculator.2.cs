@@ -791,7 +791,7 @@ public partial class FlashCalculator
         {
             // Coordinates are clamped to the EOS bounds before flashing. The flash count
             // accumulates across all evaluations through ref.
-            var sample = PhaseSet(fixedValue, beta, bounds.Clamp(coordinate), alongTemperature, ref flashes);
+            var sample = PhaseSet(fixedValue, beta, Math.Clamp(coordinate, bounds.Min, bounds.Max), alongTemperature, ref flashes);
             if (sample.Ok)
             {
                 sample = sample with { Residual = sample.Equilibrium!.V - beta };
@@ -805,6 +805,11 @@ public partial class FlashCalculator
                 ? sample
                 : sample with { Ok = false };
         }
+
+        // The search variable: reciprocal temperature along temperature and log pressure along
+        // pressure, as in DirectSaturation. CoordinateOf maps it back.
+        double MinimumStep(double coordinate) => alongTemperature ? 1 / coordinate : Math.Log(coordinate);
+        double CoordinateOf(double step) => alongTemperature ? 1 / step : Math.Exp(step);
 
         try
         {
@@ -894,5 +899,25 @@ public partial class FlashCalculator
         {
             return null;
         }
+    }
+
+    /// <summary>
+    /// One TP flash of the local multiphase vapour-fraction search, at <paramref name="coordinate"/>
+    /// on the free axis (temperature when <paramref name="alongTemperature"/>, else pressure), with
+    /// residual V − β. Every call counts towards LocalMultiphaseBudget; a search that spends it ends
+    /// with an <see cref="InvalidOperationException"/>, which the caller turns into no result.
+    /// </summary>
+    private ResidualSample PhaseSet(double fixedValue, double beta, double coordinate, bool alongTemperature, ref int flashes)
+    {
+        if (++flashes > LocalMultiphaseBudget)
+        {
+            throw new InvalidOperationException(
+                $"The local multiphase vapour-fraction search spent its {LocalMultiphaseBudget} flashes.");
+        }
+
+        var eq = alongTemperature
+            ? Calculate(new FlashSpec.TP(coordinate, fixedValue))
+            : Calculate(new FlashSpec.TP(fixedValue, coordinate));
+        return eq.Converged ? ResidualSample.From(eq.V - beta, eq) : ResidualSample.Failed;
     }
 }

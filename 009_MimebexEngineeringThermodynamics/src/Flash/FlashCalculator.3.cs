@@ -5,7 +5,6 @@ using MathNet.Numerics.LinearAlgebra;
 using Mimebex.Engineering.Core.Validation;
 using Mimebex.Engineering.Thermodynamics.Eos;
 using Mimebex.Engineering.Thermodynamics.Models;
-using static Mimebex.Engineering.Core.Numerics.NewtonSolver;
 
 namespace Mimebex.Engineering.Thermodynamics.Flash;
 
@@ -190,6 +189,50 @@ public partial class FlashCalculator
                 sum += dew ? z[i] / k[i] : z[i] * k[i];
             return Math.Log(sum);
         }
+    }
+
+    /// <summary>
+    /// Successive substitution on K at a fixed vapour fraction β at (T, P): x and y from the
+    /// Rachford-Rice compositions at β (normalised), then K_i = φ_iL/φ_iV, damped in log space by
+    /// the options' Alpha. For β = 0 x is the feed and y the incipient vapour; for β = 1 y is the
+    /// feed and x the incipient liquid. <paramref name="a"/> is filled with a(T),
+    /// <paramref name="b"/> must hold the co-volumes, and <paramref name="k"/> is updated in place;
+    /// x and y keep the compositions of the last pass. Converged is whether the largest change of
+    /// ln K fell below the tolerance within MaxIterations; each pass adds one to
+    /// <paramref name="iterations"/>.
+    /// </summary>
+    private static (double[] K, bool Converged) Solve(bool accelerate, CubicEoS eos, Component[] components,
+        double T, double P, double[] z, double[] k, double beta, double[] x, double[] y, double[] a,
+        double[] phiL, double[] phiV, double[] b, FlashOptions options, ref int iterations)
+    {
+        int n = z.Length;
+        var kOld = new double[n];
+        var step = new double[n];
+        bool haveStep = false;
+        eos.FillComponentA(T, a);
+        for (int iter = 0; iter < options.MaxIterations; iter++)
+        {
+            iterations++;
+            RachfordRice.FillCompositions(beta, z, k, x, y);
+            eos.FillFugacityCoefficient(T, P, x, Phase.Liquid, a, b, phiL);
+            eos.FillFugacityCoefficient(T, P, y, Phase.Vapor, a, b, phiV);
+            Array.Copy(k, kOld, n);
+            for (int i = 0; i < n; i++)
+            {
+                // Clamped as in the two-phase iteration, so the logarithms stay finite.
+                double ratio = Math.Clamp(phiL[i] / Math.Max(phiV[i], 1e-300), 1e-30, 1e30);
+                k[i] = options.Alpha < 1.0
+                    ? Math.Exp(options.Alpha * Math.Log(ratio) + (1.0 - options.Alpha) * Math.Log(Math.Max(kOld[i], 1e-30)))
+                    : ratio;
+            }
+
+            if (MaxLogChange(k, kOld, n) < options.Tolerance)
+                return ((double[])k.Clone(), true);
+            if (accelerate)
+                Accelerate(k, kOld, step, ref haveStep, iter, n);
+        }
+
+        return ((double[])k.Clone(), false);
     }
 
     /// <summary>
@@ -608,7 +651,7 @@ public partial class FlashCalculator
         // vapour or no reference liquid.
         for (int c = 0; c < count; c++)
             keq[c] = vapour >= 0 && refIndex >= 0 ? phases[vapour].X[c] / Math.Max(phases[refIndex].X[c], 1e-300) : 1;
-        var liquids = orderedLiquids.Skip(1).Select(i => new EquilibriumPhase(states[i], phases[i].Beta)).ToList();
+        var liquids = orderedLiquids.Skip(1).Select(i => new EquilibriumPhase(states[i], phases[i].Beta, PhaseKind.Liquid)).ToList();
 
         return new PhaseEquilibrium(T, P,
             vapourState, vapour >= 0 ? phases[vapour].Beta : 0,

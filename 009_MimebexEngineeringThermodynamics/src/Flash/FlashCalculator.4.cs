@@ -418,8 +418,8 @@ public partial class FlashCalculator
                 ? cached : double.NaN;
             if (!double.IsFinite(P)) return ResidualSample.Failed;
             if (!TryPureDomeAtPressure(P, v, eq => eq.MolarVolume, out var eq)) return ResidualSample.Failed;
-            var residual = (eq!.MolarInternalEnergy - U) / scale;
-            return new ResidualSample(residual, eq);
+            var residual = (eq!.InternalEnergy - U) / scale;
+            return new ResidualSample(eq, residual);
         }
     }
 

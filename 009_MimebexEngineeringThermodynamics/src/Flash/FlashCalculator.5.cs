@@ -275,10 +275,10 @@ public partial class FlashCalculator
                 return false;
             }
 
-            // Each phase's mixture shift is weighted by its Beta781, so the volume residual below
-            // removes the same kind of offset that the seed pressure adds to v.
-            var shift = _eos.MixtureShift(point.Vapour.MoleFractionsArray) * point.Vapour.Beta781 +
-                        _eos.MixtureShift(point.Liquid.MoleFractionsArray) * point.Liquid.Beta781;
+            // Each phase's mixture shift is weighted by its phase fraction, so the volume residual
+            // below removes the same kind of offset that the seed pressure adds to v.
+            var shift = _eos.MixtureShift(point.Vapor.Mixture.MoleFractionsArray) * point.V +
+                        _eos.MixtureShift(point.Liquid.Mixture.MoleFractionsArray) * point.L;
 
             f = (point.InternalEnergy - U) / uScale;
             // Volume is compared relatively, so g = 1e-8 means a 1e-8 fractional volume error at

@@ -988,4 +988,161 @@ public partial class FlashCalculator
             return (axis, s, s.Ok ? sign * s.Residual : double.PositiveInfinity);
         }
     }
+
+    /// <summary>A vapour fraction must lie in [0, 1]; the negated tests also reject NaN.</summary>
+    private static void ValidateVapourFraction(double beta)
+    {
+        if (!(beta >= 0.0) || !(beta <= 1.0))
+            throw new ArgumentOutOfRangeException(nameof(beta), beta, "Vapour fraction must be in [0, 1].");
+    }
+
+    /// <summary>
+    /// A single component's two-phase region is its saturation line, so the requested β is
+    /// returned as given at the saturation pressure of <paramref name="T"/>. At or above the
+    /// critical point there is none, and the call throws.
+    /// </summary>
+    private PhaseEquilibrium PureSaturatedAtTemperature(double T, double beta) =>
+        TrySaturationPressure(T, out var P) ? Saturated(T, P, beta) : throw NoPureSaturation("TVF", T, beta, "K");
+
+    /// <summary>As <see cref="PureSaturatedAtTemperature"/>, at the saturation temperature of <paramref name="P"/>.</summary>
+    private PhaseEquilibrium PureSaturatedAtPressure(double P, double beta) =>
+        TrySaturationTemperature(P, out var T) ? Saturated(T, P, beta) : throw NoPureSaturation("PVF", P, beta, "Pa");
+
+    private FlashSpecNotConvergedException NoPureSaturation(string spec, double fixedValue, double beta, string unit)
+    {
+        var component = _feed.ComponentsArray[Array.FindIndex(_feed.MoleFractionsArray, zi => zi > 0.0)];
+        return new FlashSpecNotConvergedException(spec, fixedValue, beta,
+            $"{spec} flash has no root: the feed is a single component, whose two-phase region is its saturation " +
+            $"line, and {fixedValue} {unit} is not on it: at or near its critical point ({component.Tc} K, " +
+            $"{component.Pc} Pa), above which there is none.");
+    }
+
+    /// <summary>
+    /// The root of a vapour-fraction specification on <paramref name="branch"/>. Auto is answered
+    /// only when exactly one root exists; otherwise the exception lists the branches found.
+    /// </summary>
+    private static PhaseEquilibrium Select(IReadOnlyList<BranchedEquilibrium> roots, string spec, double fixedValue,
+        double beta, SaturationBranch branch, string freeName, Func<PhaseEquilibrium, double> free)
+    {
+        if (branch == SaturationBranch.Auto)
+        {
+            if (roots.Count == 1) return roots[0].Equilibrium;
+            throw new FlashSpecNotConvergedException(spec, fixedValue, beta,
+                $"{spec} flash has {roots.Count} roots for vapour fraction {beta} " +
+                $"({string.Join(", ", roots.Select(r => $"{r.Branch} {freeName} = {free(r.Equilibrium):G6}"))}); pass a branch to choose one.")
+            {
+                AmbiguousRoots = roots.Select(r => r.Branch).ToArray()
+            };
+        }
+
+        var matching = roots.Where(r => r.Branch == branch).ToList();
+        // The chosen branch must match exactly one root.
+        if (matching.Count == 1) return matching[0].Equilibrium;
+        throw new FlashSpecNotConvergedException(spec, fixedValue, beta,
+            $"{spec} flash has no {branch} root for vapour fraction {beta} (found: {string.Join(", ", roots.Select(r => r.Branch))}).");
+    }
+
+    /// <summary>
+    /// Orders the roots by the free variable, highest first, merges neighbours within 1e-7
+    /// relative and names their branches: a lone root is Single, otherwise the highest is Upper,
+    /// the lowest Lower and any between Middle.
+    /// </summary>
+    private static IReadOnlyList<BranchedEquilibrium> Label(List<PhaseEquilibrium> roots, Func<PhaseEquilibrium, double> free)
+    {
+        var ordered = roots.OrderByDescending(free).ToList();
+        for (int i = ordered.Count - 1; i > 0; i--)
+        {
+            double above = free(ordered[i - 1]);
+            double below = free(ordered[i]);
+            if (Math.Abs(above - below) <= 1e-7 * Math.Max(Math.Abs(above), Math.Abs(below)))
+                ordered.RemoveAt(i);
+        }
+
+        if (ordered.Count == 1)
+            return [new BranchedEquilibrium(ordered[0], SaturationBranch.Single)];
+        return ordered.Select((e, i) => new BranchedEquilibrium(e,
+                i == 0 ? SaturationBranch.Upper
+                : i == ordered.Count - 1 ? SaturationBranch.Lower
+                : SaturationBranch.Middle))
+            .ToList();
+    }
+
+    /// <summary>
+    /// Bubble point at <paramref name="P"/> on the temperature axis, for a sweep whose edge
+    /// bisection found none. On a bubble curve rising with temperature the bubble pressure at a
+    /// two-phase sample lies above P, so ln Pb(T) − ln P is bracketed below the coldest two-phase
+    /// sample and bisected.
+    /// </summary>
+    private bool TryBubbleRootOnTemperature(double P, IReadOnlyList<double> samples, out PhaseEquilibrium bubble) =>
+        TryBubbleRoot(P, samples, falling: false, out bubble);
+
+    /// <summary>
+    /// As <see cref="TryBubbleRootOnTemperature"/> on a bubble curve falling with temperature
+    /// (between the cricondenbar and the critical point): the bracket is sought above the hottest
+    /// two-phase sample.
+    /// </summary>
+    private bool TryFallingBubbleRootOnTemperature(double P, IReadOnlyList<double> samples, out PhaseEquilibrium bubble) =>
+        TryBubbleRoot(P, samples, falling: true, out bubble);
+
+    private bool TryBubbleRoot(double P, IReadOnlyList<double> samples, bool falling, out PhaseEquilibrium bubble)
+    {
+        bubble = null;
+        if (samples.Count == 0) return false;
+        var saturation = new Saturation(_eos, _feed);
+
+        // ln Pb(T) − ln P, or NaN where no bubble point resolves.
+        double Residual(double T, out SaturationResult point)
+        {
+            point = default;
+            try
+            {
+                point = saturation.BubbleP(T);
+                return point.Converged && point.P > 0 ? Math.Log(point.P / P) : double.NaN;
+            }
+            catch (Exception ex) when (ex is ArgumentException or InvalidOperationException)
+            {
+                return double.NaN;
+            }
+        }
+
+        var inner = falling ? samples.Max() : samples.Min();
+        if (!(Residual(inner, out _) > 0)) return false;
+
+        // Steps outward from the sample, starting at 1 % of its temperature and doubling, until
+        // the bubble pressure falls below P; a point without a bubble point halves the step.
+        var direction = falling ? 1.0 : -1.0;
+        var stepSize = 0.01 * inner;
+        var outer = double.NaN;
+        for (int k = 0; k < BubbleRootIterations && double.IsNaN(outer); k++)
+        {
+            var trial = inner + direction * stepSize;
+            if (!(trial > EosBounds.Temperature.Min) || !(trial < EosBounds.Temperature.Max)) return false;
+            var r = Residual(trial, out _);
+            if (double.IsNaN(r)) stepSize *= 0.5;
+            else if (r <= 0) outer = trial;
+            else { inner = trial; stepSize *= 2; }
+        }
+        if (double.IsNaN(outer)) return false;
+
+        // Bisection until the bubble pressure matches P within BubbleRootPressureTolerance in
+        // ln P, or the bracket collapses to EdgeRelativeWidth of the temperature.
+        for (int k = 0; k < BubbleRootIterations; k++)
+        {
+            var mid = 0.5 * (inner + outer);
+            var r = Residual(mid, out var point);
+            if (double.IsNaN(r)) return false;
+            if (Math.Abs(r) <= BubbleRootPressureTolerance || Math.Abs(outer - inner) <= EdgeRelativeWidth * mid)
+            {
+                bubble = PhaseEquilibrium.Create(_eos, _feed.ComponentsArray, mid, P, 0.0,
+                    point.x!, point.y!, point.K!, converged: true, iterations: point.Iterations);
+                return true;
+            }
+            if (r > 0) inner = mid; else outer = mid;
+        }
+        return false;
+    }
+
+    /// <summary>One sample of a region-edge sweep: the axis value, whether the flash there lies
+    /// inside the region or outside it (or neither), and the flash itself.</summary>
+    private readonly record struct EdgeSample(double X, bool Inside, bool Outside, PhaseEquilibrium Equilibrium);
 }

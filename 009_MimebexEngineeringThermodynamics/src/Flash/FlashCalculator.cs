@@ -690,7 +690,7 @@ namespace Mimebex.Engineering.Thermodynamics.Flash
                 return false;
             }
 
-            (double _, double splitGibbs) = MultiphaseSplit.LowerGibbsEnergy(
+            (Phase _, double splitGibbs) = MultiphaseSplit.LowerGibbsEnergy(
                 _eos,
                 T,
                 P,
@@ -699,7 +699,7 @@ namespace Mimebex.Engineering.Thermodynamics.Flash
                 force,
                 lnPhiL,
                 lnPhiV);
-            (double _, double vaporGibbs) = MultiphaseSplit.LowerGibbsEnergy(
+            (Phase _, double vaporGibbs) = MultiphaseSplit.LowerGibbsEnergy(
                 _eos,
                 T,
                 P,

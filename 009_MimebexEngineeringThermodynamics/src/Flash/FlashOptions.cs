@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using Mimebex.Engineering.Thermodynamics.Models;
 
 namespace Mimebex.Engineering.Thermodynamics.Flash;
@@ -39,8 +38,39 @@ public sealed record FlashOptions
     /// </summary>
     public bool UseMichelsenStability { get; init; } = true;
 
+    /// <summary>Whether to perform stability analysis. Default <see langword="false"/>.</summary>
+    public bool PerformStabilityTest { get; init; }
+
+    /// <summary>
+    /// Maximum successive-substitution iterations spent driving each Michelsen trial
+    /// to stationarity in the stability analysis (earlier/internal revisions
+    /// conflated <c>Rachford-Rice</c> and <c>Michelsen</c> iteration counts the
+    /// same way).
+    /// </summary>
+    public int MaxStabilityIterations { get; init; } = 200;
+
     /// <summary>Default options.</summary>
     public static FlashOptions Auto { get; } = new();
+
+    /// <summary>
+    /// Flash options suitable for production process simulation.
+    /// </summary>
+    public static FlashOptions Production { get; } = new()
+    {
+        Tolerance = 1e-8,
+        MaxIterations = 100,
+        PerformStabilityTest = true
+    };
+
+    /// <summary>
+    /// Flash options optimized for speed with acceptable accuracy.
+    /// </summary>
+    public static FlashOptions FastApproximate { get; } = new()
+    {
+        Tolerance = 1e-4,
+        MaxIterations = 20,
+        PerformStabilityTest = false
+    };
 
     /// <summary>Force a two-phase split even for mixtures that suggest otherwise.</summary>
     public static FlashOptions TwoPhase { get; } = new() { MaxPhases = 2 };

@@ -276,7 +276,7 @@ public static class MichelsenStability
 		{
 			double[] nudgedTrial = MultiphaseSplit.Nudged(z, carrier);
 
-			(double negativeTrialSum, double[] w, bool invalid) = MultiphaseSplit.TangentPlaneTrial(fugacity, T, P, negativeLnPhi, nudgedTrial, nudgedTrials, scratch, NudgedTrialIterations, assemble: true);
+			(double negativeTrialSum, double[] w, bool invalid) = MultiphaseSplit.TangentPlaneTrial(fugacity, T, P, negativeLnPhi, nudgedTrial, nudgedTrials, scratch, NudgedTrialIterations, accelerate: true);
 
 			if (invalid || !w.All(double.IsFinite))
 			{
@@ -285,7 +285,7 @@ public static class MichelsenStability
 
 			// The ln φ of w read in the sum below come from scratch.LnPhi as handed to
 			// LowerGibbsRoot, so this call must come first.
-			Mimebex.Engineering.Thermodynamics.Eos.Phase winning = fugacity.LowerGibbsRoot(T, P, w, scratch.LnPhi).Phase;
+			Mimebex.Engineering.Thermodynamics.Eos.Phase winning = fugacity.LowerGibbsRoot(T, P, w, scratch.LnPhi).Root;
 			double dualTpd = 0.0;
 
 			for (int i = 0; i < n; i++)
@@ -310,7 +310,7 @@ public static class MichelsenStability
 			return null;
 		}
 
-		double[] zTrial = eos.Z(T, P, Mixture.CreateUnchecked(components: feed.ComponentsArray, fractions: bestW));
+		double[] zTrial = eos.Z(T, P, Mixture.CreateUnchecked(components: feed.ComponentsArray, z: bestW));
 		// Roots come ordered, so [0] is the liquid root and [^1] the vapour root. A trial Z of 0.9
 		// against a feed Z of 0.1 makes the trial the lighter phase.
 		bool trialIsLighter = (bestPhase is Mimebex.Engineering.Thermodynamics.Eos.Phase.Liquid ? zTrial[0] : zTrial[^1]) > feedZ;

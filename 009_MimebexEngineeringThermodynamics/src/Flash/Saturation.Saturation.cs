@@ -1358,7 +1358,7 @@ public class Saturation
         IReadOnlyList<BranchedEquilibrium> edges;
         try
         {
-            edges = new FlashCalculator(_eos, _mixture, FlashOptions.TwoPhase).CalculatePVFRootsForSaturation(P, vaporFraction: bubble ? 0 : 1);
+            edges = new FlashCalculator(_eos, _mixture, FlashOptions.TwoPhase).CalculatePVFRootsForSaturation(P, beta: bubble ? 0 : 1);
         }
         catch (FlashSpecNotConvergedException)
         {
@@ -1439,7 +1439,7 @@ public class Saturation
         {
             Refusal = string.Create(System.Globalization.CultureInfo.InvariantCulture,
                 $"No bubble point at {P:G6} Pa: {lowest} at {edge.T:G6} K, where {where}. "
-                + "A liquid–liquid root is not a bubble point.")
+                + $"A liquid–liquid root is not a bubble point.")
         };
     }
 

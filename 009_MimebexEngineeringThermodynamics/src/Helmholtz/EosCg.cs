@@ -119,7 +119,7 @@ public sealed class EosCg : IResidualHelmholtzModel, IIdealGasModel
                        ?? throw new ComponentNotInModelException(name, "EOS-CG", ComponentNames);
             // The molecular weight the multiparameter model assumed when it fit its constants, so
             // the ideal-gas terms and the density are theirs.
-            component.Mw = pure.MolarMass;
+            component = component with { Mw = pure.MolarMass };
             return component;
         })];
     }
@@ -319,7 +319,7 @@ public sealed class EosCg : IResidualHelmholtzModel, IIdealGasModel
     private record EosCgTerms(
         double[][] Exponential,        // terms_exp_new.yaml: n·δ^d·τ^t
         double[][] Gaussian,           // terms_gauss_new.yaml: n·δ^d·τ^t·exp(−η(δ−ε)²−β(τ−γ)²)
-        double[][] Gerg,               // MultiFluidApproximation/term.py: n·δ^d·τ^t·exp(−α(δ−ε)²−β(τ−γ))
+        double[][] Gerg,               // MultiFluidApproximation/term.py: n·δ^d·τ^t·exp(−α(δ−ε)²−β(δ−γ))
         double[][] NonAnalytic)        // MultiFluidApproximation/term.py: n·Δᵇ·δΨ, Ψ = exp(−C(δ−1)²−D(τ−1)²), Δ = θ²+B[(δ−1)²]^a
     {
         // Compiled once; the JSON files are immutable and the models outlive every call.

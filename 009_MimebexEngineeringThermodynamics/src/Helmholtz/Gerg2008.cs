@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.Json;
 using Mimebex.Engineering.Thermodynamics.Models;
 using Mimebex.Numerics;
-using Mimebex.Numerics.Vectors;
 
 namespace Mimebex.Engineering.Thermodynamics.Helmholtz;
 
@@ -57,7 +56,7 @@ public sealed class Gerg2008 : IResidualHelmholtzModel, IIdealGasModel
             var component = ComponentDatabase.TryGet(name, out var known) ? known : default;
             if (data.Components.FirstOrDefault(c => c.Name == component.Name) is { } entry)
             {
-                component.Mw = entry.MolarMass;
+                component = component with { Mw = entry.MolarMass };
                 return component;
             }
             throw new ComponentNotInModelException(name, "GERG-2008", ComponentNames);

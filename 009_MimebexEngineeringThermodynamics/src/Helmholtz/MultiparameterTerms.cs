@@ -69,6 +69,63 @@ internal sealed class MultiparameterTerms
         }
         _deltaExponents = exponents.ToArray();
     }
+    /// <summary>
+    /// The sum of every term at (δ, τ) with its scaled derivatives (δ·∂α/∂δ, δ²·∂²α/∂δ², τ·∂α/∂τ,
+    /// τ²·∂²α/∂τ², δτ·∂²α/∂δ∂τ). <paramref name="lnDelta"/> and <paramref name="lnTau"/> are ln δ and
+    /// ln τ, taken once by the caller.
+    /// </summary>
+    public ReducedDerivatives Evaluate(double delta, double tau, double lnDelta, double lnTau)
+    {
+        var sum = new DerivativeSum();
+        // δ^l is taken once per distinct exponent.
+        Span<double> deltaPowers = _deltaExponents.Length <= 64 ? stackalloc double[_deltaExponents.Length] : new double[_deltaExponents.Length];
+        for (int k = 0; k < _deltaExponents.Length; k++)
+            deltaPowers[k] = Math.Exp(_deltaExponents[k] * lnDelta);
+        // n·δ^d·τ^t·exp(−g·δ^l); a row with l = 0 has no exponential.
+        for (int i = 0; i < _exponential.Length; i++)
+        {
+            ref readonly ExponentialTerm term = ref _exponential[i];
+            double power = term.D * lnDelta + term.T * lnTau;
+            double gDelta = term.D;
+            double deltaGDelta = 0.0;
+            int index = _exponentialPowerIndex[i];
+            if (index >= 0)
+            {
+                double gDeltaL = term.G * deltaPowers[index];
+                power -= gDeltaL;
+                gDelta -= term.L * gDeltaL;
+                deltaGDelta = -term.L * term.L * gDeltaL;
+            }
+            Accumulate(term.N * Math.Exp(power), gDelta, deltaGDelta, term.T, 0.0, ref sum);
+        }
+        // n·δ^d·τ^t·exp(−η(δ−ε)² − β(τ−γ)²).
+        for (int j = 0; j < _gaussian.Length; j++)
+        {
+            ref readonly GaussianTerm term = ref _gaussian[j];
+            double dd = delta - term.Epsilon;
+            double dt = tau - term.Gamma;
+            double f = term.N * Math.Exp(term.D * lnDelta + term.T * lnTau - term.Eta * dd * dd - term.Beta * dt * dt);
+            Accumulate(f,
+                term.D - 2.0 * term.Eta * delta * dd, -2.0 * term.Eta * delta * (2.0 * delta - term.Epsilon),
+                term.T - 2.0 * term.Beta * tau * dt, -2.0 * term.Beta * tau * (2.0 * tau - term.Gamma),
+                ref sum);
+        }
+        // GERG-2008 form: n·δ^d·τ^t·exp(−η(δ−ε)² − β(δ−γ)).
+        for (int k = 0; k < _gerg.Length; k++)
+        {
+            ref readonly GergTerm term = ref _gerg[k];
+            double dd = delta - term.Epsilon;
+            double f = term.N * Math.Exp(term.D * lnDelta + term.T * lnTau - term.Eta * dd * dd - term.Beta * (delta - term.Gamma));
+            Accumulate(f,
+                term.D - 2.0 * term.Eta * delta * dd - term.Beta * delta,
+                -2.0 * term.Eta * delta * (2.0 * delta - term.Epsilon) - term.Beta * delta,
+                term.T, 0.0, ref sum);
+        }
+        var result = new ReducedDerivatives(sum.value, sum.deltaA, sum.delta2A, sum.tauA, sum.tau2A, sum.deltaTauA);
+        for (int l = 0; l < _nonAnalytic.Length; l++)
+            result = result.Add(NonAnalytic(in _nonAnalytic[l], delta, tau), 1.0);
+        return result;
+    }
     private static ReducedDerivatives NonAnalytic(in NonAnalyticTerm term, double delta, double tau)
     {
         double coefficient = term.N;

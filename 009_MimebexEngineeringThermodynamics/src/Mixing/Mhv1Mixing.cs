@@ -100,8 +100,8 @@ public sealed class Mhv1Mixing : IMixingRule {
         // the b_m[...] of the summary formula.
         double invB = Prepare(temperature, z, a, b, out GibbsExcessSupport.ReducedSums sums, out double excessOverRt);
         double attraction = 0.0;
-        // Divides by every b[i]; Prepare has already run CheckBuffers with requirePositiveCoVolume
-        // set.
+        // Divides by every b[i]; Prepare has already run CheckBuffers, which requires every
+        // co-volume positive.
         for (int i = 0; i < z.Length; i++) attraction += z[i] * a[i] / b[i];
         return invB * (attraction - 8.314462618 * temperature * (excessOverRt + sums.LogCoVolume) / Q);
     }
@@ -140,7 +140,7 @@ public sealed class Mhv1Mixing : IMixingRule {
         double am, double bm, Span<double> aBarOverAm, Span<double> bBarOverBm) {
         // This path does not go through Prepare, so it repeats the activity check itself.
         _activity.Require();
-        int n = GibbsExcessSupport.CheckBuffers(z, a, b, requirePositiveCoVolume: true);
+        int n = GibbsExcessSupport.CheckBuffers(z, a, b, requireA: true);
         if (aBarOverAm.Length < n || bBarOverBm.Length < n) {
             throw new ArgumentException($"Destination buffers must be at least {n} long.");
         }
@@ -182,7 +182,7 @@ public sealed class Mhv1Mixing : IMixingRule {
     private double Prepare(double temperature, double[] z, double[] a, double[] b,
         out GibbsExcessSupport.ReducedSums sums, out double excessOverRt) {
         _activity.Require();
-        GibbsExcessSupport.CheckBuffers(z, a, b, requirePositiveCoVolume: true);
+        GibbsExcessSupport.CheckBuffers(z, a, b, requireA: true);
         double bm = GibbsExcessSupport.CoVolume(z, b);
         excessOverRt = _activity.ExcessGibbsOverRT(temperature, z);
         sums = GibbsExcessSupport.Sums(temperature, z, a, b, bm);

@@ -158,7 +158,7 @@ public sealed class Mhv2Mixing : IMixingRule {
 
     public void FillCompositionDerivatives(double temperature, double[] z, double[] a, double[] b, double[,]? kij,
         double am, double bm, Span<double> aBarOverAm, Span<double> bBarOverBm) {
-        int n = GibbsExcessSupport.CheckBuffers(z, a, b, requirePositiveCoVolume: true);
+        int n = GibbsExcessSupport.CheckBuffers(z, a, b, requireA: true);
         if (aBarOverAm.Length < n || bBarOverBm.Length < n) {
             throw new ArgumentException($"Destination buffers must be at least {n} long.");
         }
@@ -196,7 +196,7 @@ public sealed class Mhv2Mixing : IMixingRule {
 
     private Root Solve(double temperature, double[] z, double[] a, double[] b) {
         _activity.Require();
-        GibbsExcessSupport.CheckBuffers(z, a, b, requirePositiveCoVolume: true);
+        GibbsExcessSupport.CheckBuffers(z, a, b, requireA: true);
         double bm = GibbsExcessSupport.CoVolume(z, b);
         double excess = _activity.ExcessGibbsOverRT(temperature, z);
         GibbsExcessSupport.ReducedSums sums = GibbsExcessSupport.Sums(temperature, z, a, b, bm);

@@ -399,6 +399,71 @@ public sealed partial class WongSandlerMixing : IMixingRule
         }
     }
 
+    /// <summary>
+    /// ∂b<sub>m</sub>/∂T and ∂[Σ z a/b − G<sup>E</sup>/Λ]/∂T at fixed composition. From b<sub>m</sub> = Q/D,
+    /// b<sub>m</sub>′ = (Q′ − b<sub>m</sub>·D′)/D.
+    /// </summary>
+    private TemperatureSlope CoVolumeTemperatureDerivative(double temperature, double[] z, double[] a,
+        double[] daDT, double[] b, MixtureParameters parameters)
+    {
+        int n = z.Length;
+        double rt = 8.314462618 * temperature;
+        Span<double> dB = n <= 64 ? stackalloc double[n] : new double[n];
+        FillDB(temperature, a, daDT, n, dB);
+        // Q′ = Σ Σ z_i z_j (1 − k_ij)² (B_i′ + B_j′)/2.
+        double secondVirialPrime = Weighted(z, dB);
+
+        double sumPrime = 0.0;
+        for (int i = 0; i < n; i++)
+        {
+            sumPrime += z[i] * daDT[i] / b[i];
+        }
+
+        // G^E = RT·g with g = G^E/RT, so G^E′ = R·g + RT·g′.
+        double dGeOverRt = _activity!.DExcessGibbsOverRTByDT(temperature, z);
+        double excessPrime = parameters.ExcessGibbs / temperature + rt * dGeOverRt;
+
+        // D = 1 + g/Λ − S/(RT), so D′ = g′/Λ − S′/(RT) + S/(R·T²).
+        double denominatorPrime = dGeOverRt / Lambda - sumPrime / rt + parameters.SumAOverB / (rt * temperature);
+        double bmPrime = (secondVirialPrime - parameters.CoVolume * denominatorPrime) / parameters.Denominator;
+        double wPrime = sumPrime - excessPrime / Lambda;
+        return new TemperatureSlope(bmPrime, wPrime, secondVirialPrime, denominatorPrime, excessPrime, dGeOverRt);
+    }
+
+    /// <summary>
+    /// ∂²b<sub>m</sub>/∂T², ∂²[Σ z a/b]/∂T² and ∂²G<sup>E</sup>/∂T². From b<sub>m</sub>·D = Q,
+    /// b<sub>m</sub>″ = (Q″ − 2b<sub>m</sub>′D′ − b<sub>m</sub>·D″)/D.
+    /// </summary>
+    private SecondTemperature CoVolumeSecondDerivative(double temperature, double[] z, double[] a, double[] daDT,
+        double[] d2aDT2, double[] b, MixtureParameters parameters, TemperatureSlope slope)
+    {
+        int n = z.Length;
+        double rt = 8.314462618 * temperature;
+        double rt2 = rt * temperature;
+        double rt3 = rt2 * temperature;
+        Span<double> d2B = n <= 64 ? stackalloc double[n] : new double[n];
+        FillD2B(temperature, a, daDT, d2aDT2, n, d2B);
+        double secondVirialSecond = Weighted(z, d2B);
+
+        double sumPrime = 0.0;
+        double sumSecond = 0.0;
+        for (int i = 0; i < n; i++)
+        {
+            sumPrime += z[i] * daDT[i] / b[i];
+            sumSecond += z[i] * d2aDT2[i] / b[i];
+        }
+
+        double d2GeOverRt = _activity!.D2ExcessGibbsOverRTByDT2(temperature, z);
+        // G^E″ = 2R·g′ + RT·g″.
+        double excessSecond = 2.0 * 8.314462618 * slope.DGeOverRt + rt * d2GeOverRt;
+        // D″ = g″/Λ − S″/(RT) + 2S′/(R·T²) − 2S/(R·T³).
+        double denominatorSecond = d2GeOverRt / Lambda - sumSecond / rt + 2.0 * sumPrime / rt2
+                                   - 2.0 * parameters.SumAOverB / rt3;
+        double bmSecond = (secondVirialSecond - 2.0 * slope.BmPrime * slope.DPrime
+                           - parameters.CoVolume * denominatorSecond) / parameters.Denominator;
+        return new SecondTemperature(bmSecond, sumSecond, excessSecond);
+    }
+
     private string ComponentLabel(int index)
     {
         return _names is not null && index < _names.Length && _names[index] is { Length: > 0 }

@@ -20,6 +20,12 @@ public readonly record struct Component(
     double? Parachor = null,
     string? IdealGasCorrelation = null)
 {
+    /// <summary>A compound from its critical constants, acentric factor and molar mass alone.</summary>
+    public Component(string name, double tc, double pc, double omega, double mw)
+        : this(name, tc, pc, omega, mw, Tb: null)
+    {
+    }
+
     public double ReducedTemperature(double T) => T / Tc;
     public double ReducedPressure(double P) => P / Pc;
 

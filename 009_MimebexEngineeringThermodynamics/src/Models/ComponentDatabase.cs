@@ -81,9 +81,9 @@ public static class ComponentDatabase
             return true;
         }
 
-        // The out parameter must be assigned on every path, so callers get null together with
+        // The out parameter must be assigned on every path, so callers get the default together with
         // false.
-        component = null;
+        component = default;
         return false;
     }
 
@@ -132,15 +132,15 @@ public static class ComponentDatabase
             Name: name,
             Tc: Tc,
             Pc: Pc,
-            omega: omega,
+            Omega: omega,
             Mw: Mw,
             Tb: Tb,
             Vc: Vc,
             Zc: Zc,
             CpA: CpA, CpB: CpB, CpC: CpC, CpD: CpD, CpE: CpE,
             CpTmin: CpTmin, CpTmax: CpTmax,
-            parachor: parachor,
-            idealGasCorrelation: idealGasCorrelation
+            Parachor: parachor,
+            IdealGasCorrelation: idealGasCorrelation
         );
     }
 

@@ -281,6 +281,18 @@ public sealed partial class State : IEquatable<State>
 
     public override bool Equals(object? obj) => Equals(obj as State);
 
+    public bool Equals(State? other)
+    {
+        if (other is null) return false;
+        if (ReferenceEquals(this, other)) return true;
+        // The model compares by reference, the mixture by its components and mole fractions in
+        // order, matching what GetHashCode hashes.
+        return T.Equals(other.T) && P.Equals(other.P) && _phase == other._phase &&
+               ReferenceEquals(_model, other._model) && _mixture.N == other._mixture.N &&
+               _mixture.Components.SequenceEqual(other._mixture.Components) &&
+               _mixture.MoleFractions.SequenceEqual(other._mixture.MoleFractions);
+    }
+
     public override int GetHashCode()
     {
         var hash = new HashCode();

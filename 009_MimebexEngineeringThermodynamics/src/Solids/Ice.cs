@@ -139,7 +139,7 @@ public sealed class Ice : ISolidPhaseModel
     /// database does not know it.</summary>
     internal static string CanonicalName(Component c)
     {
-        if (!Models.ComponentDatabase.TryGet(c.Name, out Component? known)) return c.Name;
+        if (!Models.ComponentDatabase.TryGet(c.Name, out Component known)) return c.Name;
         return known.Name;
     }
 }

@@ -90,7 +90,7 @@ public sealed class SolidFlash
             {
                 var assembly = _assembly.Evaluate(T, P, feed);
                 fluid = assembly.Fluid;
-                water = assembly.Water;
+                water = assembly.Water ?? WaterPhase.Fluid;
             }
             catch (InvalidOperationException)
             {

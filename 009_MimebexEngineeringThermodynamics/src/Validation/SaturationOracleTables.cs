@@ -68,12 +68,12 @@ public static class SaturationOracleTables
         Source: "neqsim bubblePointPressureFlashTest.testRun",
         SourceVersion: NeqsimSha,
         Path: "src/test/java/neqsim/thermodynamicoperations/flashops/saturationops/bubblePointPressureFlashTest.java",
-        Model: "SRK (Soave 1972 alpha), classic vdW mixing",
+        Eos: "SRK (Soave 1972 alpha), classic vdW mixing",
         ComponentNames: new[] { "methane", "ethane", "propane", "n-butane" },
         Z: new[] { 0.125, 0.125, 0.125, 0.625 },
         Kind: SaturationOracleKind.BubblePressure,
-        T_or_P: 223.15,
-        Value: 1.223134721162e6,
+        T: 223.15,
+        P: 1.223134721162e6,
         Notes: "Raw moles 0.1/0.1/0.1/0.5 (sum 0.8). Initial guess in the source is 10 bara.");
 
     /// <summary>
@@ -87,12 +87,12 @@ public static class SaturationOracleTables
         Source: "neqsim bubblePointPressureFlashTest.testRun",
         SourceVersion: NeqsimSha,
         Path: "src/test/java/neqsim/thermodynamicoperations/flashops/saturationops/bubblePointPressureFlashTest.java",
-        Model: "SRK (Soave 1972 alpha), classic vdW mixing",
+        Eos: "SRK (Soave 1972 alpha), classic vdW mixing",
         ComponentNames: new[] { "methane", "ethane", "propane", "n-butane" },
         Z: new[] { 0.125, 0.125, 0.125, 0.625 },
         Kind: SaturationOracleKind.DewTemperature,
-        T_or_P: 340.8288201368,
-        Value: 1.223134721162e6,
+        T: 340.8288201368,
+        P: 1.223134721162e6,
         Notes: "T_dew at the golden bubble P from the same test (12.23134721162 bara). Raw moles 0.1/0.1/0.1/0.5.");
 
     /// <summary>
@@ -105,12 +105,12 @@ public static class SaturationOracleTables
         Source: "neqsim bubblePointPressureFlashTest.testRun2",
         SourceVersion: NeqsimSha,
         Path: "src/test/java/neqsim/thermodynamicoperations/flashops/saturationops/bubblePointPressureFlashTest.java",
-        Model: "SRK (Soave 1972 alpha), classic vdW mixing",
+        Eos: "SRK (Soave 1972 alpha), classic vdW mixing",
         ComponentNames: new[] { "carbon dioxide" },
         Z: new[] { 1.0 },
         Kind: SaturationOracleKind.BubblePressure,
-        T_or_P: 302.0,
-        Value: 7.0374e6,
+        T: 302.0,
+        P: 7.0374e6,
         Notes: "Near-critical: Mimebex Tc(CO₂) = 304.21 K. Source initial guess is 10 bara.");
 
     /// <summary>
@@ -122,12 +122,12 @@ public static class SaturationOracleTables
         Source: "neqsim dewPointPressureFlashTest.testRun",
         SourceVersion: NeqsimSha,
         Path: "src/test/java/neqsim/thermodynamicoperations/flashops/saturationops/dewPointPressureFlashTest.java",
-        Model: "SRK (Soave 1972 alpha), classic vdW mixing",
+        Eos: "SRK (Soave 1972 alpha), classic vdW mixing",
         ComponentNames: new[] { "methane", "ethane", "propane", "n-butane" },
         Z: new[] { 0.7, 0.1, 0.1, 0.1 },
         Kind: SaturationOracleKind.DewPressure,
-        T_or_P: 273.15,
-        Value: 933238.3561,
+        T: 273.15,
+        P: 933238.3561,
         Notes: "Methane-rich; source initial guess is 10 bara. The golden is the lower dew. " +
                "The upper edge at 0 °C is a bubble point (Tc 286 K), so DewP returns this root (#918).");
 

@@ -41,4 +41,24 @@ public static class ExcelSheetName
 
         return string.IsNullOrWhiteSpace(result) ? "Sheet" : result;
     }
+
+    /// <summary>
+    /// A name Excel accepts (see <see cref="Sanitize"/>) that none of
+    /// <paramref name="existing"/> already has — Excel compares sheet names
+    /// ignoring case. A taken name gets " (2)", " (3)", … as Excel does for a
+    /// copied sheet, the base cut so the whole stays within 31 characters.
+    /// </summary>
+    public static string Free(string? name, IEnumerable<string> existing)
+    {
+        var taken = new HashSet<string>(existing ?? [], StringComparer.OrdinalIgnoreCase);
+        var baseName = Sanitize(name);
+        var candidate = baseName;
+        for (var n = 2; taken.Contains(candidate); n++)
+        {
+            var suffix = $" ({n})";
+            candidate = baseName[..Math.Min(baseName.Length, MaxLength - suffix.Length)].TrimEnd() + suffix;
+        }
+
+        return candidate;
+    }
 }

@@ -163,12 +163,12 @@ public sealed class HeidemannKhalilCriticalPointSolver : ICriticalPointSolver
                     if (pRoot > 0 && tRoot >= 0.3 * state.TcMin && tRoot <= 1.5 * state.TcMax)
                     {
                         return new CriticalPointResult(
-                            Temperature: tRoot,
-                            Pressure: pRoot,
+                            Tc: tRoot,
+                            Pc: pRoot,
                             Kind: Kind,
-                            MolarVolume: vRoot,
+                            Vc: vRoot,
                             Converged: true,
-                            Evaluations: evaluations,
+                            Iterations: evaluations,
                             Method: Name);
                     }
                 }
@@ -376,6 +376,50 @@ public sealed class HeidemannKhalilCriticalPointSolver : ICriticalPointSolver
         private readonly double[,] _aijScratch;
         private readonly double[] _rowSumScratch;
         private readonly double[] _alphaScratch;
+
+        /// <summary>
+        /// Compacts the mixture to its present components (z_i &gt; 0), so the 1/z_i terms of Q
+        /// and the cubic form stay finite, and takes β_i = b_i/b_m and the cubic's δ1, δ2 from
+        /// v² + u·b·v + w·b² = (v + δ1·b)(v + δ2·b).
+        /// </summary>
+        public SolverState(CubicEoS eos, Mixture mixture)
+        {
+            _eos = eos;
+            _mixture = mixture;
+            var zFull = mixture.MoleFractionsArray;
+            var components = mixture.ComponentsArray;
+            _active = Enumerable.Range(0, zFull.Length).Where(i => zFull[i] > 0).ToArray();
+            var n = _active.Length;
+            _z = new double[n];
+            _kij = new double[n, n];
+            _beta = new double[n];
+            var bFull = eos.ComponentB();
+            var kFull = eos.Kij;
+            TcMin = double.PositiveInfinity;
+            TcMax = 0;
+            for (var idx = 0; idx < n; idx++)
+            {
+                var i = _active[idx];
+                _z[idx] = zFull[i];
+                Bm += zFull[i] * bFull[i];
+                TcMin = Math.Min(TcMin, components[i].Tc);
+                TcMax = Math.Max(TcMax, components[i].Tc);
+                for (var jdx = 0; jdx < n; jdx++)
+                {
+                    _kij[idx, jdx] = kFull is null ? 0 : kFull[i, _active[jdx]];
+                }
+            }
+            for (var idx = 0; idx < n; idx++)
+            {
+                _beta[idx] = bFull[_active[idx]] / Bm;
+            }
+            _delta1 = eos.Equation.Delta1;
+            _delta2 = eos.Equation.Delta2;
+            _aCompact = new double[n];
+            _aijScratch = new double[n, n];
+            _rowSumScratch = new double[n];
+            _alphaScratch = new double[n];
+        }
 
         public void ResetContinuity()
         {

@@ -24,8 +24,8 @@ public sealed class KaysCriticalPointSolver : ICriticalPointSolver
             mixture.PseudoCriticalTemperature,
             mixture.PseudoCriticalPressure,
             Kind,
-            MolarVolume: null,
+            Vc: null,
             Converged: true,
-            Evaluations: 0,
+            Iterations: 0,
             Method: Name);
 }

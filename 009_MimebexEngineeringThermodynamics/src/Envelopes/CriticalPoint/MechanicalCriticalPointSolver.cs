@@ -86,12 +86,12 @@ public sealed class MechanicalCriticalPointSolver : ICriticalPointSolver
         var vc = (R * temperature / pressure - (eos.Equation.U - 1) * bm) / 3;
 
         return new CriticalPointResult(
-            Temperature: temperature,
-            Pressure: pressure,
+            Tc: temperature,
+            Pc: pressure,
             Kind: Kind,
-            MolarVolume: vc,
+            Vc: vc,
             Converged: true,
-            Evaluations: evaluations,
+            Iterations: evaluations,
             Method: Name);
     }
 }

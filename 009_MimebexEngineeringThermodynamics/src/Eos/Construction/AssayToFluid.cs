@@ -66,7 +66,7 @@ public sealed class AssayToFluidResult
 /// <summary>
 /// Converts a laboratory assay into a cubic-EoS model.
 /// </summary>
-public static class AssayToFluid
+public static partial class AssayToFluid
 {
     private const double EmptyGroupFraction = 1e-12;
 

@@ -86,8 +86,8 @@ public sealed class CubicFlashKernel : IFlashKernel
         ValidateZ(z);
         var mixture = Mixture.CreateUnchecked(_components, (double[])z.Clone());
         var calc = new FlashCalculator(_eos, mixture, FlashOptions.TwoPhase);
-        // The T and P perturbation steps are fixed here and cannot be set by callers.
-        return calc.CalculateWithDerivatives(T, P, dT: 1e-6, dP: 1e-6);
+        // The pressure and composition perturbation steps are fixed here and cannot be set by callers.
+        return calc.CalculateWithDerivatives(T, P, pressureRelStep: 1e-6, compositionStep: 1e-6);
     }
 
     public double PhaseViscosity(double T, double P, double[] composition, double molarDensity, Phase phase)

@@ -1,6 +1,0 @@
-namespace Mimebex.Engineering.Thermodynamics.Flash
-{
-    public partial class FlashCalculator
-    {
-    }
-}

@@ -1,0 +1,9 @@
+namespace Mimebex.Engineering.Thermodynamics.Validation;
+
+/// <summary>Which saturation quantity an oracle point pins.</summary>
+public enum SaturationOracleKind
+{
+    BubblePressure,
+    DewPressure,
+    DewTemperature,
+}
