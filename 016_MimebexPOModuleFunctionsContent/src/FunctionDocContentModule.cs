@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Mimebex.PO.Module.Functions.Content;
 
+[AppModule(Id = "Mimebex.PO.FunctionDocs", Name = "Function Docs Content")]
 public sealed class FunctionDocContentModule : ExcelModuleBase
 {
     public override ModuleDescriptor Describe() => new()

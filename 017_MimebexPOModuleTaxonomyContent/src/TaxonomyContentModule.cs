@@ -10,6 +10,7 @@ namespace Mimebex.PO.Module.Taxonomy.Content;
 /// Browse taxonomy + catalog module: embedded catalog and downloadable
 /// copy for the catalog panes. No XLL surface.
 /// </summary>
+[AppModule(Id = "Mimebex.PO.Taxonomy", Name = "Taxonomy Content")]
 public sealed class TaxonomyContentModule(IAddinContext context) : ExcelModuleBase(context)
 {
     /// <summary>

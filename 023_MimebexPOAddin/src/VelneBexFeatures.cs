@@ -1,11 +1,11 @@
 using Mimebex.Features;
 using Mimebex.PO.Module.Blueprints.Content;
-// using Mimebex.PO.Module.CaseGenerator;
+using Mimebex.PO.Module.CaseGenerator;
 using Mimebex.PO.Module.Functions.Content;
 using Mimebex.PO.Module.Manifest;
-// using Mimebex.PO.Module.LasImport;
+using Mimebex.PO.Module.LasImport;
 using Mimebex.PO.Module.Lambdas.Content;
-// using Mimebex.PO.Module.SimResultImport;
+using Mimebex.PO.Module.SimResultImport;
 using Mimebex.PO.Module.Snippets.Content;
 using Mimebex.PO.Module.Taxonomy.Content;
 using Mimebex.PO.Module.Udf.Category.DCA;
@@ -25,13 +25,13 @@ using Mimebex.PO.Module.Udf.Category.SCAL;
 using Mimebex.PO.Module.Udf.Category.Utilities;
 // using Mimebex.PO.Module.Udf.Category.VFP;
 using Mimebex.PO.Module.Udf.Library;
-// using Mimebex.PO.Module.UnitConverter;
+using Mimebex.PO.Module.UnitConverter;
 using Mimebex.XllExpress.Hosting;
 using Mimebex.XllExpress.Module.About;
 using Mimebex.XllExpress.Module.AddinSearch;
 // using Mimebex.XllExpress.Module.Blueprints;
 // using Mimebex.XllExpress.Module.ContentRefresh;
-// using Mimebex.XllExpress.Module.ExcelInterop;
+using Mimebex.XllExpress.Module.ExcelInterop;
 // using Mimebex.XllExpress.Module.Functions;
 using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
@@ -79,13 +79,13 @@ public static class VelneBexFeatures
         [typeof(RpFunctionsModule)] = FeatureRules.Always,
 //         [typeof(SfFunctionsModule)] = FeatureRules.Always,
         [typeof(UdfLibraryModule)] = FeatureRules.Always,
-//         [typeof(UnitConverterModule)] = FeatureRules.Always,
+        [typeof(UnitConverterModule)] = FeatureRules.Always,
 //         [typeof(FunctionBrowserModule)] = FeatureRules.Always,
         [typeof(LambdaManagerModule)] = FeatureRules.Always,
 //         [typeof(BlueprintManagerModule)] = FeatureRules.Always,
-//         [typeof(SimResultImportModule)] = FeatureRules.Always,
-//         [typeof(LasImportModule)] = FeatureRules.Always,
-//         [typeof(CaseGeneratorModule)] = FeatureRules.Always,
+        [typeof(SimResultImportModule)] = FeatureRules.Always,
+        [typeof(LasImportModule)] = FeatureRules.Always,
+        [typeof(CaseGeneratorModule)] = FeatureRules.Always,
         [typeof(TaxonomyContentModule)] = FeatureRules.Always,
         [typeof(SnippetContentModule)] = FeatureRules.Always,
         [typeof(BlueprintContentModule)] = FeatureRules.Always,
@@ -93,7 +93,7 @@ public static class VelneBexFeatures
         [typeof(FunctionDocContentModule)] = FeatureRules.Always,
         [typeof(ManifestApiModule)] = FeatureRules.Always,
         [typeof(TelemetryModule)] = FeatureRules.Always,
-//         [typeof(ExcelInteropModule)] = FeatureRules.Always,
+        [typeof(ExcelInteropModule)] = FeatureRules.Always,
         [typeof(UdfRuntimeModule)] = FeatureRules.Always,
         [typeof(AddinSearchModule)] = FeatureRules.Always,
 //         [typeof(ContentRefreshModule)] = FeatureRules.Always

@@ -7,6 +7,7 @@ using Mimebex.XllExpress.Extensibility.Hosting;
 namespace Mimebex.PO.Module.Blueprints.Content;
 
 /// <summary>Registers the PO blueprint content services and snapshot insert.</summary>
+[AppModule(Id = "Mimebex.PO.Blueprints", Name = "Blueprint Content")]
 public sealed class BlueprintContentModule : ExcelModuleBase
 {
     public override ModuleDescriptor Describe() => new()

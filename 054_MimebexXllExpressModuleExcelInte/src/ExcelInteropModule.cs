@@ -29,10 +29,13 @@ public sealed class ExcelInteropModule : ExcelModuleBase
         // The provider is asked for the application inside the lambda, on each lookup, not once at
         // registration. The cast through object is checked only at run time and throws
         // InvalidCastException if the returned value is not an interop Application.
-        services.AddExcelDnaSpreadsheet(sp =>
+        services.AddSingleton<IExcelApplicationAccessor>(sp =>
             new DelegateExcelApplicationAccessor(
                 new ExcelApplicationLookup(
                     () => (Application)(object)sp.GetRequiredService<IExcelApplicationProvider>().GetApplication())));
+        services.AddExcelDnaSpreadsheet(sp => sp.GetRequiredService<IExcelApplicationAccessor>());
+        // The lambda manager installs its LAMBDA names through the same Excel.
+        services.AddSingleton<ILambdaInstaller, ExcelLambdaInstaller>();
 
         services.AddSingleton<IUIDispatcher, WpfUIDispatcher>();
     }

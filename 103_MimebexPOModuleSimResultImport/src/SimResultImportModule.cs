@@ -67,17 +67,17 @@ public class SimResultImportModule : ExcelModuleBase, ITaskPaneContributor
 			new[] { typeof(TreeListView), typeof(AnimatedExpander) });
 
 		builder.RegisterDockingTool(
-			groupId: "Mimebex.Tools",
+			paneId: "Mimebex.Tools",
 			toolId: ToolId,
-			toolTitle: "Simulation Results Import",
-			content: () => new SimResultImportView(),
-			contentFactory: sp => sp.GetRequiredService<SimResultImportViewModel>(),
+			title: "Simulation Results Import",
+			viewFactory: () => new SimResultImportView(),
+			viewModelFactory: sp => sp.GetRequiredService<SimResultImportViewModel>(),
 			dockSide: ToolDockSide.Left,
 			null,
 			"ImportSavedImports",
-			paneToolBarTabOrder: 2,
-			paneToolBarIcon: PaneToolBarIcons.Get(MaterialIconKind.ImportExport),
-			paneToolBarTooltip: "Import simulation results into Excel (Eclipse, CMG)");
+			order: 2,
+			icon: PaneToolBarIcons.Get(MaterialIconKind.ImportExport),
+			description: "Import simulation results into Excel (Eclipse, CMG)");
 	}
 
 	public override void OnInitialized(IServiceProvider serviceProvider)

@@ -6,6 +6,7 @@ using Mimebex.XllExpress.Extensibility.Hosting;
 
 namespace Mimebex.PO.Module.Snippets.Content;
 
+[AppModule(Id = "Mimebex.PO.Snippets", Name = "Snippet Content")]
 public sealed class SnippetContentModule : ExcelModuleBase
 {
     public override ModuleDescriptor Describe() => new()

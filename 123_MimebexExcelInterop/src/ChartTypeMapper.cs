@@ -12,18 +12,18 @@ namespace Mimebex.Excel.Interop
     /// The discard arm also catches any SpreadsheetChartType value cast from an integer with no
     /// named arm. Such values silently produce a clustered column chart rather than an error. A
     /// case added here needs its mirror in MapChartTypeReverse, or charts of that type come back as
-    /// Column.
+    /// ColumnClustered.
     /// </summary>
     internal static XlChartType MapChartType(SpreadsheetChartType chartType) => chartType switch
     {
-      SpreadsheetChartType.Column => XlChartType.xlColumnClustered,
+      SpreadsheetChartType.ColumnClustered => XlChartType.xlColumnClustered,
       SpreadsheetChartType.ColumnStacked => XlChartType.xlColumnStacked,
       SpreadsheetChartType.ColumnStacked100 => XlChartType.xlColumnStacked100,
       SpreadsheetChartType.Column3D => XlChartType.xl3DColumn,
-      SpreadsheetChartType.Bar => XlChartType.xlBarClustered,
+      SpreadsheetChartType.BarClustered => XlChartType.xlBarClustered,
       SpreadsheetChartType.BarStacked => XlChartType.xlBarStacked,
       SpreadsheetChartType.BarStacked100 => XlChartType.xlBarStacked100,
-      SpreadsheetChartType.Bar3D => XlChartType.xl3DBarClustered,
+      SpreadsheetChartType.Bar3DClustered => XlChartType.xl3DBarClustered,
       SpreadsheetChartType.Line => XlChartType.xlLine,
       SpreadsheetChartType.LineMarkers => XlChartType.xlLineMarkers,
       SpreadsheetChartType.LineStacked => XlChartType.xlLineStacked,
@@ -53,21 +53,21 @@ namespace Mimebex.Excel.Interop
     };
 
     /// <summary>
-    /// Any Excel type not listed here becomes Column, including 3D variants other than those mapped
+    /// Any Excel type not listed here becomes ColumnClustered, including 3D variants other than those mapped
     /// below and cone, cylinder, pyramid and surface charts. Reading a chart and writing it back
     /// can therefore change its type to a clustered column chart. Each Excel type appears once, so
     /// for the 33 listed pairs this switch is the exact inverse of MapChartType.
     /// </summary>
     internal static SpreadsheetChartType MapChartTypeReverse(XlChartType chartType) => chartType switch
     {
-      XlChartType.xlColumnClustered => SpreadsheetChartType.Column,
+      XlChartType.xlColumnClustered => SpreadsheetChartType.ColumnClustered,
       XlChartType.xlColumnStacked => SpreadsheetChartType.ColumnStacked,
       XlChartType.xlColumnStacked100 => SpreadsheetChartType.ColumnStacked100,
       XlChartType.xl3DColumn => SpreadsheetChartType.Column3D,
-      XlChartType.xlBarClustered => SpreadsheetChartType.Bar,
+      XlChartType.xlBarClustered => SpreadsheetChartType.BarClustered,
       XlChartType.xlBarStacked => SpreadsheetChartType.BarStacked,
       XlChartType.xlBarStacked100 => SpreadsheetChartType.BarStacked100,
-      XlChartType.xl3DBarClustered => SpreadsheetChartType.Bar3D,
+      XlChartType.xl3DBarClustered => SpreadsheetChartType.Bar3DClustered,
       XlChartType.xlLine => SpreadsheetChartType.Line,
       XlChartType.xlLineMarkers => SpreadsheetChartType.LineMarkers,
       XlChartType.xlLineStacked => SpreadsheetChartType.LineStacked,
@@ -93,7 +93,7 @@ namespace Mimebex.Excel.Interop
       XlChartType.xlStockOHLC => SpreadsheetChartType.StockOHLC,
       XlChartType.xlStockVHLC => SpreadsheetChartType.StockVHLC,
       XlChartType.xlStockVOHLC => SpreadsheetChartType.StockVOHLC,
-      _ => SpreadsheetChartType.Column
+      _ => SpreadsheetChartType.ColumnClustered
     };
   }
 }

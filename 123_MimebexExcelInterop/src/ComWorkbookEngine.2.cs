@@ -121,31 +121,7 @@ public sealed partial class ComWorkbookEngine : eng.IWorkbookEngine, eng.IEngine
     public eng.EngineFormat GetFormat(string sheet, string address)
     {
         var range = Range(sheet, address);
-        return Target(() =>
-        {
-            var font = range.Font;
-            var interior = range.Interior;
-            // A property that is not a single value of this type, such as bold on a range where it
-            // is mixed, yields null through as.
-            var bold = font.Bold as bool?;
-            var italic = font.Italic as bool?;
-            var underline = font.Underline as int?;
-            var strikethrough = font.Strikethrough as bool?;
-            var color = font.Color as double?;
-
-            return new eng.EngineFormat(
-                FontName: font.Name as string,
-                FontSize: font.Size is double size ? Math.Round(size, 1) : null,
-                Bold: bold,
-                Italic: italic,
-                Underline: Underline(underline),
-                Strikethrough: strikethrough,
-                FontColor: color == null ? null : Hex((int)color),
-                FillColor: interior.ColorIndex > 0 ? Blue(interior.Color) : null,
-                HorizontalAlignment: Alignment(range.HorizontalAlignment as int?),
-                VerticalAlignment: Vertical(range.VerticalAlignment as int?),
-                WrapText: range.WrapText as bool?);
-        }, "reading the format of " + sheet + "!" + address);
+        return Target(() => CreateFormat(range), "reading the format of " + sheet + "!" + address);
     }
 
     /// <summary>
@@ -173,8 +149,8 @@ public sealed partial class ComWorkbookEngine : eng.IWorkbookEngine, eng.IEngine
                 {
                     eng.EngineUnderline.Single => Excel.XlUnderlineStyle.xlUnderlineStyleSingle,
                     eng.EngineUnderline.Double => Excel.XlUnderlineStyle.xlUnderlineStyleDouble,
-                    eng.EngineUnderline.SingleAccounting => Excel.XlUnderlineStyle.xlUnderlineStyleSingleAccounting,
-                    eng.EngineUnderline.DoubleAccounting => Excel.XlUnderlineStyle.xlUnderlineStyleDoubleAccounting,
+                    eng.EngineUnderline.SingleAccountant => Excel.XlUnderlineStyle.xlUnderlineStyleSingleAccounting,
+                    eng.EngineUnderline.DoubleAccountant => Excel.XlUnderlineStyle.xlUnderlineStyleDoubleAccounting,
                     _ => Excel.XlUnderlineStyle.xlUnderlineStyleNone
                 };
 

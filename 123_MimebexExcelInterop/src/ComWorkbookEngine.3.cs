@@ -13,10 +13,10 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
         /// GetBorder samples each cell edge along a side so that mixed edges read as unknown. Past
         /// 1000 edges it reads the range-wide border once instead.
         /// </summary>
-        private const int None = -4142;public EngineBorder GetBorder(string sheet, string address, EngineBorderSide side)
+        public EngineBorder GetBorder(string sheet, string address, EngineBorderSide side)
 	{
 		var range = this.Range(sheet, address);
-		return this.Target(() =>
+		return Target(() =>
 		{
 			if (!HasLines(range,side)) return new EngineBorder(EngineLineStyle.None, null, null);
 			var sides = Sides(range,side);
@@ -41,12 +41,12 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
 		EngineLineStyle? style = lineStyle switch
 		{
 			None => EngineLineStyle.None,
-			1 => EngineLineStyle.Solid,
-			-4115 => EngineLineStyle.Dashed,
+			1 => EngineLineStyle.Continuous,
+			-4115 => EngineLineStyle.Dash,
 			4 => EngineLineStyle.DashDot,
 			5 => EngineLineStyle.DashDotDot,
 			13 => EngineLineStyle.DashDot,
-			-4118 => EngineLineStyle.Dotted,
+			-4118 => EngineLineStyle.Dot,
 			-4119 => EngineLineStyle.Double,
 			_ => null
 		};
@@ -69,9 +69,9 @@ private static List<(Range,XlBordersIndex)>? Sides(Range range,EngineBorderSide 
     {
         // Edge counts for a 3x4 range are Top 4, Left 3, InsideHorizontal (3-1)*4=8 and inside
         // vertical 3*(4-1)=9. The long arithmetic keeps whole-sheet ranges from overflowing int.
-        var count = side is EngineBorderSide.Top or EngineBorderSide.Bottom
+        var count = side is EngineBorderSide.EdgeTop or EngineBorderSide.EdgeBottom
             ? range.Columns.Count
-            : side is EngineBorderSide.Left or EngineBorderSide.Right
+            : side is EngineBorderSide.EdgeLeft or EngineBorderSide.EdgeRight
                 ? range.Rows.Count
                 : side == EngineBorderSide.InsideHorizontal ? (range.Rows.Count - 1L) * range.Columns.Count : (long)range.Rows.Count * (range.Columns.Count - 1);
         // Null tells GetBorder to fall back to the single range-wide read.
@@ -79,18 +79,18 @@ private static List<(Range,XlBordersIndex)>? Sides(Range range,EngineBorderSide 
         var sides = new List<(Range, XlBordersIndex)>();
         switch (side)
         {
-            case EngineBorderSide.Top:
-            case EngineBorderSide.Bottom:
+            case EngineBorderSide.EdgeTop:
+            case EngineBorderSide.EdgeBottom:
                 for (var column = 1; column <= range.Columns.Count; column++)
                 {
-                    sides.Add((Cell(side == EngineBorderSide.Top ? 1 : range.Rows.Count, column), Index(side)));
+                    sides.Add((Cell(side == EngineBorderSide.EdgeTop ? 1 : range.Rows.Count, column), Index(side)));
                 }
                 break;
-            case EngineBorderSide.Left:
-            case EngineBorderSide.Right:
+            case EngineBorderSide.EdgeLeft:
+            case EngineBorderSide.EdgeRight:
                 for (var row = 1; row <= range.Rows.Count; row++)
                 {
-                    sides.Add((Cell(row, side == EngineBorderSide.Left ? 1 : range.Columns.Count), Index(side)));
+                    sides.Add((Cell(row, side == EngineBorderSide.EdgeLeft ? 1 : range.Columns.Count), Index(side)));
                 }
                 break;
             case EngineBorderSide.InsideHorizontal:
@@ -160,11 +160,11 @@ private static List<(Range,XlBordersIndex)>? Sides(Range range,EngineBorderSide 
 
     private static int LineStyle(EngineLineStyle style) => style switch
 	{
-		EngineLineStyle.Solid => 1,
-		EngineLineStyle.Dashed => -4115,
+		EngineLineStyle.Continuous => 1,
+		EngineLineStyle.Dash => -4115,
 		EngineLineStyle.DashDot => 4,
 		EngineLineStyle.DashDotDot => 5,
-		EngineLineStyle.Dotted => -4118,
+		EngineLineStyle.Dot => -4118,
 		EngineLineStyle.Double => -4119,
 		_ => None
 	};
@@ -180,7 +180,7 @@ private static List<(Range,XlBordersIndex)>? Sides(Range range,EngineBorderSide 
 	public double? GetColumnWidth(string sheet, string address)
 	{
 		var range = this.Range(sheet, address);
-		return this.Target(() => Uniform(range.Columns,true),
+		return Target(() => Uniform(range.Columns,true),
 			$"reading the column width of {sheet}!{address}");
 	}
 }

@@ -116,7 +116,7 @@ partial class ComWorkbookEngine
     };
 
     /// <summary>
-    /// LessEqual and any unlisted comparison both map to xlLessEqual.
+    /// LessThanOrEqual and any unlisted comparison both map to xlLessEqual.
     /// </summary>
     static Microsoft.Office.Interop.Excel.XlFormatConditionOperator Operator
         (Mimebex.Excel.WorkbookEngine.EngineComparison comparison) => comparison
@@ -132,12 +132,12 @@ partial class ComWorkbookEngine
         Mimebex.Excel.WorkbookEngine.EngineComparison.NotEqual =>
                 Microsoft.Office.Interop.Excel.XlFormatConditionOperator.
                     xlNotEqual,
-        Mimebex.Excel.WorkbookEngine.EngineComparison.Greater =>
+        Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterThan =>
             Microsoft.Office.Interop.Excel.XlFormatConditionOperator.
                 xlGreater,
-        Mimebex.Excel.WorkbookEngine.EngineComparison.Less =>
+        Mimebex.Excel.WorkbookEngine.EngineComparison.LessThan =>
             Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlLess,
-        Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterEqual =>
+        Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterThanOrEqual =>
                 Microsoft.Office.Interop.Excel.XlFormatConditionOperator.
                     xlGreaterEqual,
         _ => Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlLessEqual
@@ -145,7 +145,7 @@ partial class ComWorkbookEngine
 
     /// <summary>
     /// The operator arrives as a raw int, and any value outside the listed operators reads as
-    /// LessEqual.
+    /// LessThanOrEqual.
     /// </summary>
     static Mimebex.Excel.WorkbookEngine.EngineComparison Comparison(int op) =>
         (Microsoft.Office.Interop.Excel.XlFormatConditionOperator)op
@@ -160,12 +160,12 @@ partial class ComWorkbookEngine
         Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlNotEqual =>
                 Mimebex.Excel.WorkbookEngine.EngineComparison.NotEqual,
         Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlGreater =>
-            Mimebex.Excel.WorkbookEngine.EngineComparison.Greater,
+            Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterThan,
         Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlLess =>
-            Mimebex.Excel.WorkbookEngine.EngineComparison.Less,
+            Mimebex.Excel.WorkbookEngine.EngineComparison.LessThan,
         Microsoft.Office.Interop.Excel.XlFormatConditionOperator.xlGreaterEqual =>
-                Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterEqual,
-        _ => Mimebex.Excel.WorkbookEngine.EngineComparison.LessEqual
+                Mimebex.Excel.WorkbookEngine.EngineComparison.GreaterThanOrEqual,
+        _ => Mimebex.Excel.WorkbookEngine.EngineComparison.LessThanOrEqual
     };
 
     /// <summary>Whether a style index value paints something — automatic and

@@ -136,26 +136,6 @@ public sealed partial class ComWorkbookEngine
 
     // --- IEngineNotes -----------------------------------------------------
 
-    public IReadOnlyList<EngineNote> GetNotes(string sheet)
-    {
-        Worksheet ws = Sheet(sheet);
-
-        return Target(() =>
-        {
-            List<EngineNote> notes = [];
-            foreach (Microsoft.Office.Interop.Excel.Comment note in ws.Comments)
-            {
-                // A note's Parent is the cell it is attached to.
-                Microsoft.Office.Interop.Excel.Range cell = (Microsoft.Office.Interop.Excel.Range)note.Parent;
-
-                // Relative address, so "B3" rather than "$B$3".
-                notes.Add(new EngineNote(cell.get_Address(RowAbsolute: false, ColumnAbsolute: false), note.Text()));
-            }
-
-            return notes;
-        }, "listing the notes on " + sheet);
-    }
-
     public void SetNote(string sheet, string cell, string content)
     {
         Microsoft.Office.Interop.Excel.Range range = Range(sheet, cell);
@@ -274,13 +254,6 @@ public sealed partial class ComWorkbookEngine
             .ToList();
     }
 
-    public string[,] GetText(string sheet, string address)
-    {
-        Microsoft.Office.Interop.Excel.Range range = Range(sheet, address);
-
-        return Target(() => fc.Ranges.RangeTextReader.ReadAsText((_, _) => range.Value2, self: range), "reading the text of " + sheet + "!" + address);
-    }
-
     public bool[,] GetDates(string sheet, string address)
     {
         // A cell counts as a date by its number format alone; its value is never looked at. The
@@ -333,9 +306,10 @@ public sealed partial class ComWorkbookEngine
 
             return new EngineSelection(
                 Sheet: ws?.Name,
-                Cell: cell?.get_Address(RowAbsolute: false, ColumnAbsolute: false).Replace("$", ""),
-                Range: selection is null ? null : AddressOfAreas(selection),
-                Value: Normalize(cell?.Value2));
+                ActiveCell: cell?.get_Address(RowAbsolute: false, ColumnAbsolute: false).Replace("$", ""),
+                SelectedRange: selection is null ? null : AddressOfAreas(selection),
+                Value: Normalize(cell?.Value2),
+                Error: null);
         }
         catch (COMException exception)
         {

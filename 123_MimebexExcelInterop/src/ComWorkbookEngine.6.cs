@@ -9,6 +9,7 @@ using Microsoft.Office.Interop.Excel;
 using Mimebex.Excel.Core;
 using Mimebex.Excel.WorkbookEngine;
 using Task = System.Threading.Tasks.Task;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace Mimebex.Excel.Interop;
 
@@ -127,7 +128,7 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine
       }
       if( value is object[,] block ) { return ArrayResult(block); }
       if( value is object[] line ) { return ArrayResult(line); }
-      return new EngineEvaluation( value is null ? null : Normalize(value) );
+      return new EngineEvaluation( value is null ? null : Normalize(value), null );
    }
 
    private static EngineEvaluation ArrayResult(object[,] block)

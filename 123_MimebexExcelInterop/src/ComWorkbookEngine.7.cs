@@ -85,8 +85,8 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine
         return new EngineTable(
             Name: table.Name,
             Sheet: ws.Name,
-            Range: Bare(table.Range.Address),
-            ShowHeaders: table.ShowHeaders,
+            Address: Bare(table.Range.Address),
+            HasHeaders: table.ShowHeaders,
             ShowTotals: table.ShowTotals,
             Style: string.IsNullOrEmpty(styleTrimmed) ? null : styleTrimmed,
             Columns: columns);

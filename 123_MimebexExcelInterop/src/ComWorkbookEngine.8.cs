@@ -10,9 +10,9 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, IEngineFormats, IEngineStructure, IEngineSheets, IEngineTables, IEngineNames, IEngineNotes, IEngineCharts, IEngineCalculation, IEngineSelection, IEngineSearch, IEngineEvaluation, IEngineImages, IEnginePivots, IEngineVisibility, IEngineConditionalFormats, IEngineValidation, IEnginePageSetup
 {
-    public EngineValidation GetValidation(string range)
+    public EngineValidation? GetValidation(string sheet, string cell)
     {
-        Excel.Validation validation = Range(range).Validation;
+        Excel.Validation validation = Range(sheet, cell).Validation;
 
         int kind;
         // Reading Type throws when the range carries no validation rule, so a COMException here
@@ -68,9 +68,11 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
         };
     }
 
-    public EngineSeriesStyle GetSeriesStyle(string sheet, int chart, int series)
+    public EngineSeriesStyle? GetChartSeriesStyle(string sheet, string chart, int index)
     {
-        Excel.Series target = ChartSeries(sheet, chart, series);
+        // A series that isn't there reads as no style rather than an error.
+        if (ChartSeries(sheet, chart, index) is not { } target)
+            return null;
         dynamic format = target.Format;
 
         EngineMarkerStyle? marker = MarkerTypes.Contains(target.ChartType)
@@ -95,99 +97,9 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
         };
     }
 
-    // Renames, retypes and places one embedded chart – a placement lays the
-    // chart over the cells the position names – and answers with the number of
-    // series the chart carries.
-    public int SetChart(string sheet, int index, string name, EngineChartType? type, string position)
-    {
-        Excel.Worksheet ws = Sheet(sheet);
-        // ChartObjects counts from 1 while the index here counts from 0.
-        Excel.ChartObject target = (Excel.ChartObject)ws.ChartObjects(index + 1);
-
-        (double Left, double Top, double Width, double Height) bounds = default;
-        // The position is resolved before the name or type changes, so a bad reference fails
-        // before the chart is altered.
-        if (position != null)
-        {
-            Excel.Range place = ws.Range[position];
-            bounds = ((double)place.Left, (double)place.Top, (double)place.Width, (double)place.Height);
-        }
-
-        if (name != null)
-            target.Name = name;
-
-        if (type is { } chartType)
-            target.Chart.ChartType = (Excel.XlChartType)chartType;
-
-        if (position != null)
-        {
-            target.Left = bounds.Left;
-            target.Top = bounds.Top;
-            target.Width = bounds.Width;
-            target.Height = bounds.Height;
-        }
-
-        return ((Excel.SeriesCollection)target.Chart.SeriesCollection()).Count;
-    }
-
-    public void SetPageSetup(string sheet, EnginePageSetupChange change)
-    {
-        Excel.Worksheet ws = Sheet(sheet);
-
-        // An empty string clears the print area or title rows, and null leaves them as they are.
-        string area = change.RemoveArea ? "" : change.Area == null ? null : GlobalRef(sheet, change.Area);
-        string titles = change.ClearRepeatingRows ? "" : change.RepeatingRows == null ? null : GlobalRef(sheet, change.RepeatingRows);
-
-        // Page setup writes are batched while printer communication is off. The caller's setting
-        // comes back in the finally block even if a write fails.
-        bool communicating = app.PrintCommunication;
-        app.PrintCommunication = false;
-        try
-        {
-            Excel.PageSetup setup = ws.PageSetup;
-
-            if (area != null)
-                setup.PrintArea = area;
-
-            if (change.Orientation is { } orientation)
-                setup.Orientation = orientation == EnginePageOrientation.Landscape
-                    ? Excel.XlPageOrientation.xlLandscape
-                    : Excel.XlPageOrientation.xlPortrait;
-
-            if (change.FitToPagesWide is not null || change.FitToPagesTall is not null)
-            {
-                // Zoom reads false only while fit-to-pages is already on. Switching from a zoom
-                // also clears both fit limits, so a dimension the change leaves out stays
-                // unconstrained.
-                object zoom = setup.Zoom;
-                if (zoom is not bool || (bool)zoom)
-                {
-                    setup.Zoom = false;
-                    setup.FitToPagesWide = false;
-                    setup.FitToPagesTall = false;
-                }
-
-                // Zero means no limit in that direction. For example, wide 1 and tall 0 gives one
-                // page wide and as many pages tall as needed.
-                if (change.FitToPagesWide is { } wide)
-                    setup.FitToPagesWide = wide == 0 ? false : wide;
-
-                if (change.FitToPagesTall is { } tall)
-                    setup.FitToPagesTall = tall == 0 ? false : tall;
-            }
-
-            if (titles != null)
-                setup.PrintTitleRows = titles;
-        }
-        finally
-        {
-            Restore(() => app.PrintCommunication = communicating);
-        }
-    }
-
     // Notes come back in the order a reader meets them – by row, then by
     // column – not the order a Comments collection hands over.
-    public List<EngineNote> GetNotes(string sheet)
+    public IReadOnlyList<EngineNote> GetNotes(string sheet)
     {
         Excel.Worksheet ws = Sheet(sheet);
 
@@ -211,33 +123,25 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
     }
 
     // The text each cell of the range shows, row by row.
-    public string[,] GetCells(string range)
+    public string[,] GetText(string sheet, string address)
     {
-        Excel.Range target = Range(range);
+        Excel.Range target = Range(sheet, address);
         int rows = target.Rows.Count;
         int columns = target.Columns.Count;
 
         string[,] cells = new string[rows, columns];
 
         for (int r = 0; r < rows; r++)
-            Grid.SetRow(cells, r, columns, c => Shown((Excel.Range)target.Cells[r + 1, c + 1]));
+            cells.SetRow(r, columns, c => Shown((Excel.Range)target.Cells[r + 1, c + 1]));
 
         return cells;
     }
 
-    // Fills the source down over the target, from the source through the
-    // target's last cell.
-    public void AutoFill(string sheet, string source, string destination)
+    /// <summary>Series <paramref name="index"/> of a chart, or null when the chart has none there.</summary>
+    private Excel.Series? ChartSeries(string sheet, string chart, int index)
     {
-        Excel.Worksheet ws = Sheet(sheet);
-        Excel.Range src = ws.Range[source];
-        Excel.Range target = ws.Range[destination];
-
-        // For a rectangular destination, the last linear cell is its bottom-right corner.
-        Excel.Range last = (Excel.Range)target.Cells[target.Cells.Count];
-        // AutoFill needs a range that includes the source. For example, source A1:B1 and
-        // destination A2:B10 fill A1:B10.
-        Excel.Range fill = ws.Range[source.Replace("$", "", StringComparison.Ordinal) + ":" + last.Address[false, false, Excel.XlReferenceStyle.xlA1]];
-        src.AutoFill(fill, Excel.XlAutoFillType.xlFillDefault);
+        Excel.Chart target = Chart(Sheet(sheet), chart).Chart;
+        int count = Target(() => ((Excel.SeriesCollection)target.SeriesCollection()).Count);
+        return index < 0 || index >= count ? null : Series(target, chart, index);
     }
 }

@@ -82,7 +82,7 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
             var mode = app.Calculation switch
             {
                 XlCalculation.xlCalculationManual => EngineCalculationMode.Manual,
-                XlCalculation.xlCalculationSemiautomatic => EngineCalculationMode.SemiAutomatic,
+                XlCalculation.xlCalculationSemiautomatic => EngineCalculationMode.AutomaticExceptTables,
                 _ => EngineCalculationMode.Automatic,
             };
             return new EngineCalculationSettings(mode, app.Iteration, app.MaxIterations, app.MaxChange);
@@ -99,7 +99,7 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
             if (mode is { } newMode)
                 app.Calculation = newMode switch
                 {
-                    EngineCalculationMode.SemiAutomatic => XlCalculation.xlCalculationSemiautomatic,
+                    EngineCalculationMode.AutomaticExceptTables => XlCalculation.xlCalculationSemiautomatic,
                     EngineCalculationMode.Manual => XlCalculation.xlCalculationManual,
                     _ => XlCalculation.xlCalculationAutomatic,
                 };
@@ -150,11 +150,38 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
         string? added = null;
         Change(() =>
         {
-            // The type is set before the source. SetSource then plots the data into a chart that
-            // already has its type.
-            Excel.Chart chart = ws.ChartObjects().Add(left, top, width, height).Chart;
-            chart.ChartType = ChartTypeXl.ToXl(type);
-            SetSource(chart, data, seriesBy);
+            Excel.ChartObject made = ws.ChartObjects().Add(left, top, width, height);
+            Excel.Chart chart = made.Chart;
+            try
+            {
+                // The type is set before the source. SetSource then plots the data into a chart that
+                // already has its type.
+                chart.ChartType = ChartTypeXl.ToXl(type);
+                SetSource(chart, data, seriesBy);
+
+                // The seam's one refusal: a type whose requirement the part contradicts is declined
+                // here, naming the count.
+                int count = ((Excel.SeriesCollection)chart.SeriesCollection()).Count;
+                if (ExcelChartTypes.SeriesProblem(type, count) is { } problem)
+                    throw new InvalidOperationException($"Can't make the chart: {problem}.");
+
+                if (ExcelChartTypes.Style(type) is { } style)
+                    chart.ChartStyle = style;
+
+                chart.HasTitle = true;
+                // A single series gets a legend only when the type calls for one.
+                chart.HasLegend = count > 1 || ExcelChartTypes.LegendForOneSeries(type);
+                if (chart.HasLegend)
+                    chart.Legend.Position = XlLegendPosition.xlLegendPositionBottom;
+            }
+            catch
+            {
+                // A chart the part refuses (or a value Excel won't take) is rolled back, so no
+                // half-made chart is left behind the caller's back. Rethrowing after the delete
+                // keeps the original exception for the caller.
+                made.Delete();
+                throw;
+            }
             // Excel names the new object itself. The name is read back here so the chart can be
             // found again below.
             added = ((Excel.ChartObject)chart.Parent).Name;
@@ -291,8 +318,8 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
             var tickLabels = axis.TickLabelPosition switch
             {
                 XlTickLabelPosition.xlTickLabelPositionNone => EngineTickLabelPosition.None,
-                XlTickLabelPosition.xlTickLabelPositionLow => EngineTickLabelPosition.Inside,
-                XlTickLabelPosition.xlTickLabelPositionHigh => EngineTickLabelPosition.Outside,
+                XlTickLabelPosition.xlTickLabelPositionLow => EngineTickLabelPosition.Low,
+                XlTickLabelPosition.xlTickLabelPositionHigh => EngineTickLabelPosition.High,
                 _ => EngineTickLabelPosition.NextToAxis,
             };
             return new CoreAxis(title, minimum, maximum, majorUnit, minorUnit, logarithmic, logBase, numberFormat,
@@ -349,8 +376,8 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
             if (change.TickLabels is { } tickLabels)
                 axis.TickLabelPosition = tickLabels switch
                 {
-                    EngineTickLabelPosition.Outside => XlTickLabelPosition.xlTickLabelPositionHigh,
-                    EngineTickLabelPosition.Inside => XlTickLabelPosition.xlTickLabelPositionLow,
+                    EngineTickLabelPosition.High => XlTickLabelPosition.xlTickLabelPositionHigh,
+                    EngineTickLabelPosition.Low => XlTickLabelPosition.xlTickLabelPositionLow,
                     EngineTickLabelPosition.None => XlTickLabelPosition.xlTickLabelPositionNone,
                     _ => XlTickLabelPosition.xlTickLabelPositionNextToAxis,
                 };
@@ -392,13 +419,10 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
             // Bubble sizes are dropped without an error on a chart that isn't a bubble chart.
             if (sizes is not null && ChartType(target) is { } chartType && ExcelChartTypes.IsBubble(chartType))
                 series.BubbleSizes = sizes;
-            if (change.Fill is { } fill)
-                ChartFormat.ApplyFill(series.Format.Fill, fill);
-            if (change.Line is { } line)
-                ChartFormat.ApplyLine(series.Format.Line, line);
-            if (change.Colors is { } colors)
-                for (int i = 0; i < Math.Min(colors.Count, series.Values is object[] vs ? vs.Length : 0); i++)
-                    ChartFormat.ApplyFill(((Excel.Point)series.Points(i + 1)).Format.Fill, colors[i]);
+            if (change.Type is { } seriesType)
+                series.ChartType = ChartTypeXl.ToXl(seriesType);
+            if (change.AxisGroup is { } axisGroup)
+                series.AxisGroup = axisGroup == EngineAxisGroup.Secondary ? XlAxisGroup.xlSecondary : XlAxisGroup.xlPrimary;
         }, $"changing series {index} of chart '{chart}'", "a type this chart can't combine with its others, or a range Excel can't plot");
     }
 

@@ -34,7 +34,7 @@ public sealed partial class ComWorkbookEngine
                 {
                     Type = condition.Type == (int)Excel.XlFormatConditionType.xlExpression
                         ? EngineConditionalFormatType.Expression
-                        : EngineConditionalFormatType.CellIs,
+                        : EngineConditionalFormatType.CellValue,
                     Comparison = condition.Type == (int)Excel.XlFormatConditionType.xlExpression
                         ? null
                         : Comparison(condition.Operator),
@@ -42,19 +42,18 @@ public sealed partial class ComWorkbookEngine
                         ? StripEquals(condition.Formula1)
                         : condition.Formula1,
                     Formula2 = condition.Type == (int)Excel.XlFormatConditionType.xlExpression ? null : condition.Formula2,
-                    FillColor = ColorHex(InteriorColor(condition.Interior.Color)),
+                    FillColor = Hex(condition.Interior.Color),
                     // The engine only ever writes one colour for the text, so a format with more in it than that
                     // is one written outside it — and reporting a colour back would pretend there was only one.
-                    FontColor = condition.Font.ColorIndex == Excel.Constants.xlColorIndexAutomatic
-                            || ChartPalette.Hex(new[] { ChartPalette.FromBgr(Convert.ToInt32(condition.Font.Color)) }) != ChartPalette.Hex(condition.Font.Color)
+                    FontColor = !Painted(condition.Font.ColorIndex)
                         ? null
-                        : ColorHex(FontColor(condition.Font.Color)),
+                        : Hex(condition.Font.Color),
                     Bold = condition.Font.Bold is bool bold ? bold : null,
-                    StopIfTrue = StopsIfTrue(condition),
+                    StopIfTrue = condition.StopIfTrue,
                 };
                 // AppliesTo.Address keeps the '$' signs, unlike the print area read from the page
                 // setup.
-                formats.Add(new EngineConditionalFormat { Area = condition.AppliesTo.Address, Rule = rule });
+                formats.Add(new EngineConditionalFormat(condition.AppliesTo.Address, rule));
             }
 
             return formats;
@@ -122,4 +121,8 @@ public sealed partial class ComWorkbookEngine
         // bars and icon sets, which are never read back.
         Change(() => worksheet.Cells.FormatConditions.Delete(), "deleting the conditional formats of '" + sheet + "'");
     }
+
+    /// <summary>An expression's formula without its leading <c>=</c>.</summary>
+    private static string StripEquals(string formula) =>
+        formula.StartsWith('=') ? formula[1..] : formula;
 }

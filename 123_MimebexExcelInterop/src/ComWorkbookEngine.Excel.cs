@@ -7,8 +7,6 @@ namespace Mimebex.Excel.Interop;
 
 public sealed partial class ComWorkbookEngine
 {
-    const int None = -4142;
-
     public void SetColumnWidth(string sheet, string address, double points)
     {
         var range = Range(sheet, address);
@@ -49,10 +47,10 @@ public sealed partial class ComWorkbookEngine
     };
     static XlBordersIndex Index(EngineBorderSide side) => side switch
     {
-        EngineBorderSide.Top => XlBordersIndex.xlEdgeTop,
-        EngineBorderSide.Bottom => XlBordersIndex.xlEdgeBottom,
-        EngineBorderSide.Left => XlBordersIndex.xlEdgeLeft,
-        EngineBorderSide.Right => XlBordersIndex.xlEdgeRight,
+        EngineBorderSide.EdgeTop => XlBordersIndex.xlEdgeTop,
+        EngineBorderSide.EdgeBottom => XlBordersIndex.xlEdgeBottom,
+        EngineBorderSide.EdgeLeft => XlBordersIndex.xlEdgeLeft,
+        EngineBorderSide.EdgeRight => XlBordersIndex.xlEdgeRight,
         EngineBorderSide.InsideVertical => XlBordersIndex.xlInsideVertical,
         _ => XlBordersIndex.xlInsideHorizontal,
     };

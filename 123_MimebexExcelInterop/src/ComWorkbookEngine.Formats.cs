@@ -33,8 +33,8 @@ public sealed partial class ComWorkbookEngine
                 (int)Excel.XlUnderlineStyle.xlUnderlineStyleNone => EngineUnderline.None,
                 (int)Excel.XlUnderlineStyle.xlUnderlineStyleSingle => EngineUnderline.Single,
                 (int)Excel.XlUnderlineStyle.xlUnderlineStyleDouble => EngineUnderline.Double,
-                (int)Excel.XlUnderlineStyle.xlUnderlineStyleSingleAccounting => EngineUnderline.SingleAccounting,
-                (int)Excel.XlUnderlineStyle.xlUnderlineStyleDoubleAccounting => EngineUnderline.DoubleAccounting,
+                (int)Excel.XlUnderlineStyle.xlUnderlineStyleSingleAccounting => EngineUnderline.SingleAccountant,
+                (int)Excel.XlUnderlineStyle.xlUnderlineStyleDoubleAccounting => EngineUnderline.DoubleAccountant,
                 _ => null
             },
             Strikethrough = font.Strikethrough as bool?,

@@ -9,40 +9,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 public sealed partial class ComWorkbookEngine
 {
     /// <inheritdoc />
-    public EngineValidation? GetValidation(string sheet, string cell)
-    {
-        Excel.Range range = Range(sheet, cell);
-        return Target(() =>
-        {
-            Excel.Validation validation = range.Validation;
-            Excel.XlDVType type = (Excel.XlDVType)validation.Type;
-
-            // List and custom rules have no operator or second formula, so both are reported as
-            // null for them.
-            bool list = type == Excel.XlDVType.xlValidateList;
-            bool custom = type == Excel.XlDVType.xlValidateCustom;
-
-            return new EngineValidation
-            {
-                Type = type switch
-                {
-                    Excel.XlDVType.xlValidateWholeNumber => EngineValidationType.WholeNumber,
-                    Excel.XlDVType.xlValidateList => EngineValidationType.List,
-                    _ => EngineValidationType.Decimal,
-                },
-                AllowBlank = validation.IgnoreBlank,
-                Comparison = list || custom ? null : Comparison(validation.Operator),
-                InputTitle = TitleOf(validation.InputTitle),
-                InputMessage = TitleOf(validation.InputMessage),
-                ErrorTitle = TitleOf(validation.ErrorTitle),
-                ErrorMessage = TitleOf(validation.ErrorMessage),
-                Formula = validation.Formula1,
-                Formula2 = list || custom ? null : validation.Formula2,
-            };
-        }, $"reading the validation of '{cell}' on '{sheet}'");
-    }
-
-    /// <inheritdoc />
     public void SetValidation(string sheet, string address, EngineValidation validation)
     {
         ArgumentNullException.ThrowIfNull(validation);

@@ -5,6 +5,7 @@ using Mimebex.Excel.Core;
 using Mimebex.Excel.Interop.Services;
 using Mimebex.Excel.Operations;
 using Mimebex.Excel.WorkbookEngine;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace Mimebex.Excel.Interop;
 
@@ -31,7 +32,7 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
 
     /// <summary>Points a chart at its data, its series taken from rows, from columns, or as Excel decides.</summary>
     private static void SetSource(Chart chart, Range data, EngineSeriesBy seriesBy) =>
-        chart.SetSourceData(data, seriesBy == EngineSeriesBy.Automatic ? Type.Missing : seriesBy == EngineSeriesBy.Columns ? XlRowCol.xlColumns : XlRowCol.xlRows);
+        chart.SetSourceData(data, seriesBy == EngineSeriesBy.Auto ? Type.Missing : seriesBy == EngineSeriesBy.Columns ? XlRowCol.xlColumns : XlRowCol.xlRows);
 
     /// <summary>Where a chart's rectangle lies on the sheet, in points from its corner.</summary>
     private (double Left, double Top, double Width, double Height) Bounds(Worksheet ws, string position)
@@ -180,7 +181,7 @@ public sealed partial class ComWorkbookEngine : IWorkbookEngine, IEngineCells, I
         XlLegendPosition.xlLegendPositionLeft => EngineLegendPosition.Left,
         XlLegendPosition.xlLegendPositionRight => EngineLegendPosition.Right,
         XlLegendPosition.xlLegendPositionCorner => EngineLegendPosition.Corner,
-        _ => EngineLegendPosition.TopRight,
+        _ => EngineLegendPosition.Custom,
     };
 
     /// <summary>Excel's name for one where-a-legend-goes choice.</summary>

@@ -10,6 +10,7 @@ namespace Mimebex.PO.Module.Lambdas.Content;
 /// Module whose whole contribution is service registrations: the lambda content sources and the
 /// snapshot insert service.
 /// </summary>
+[AppModule(Id = "Mimebex.PO.Lambdas", Name = "Lambda Content")]
 public sealed class LambdaContentModule : ExcelModuleBase
 {
     public override ModuleDescriptor Describe() => new()

@@ -22,7 +22,7 @@ public partial class PreviewRowModel : ObservableObject
 
     public string OutputFile { get; }
 
-    public IReadOnlyList<(string Name, string Value)> TokenPairs
+    public IReadOnlyList<(string TokenName, string Value)> TokenPairs
     {
         get
         {

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.Logging;
-using Mimebex.PO.Module.CaseGenerator.Services;
+// No Services namespace exists in this part and nothing from it is used here.
+// using Mimebex.PO.Module.CaseGenerator.Services;
 using Mimebex.ModuleExpress.Abstractions;
 using Mimebex.XllExpress.Extensibility;
 

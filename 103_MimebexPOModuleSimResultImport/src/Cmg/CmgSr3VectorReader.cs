@@ -86,13 +86,10 @@ public class CmgSr3VectorReader : ISimulationResultsReader
         {
             Format = SimulationFormat.Cmg,
             GroupKey = categoryKey,
-            AxisKey = categoryKey
+            AxisKey = categoryKey,
+            // Cell is set only when the series has one and otherwise keeps the vector's default.
+            Cell = series.Cell is { } cell ? new GridPosition(cell.I, cell.J, cell.K) : null
         };
-        // Cell is set only when the series has one and otherwise keeps the vector's default.
-        if (series.Cell is { } cell)
-        {
-            vector.Cell = new GridPosition(cell.I, cell.J, cell.K);
-        }
         // Null values become an empty array, so Data is never null.
         vector.Data = series.Values ?? [];
         return vector;

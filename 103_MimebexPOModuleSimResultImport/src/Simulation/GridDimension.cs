@@ -39,9 +39,11 @@ namespace Mimebex.PO.Module.SimResultImport.Simulation
             // With DivX 10, DivY 5 and index 120, k = ceil(120/50) = 3 and index becomes 120 - 100
             // = 20.
             index -= (DivX * DivY) * (k - 1);
-            int j = (int)Math.Ceiling((double)index / (double)DivY);
-            int i = (int)Math.Ceiling((double)index / (double)DivX);
-            return new GridPosition(j, i, k);
+            // Rows of DivX cells fill a layer, so j counts rows and i is the place in the last one:
+            // index 20 with DivX 10 gives j = 2 and i = 10.
+            int j = (int)Math.Ceiling((double)index / (double)DivX);
+            int i = index - DivX * (j - 1);
+            return new GridPosition(i, j, k);
         }
     }
 

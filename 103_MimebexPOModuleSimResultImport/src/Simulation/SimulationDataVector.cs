@@ -34,7 +34,7 @@ namespace Mimebex.PO.Module.SimResultImport.Simulation
         /// <summary>The quantity Data holds; only <see cref="SimulationValueKind.Date"/> changes conversion.</summary>
         public SimulationValueKind ValueKind { get; init; }
 
-        public SimulationDataVector(string name, string unit, int num, string identifier, GridDimension dimension)
+        public SimulationDataVector(string name, string unit, int num, string identifier, GridDimension dimension = null)
         {
             Name = name;
             Unit = unit;

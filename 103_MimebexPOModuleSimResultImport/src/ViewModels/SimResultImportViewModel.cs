@@ -218,7 +218,7 @@ public partial class SimResultImportViewModel : ToolViewModelBase {
 
         try {
             var reader  = _readerFactory.Create(datasetPath);
-            var vectors = reader.ReadVectors(includeHistory: false);
+            var vectors = reader.ReadVectors(skipEmptyVectors: false);
             // A file with no vectors is not added. The finally block still clears IsLoading.
             if (vectors.Count == 0) {
                 StatusMessage = $"No vectors found in {fileName}";

@@ -148,7 +148,7 @@ namespace Mimebex.Eclipse.IO.Summary
             RequireExisting(fileInfo);
 
             return EclipseCase.ResolveSummary(fileInfo.FullName)
-                ?.Files(EclipseCaseRole.Summary)
+                ?.Files(EclipseCaseRole.SummaryResults)
             .ToList() ?? [];
         }
 
@@ -163,7 +163,7 @@ namespace Mimebex.Eclipse.IO.Summary
             RequireExisting(fileInfo);
 
             return EclipseCase.ResolveSummary(fileInfo.FullName)
-                ?.File(EclipseCaseRole.Spec);
+                ?.File(EclipseCaseRole.SummarySpec);
         }
 
         private static void RequireExisting(FileInfo fileInfo)
