@@ -1,6 +1,7 @@
 // Stand-in for the product's content web API (Mimebex.PO.Web.Api), which cannot be had here. It answers the
 // routes that 002_MimebexPOWebApiClient calls, from a folder of content files, one plain JSON file a package:
-//   dotnet run --project stubs/ContentApi -- stubs/ContentApi/content --urls http://127.0.0.1:5080
+//   dotnet run --project stubs/ContentApi -- [FOLDER] --urls http://127.0.0.1:5080
+// FOLDER (absolute, or relative to stubs/ContentApi) defaults to the content/ folder shipped beside it.
 // A package's version is the SHA-256 of its file; the package is the file with that hash (and, when the file
 // has none, its last-write time as createdAt) set on it, gzipped. A missing file answers 404, which the
 // clients read as "unavailable".
