@@ -2,16 +2,6 @@ using Mimebex.UnitsOfMeasure;
 
 namespace Mimebex.Engineering.Process;
 
-/// <summary>Heat or work — the kind of an energy stream, whose magnitude carries no sign.</summary>
-public enum EnergyKind
-{
-    /// <summary>Thermal energy.</summary>
-    Heat = 0,
-
-    /// <summary>Mechanical energy — shaft power.</summary>
-    Work = 1,
-}
-
 /// <summary>An energy flow — heat or work — and its one magnitude.</summary>
 /// <remarks>
 /// Held in SI: the magnitude is extracted in watts from a <see cref="Quantity"/>, and

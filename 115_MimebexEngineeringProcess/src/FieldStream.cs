@@ -57,7 +57,7 @@ public static class FieldStream
     }
 
     public static double StandardGasRate(MaterialStream stream, StandardConditions? conditions = null)
-        => StandardRate(stream, PhaseKind.Vapour, conditions);
+        => StandardRate(stream, PhaseKind.Vapor, conditions);
 
     public static double StandardLiquidRate(MaterialStream stream,
         StandardConditions? conditions = null)

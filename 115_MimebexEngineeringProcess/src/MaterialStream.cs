@@ -22,7 +22,7 @@ public sealed record MaterialPhase(
     double Viscosity,
     double ThermalConductivity)
 {
-    /// <summary>The moles of this stream that are in this phase, [kmol/s].</summary>
+    /// <summary>The moles of this stream that are in this phase, [mol/s].</summary>
     public double MolarFlow { get; init; }
 
     /// <summary>The mass flow of this phase, [kg/s].</summary>

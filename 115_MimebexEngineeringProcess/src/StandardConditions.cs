@@ -1,5 +1,4 @@
 using System;
-using Mimebex.Engineering.Units;
 
 namespace Mimebex.Engineering.Process;
 

@@ -67,8 +67,8 @@ public static class FlowsheetRunner
                         Array.Empty<FlowsheetEdge>(),
                         Array.Empty<string>(),
                         wave.AcyclicLevels,
-                        runTransitions: true,
-                        carried: carry != null);
+                        allowSkip: true,
+                        allowCarry: carry != null);
                     // A non-null sweep is a failure outcome. The solve stops and later waves never
                     // run.
                     if (sweep is not null)
@@ -111,7 +111,7 @@ public static class FlowsheetRunner
                 }
             }
 
-            var numerical = new SolveOutcome(SolveStatus.Solved, null, null, null);
+            var numerical = new SolveOutcome(SolveStatus.Converged, null, null, null);
             return Finish(
                 numerical,
                 options,
@@ -127,7 +127,7 @@ public static class FlowsheetRunner
             // itself threw.
             var state = snapshot ?? session?.State ?? new SweepState();
             var outcome = new SolveOutcome(
-                SolveStatus.ExecutionFailure,
+                SolveStatus.Failed,
                 failure.Reason ?? NotConvergedReason.NotSolved,
                 null,
                 failure);

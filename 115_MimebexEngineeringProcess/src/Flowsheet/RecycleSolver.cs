@@ -60,7 +60,7 @@ internal static class RecycleSolver
             // A failed pass ends the solve with its outcome, reported on the last consistent state.
             SolveOutcome? traceFailure = UnitSweep.Sweep(
                 session, options, state, component.Nodes, tears.Streams, tears.Links, levels,
-                throwOnFailure: true, forceRelaxation: false);
+                allowSkip: true, allowCarry: false);
             if (traceFailure is { } failed)
             {
                 // On the first pass, consistent may still hold the state left by an earlier call,
@@ -89,7 +89,7 @@ internal static class RecycleSolver
 
                 SolveOutcome? pinnedFailure = UnitSweep.Sweep(
                     session, options, state, component.Nodes, tears.Streams, tears.Links, levels,
-                    throwOnFailure: false, forceRelaxation: false);
+                    allowSkip: false, allowCarry: false);
                 if (pinnedFailure is { } pinned)
                 {
                     return FlowsheetRunner.Finish(pinned, options, acceleratorName, iterations, tearNames, consistent, residuals);

@@ -2,7 +2,6 @@ namespace Mimebex.Engineering.Process.Flowsheet;
 
 using System;
 using System.Runtime.CompilerServices;
-using Mimebex.Engineering.Core.Quantity;
 using Mimebex.Engineering.Process;
 using Mimebex.Engineering.Process.Specs;
 

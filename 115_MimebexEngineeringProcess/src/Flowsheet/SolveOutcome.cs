@@ -5,5 +5,5 @@ using System;
 internal readonly record struct SolveOutcome(
     SolveStatus Status,
     NotConvergedReason? Reason,
-    string? FailedUnit,
-    Exception? Failure);
+    string? FailedUnit = null,
+    Exception? Failure = null);

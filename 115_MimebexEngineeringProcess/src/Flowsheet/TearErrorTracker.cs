@@ -150,9 +150,9 @@ internal sealed class TearErrorTracker
             pressure: Math.Abs(assumed.Pressure - calculated.Pressure),
             enthalpy: Math.Abs(assumed.Enthalpy - calculated.Enthalpy),
             totalFlow: Relative(assumed.TotalMolarFlow, calculated.TotalMolarFlow),
-            concentration: Array.AsReadOnly(concentrations),
+            componentFlows: Array.AsReadOnly(concentrations),
             scaled: step,
-            rate: rate,
+            contraction: rate,
             error: error), Metric(step, realStep, rate));
     }
 

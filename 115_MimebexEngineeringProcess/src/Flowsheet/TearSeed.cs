@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mimebex.Engineering.Process.Components;
 
 namespace Mimebex.Engineering.Process.Flowsheet;
 

@@ -16,7 +16,7 @@ public interface ISpecSolver
     /// Drives each spec to its target by adjusting the variable it names.
     /// </summary>
     SpecSolveResult SolveSpecs(
-        Flowsheet.Flowsheet flowsheet,
+        Flowsheet flowsheet,
         IReadOnlyList<AdjustSpec> specs,
         SolveOptions? options = null);
     }

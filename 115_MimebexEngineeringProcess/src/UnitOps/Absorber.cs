@@ -251,14 +251,14 @@ internal static class AbsorberModel
         // One memo per stage, always for the unshifted TP flash with zero heat and no spec.
         ColumnWorkspace.StageFlashMemo.Question memo = w.Memos[stage].Split;
         double P = w.P[stage];
-        if (memo.Answers(w.T[stage], P, heat: 0.0, z, spec: null))
+        if (memo.Answers(w.T[stage], P, third: 0.0, z, seed: null))
         {
             return memo.Answer;
         }
 
         // If Flash throws, Hold is never reached, so failures are not memoised.
         PhaseEquilibrium equilibrium = UnitFlash.Flash(w.Package, new FlashSpec.TP(w.T[stage], P), z);
-        memo.Hold(w.T[stage], P, heat: 0.0, z, spec: null, equilibrium);
+        memo.Hold(w.T[stage], P, third: 0.0, z, seed: null, equilibrium);
 
         return equilibrium;
     }

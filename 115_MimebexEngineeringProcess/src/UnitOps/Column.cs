@@ -44,7 +44,7 @@ public sealed class Column : IUnitOperation
         Port[] material = new Port[spec.Feeds.Count];
         for (int i = 0; i < material.Length; i++)
         {
-            material[i] = new Port(spec.Feeds[i].Port, PortKind.Material, PortCount.Exactly(value: 1));
+            material[i] = new Port(spec.Feeds[i].Port, PortKind.Material, PortCount.Exactly(count: 1));
         }
 
         // Wrapping the array means callers cannot cast Inlets back to an array and write to it.
@@ -57,11 +57,11 @@ public sealed class Column : IUnitOperation
         {
             outlets =
             [
-                new Port(OverheadPort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(DistillatePort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(BottomsPort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(CondenserPort, PortKind.Energy, PortCount.Exactly(value: 1)),
-                new Port(ReboilerPort, PortKind.Energy, PortCount.Exactly(value: 1)),
+                new Port(OverheadPort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(DistillatePort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(BottomsPort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(CondenserPort, PortKind.Energy, PortCount.Exactly(count: 1)),
+                new Port(ReboilerPort, PortKind.Energy, PortCount.Exactly(count: 1)),
             ];
         }
         else
@@ -69,10 +69,10 @@ public sealed class Column : IUnitOperation
             // No condenser: no condenser energy port.
             outlets =
             [
-                new Port(OverheadPort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(DistillatePort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(BottomsPort, PortKind.Material, PortCount.Exactly(value: 1)),
-                new Port(ReboilerPort, PortKind.Energy, PortCount.Exactly(value: 1)),
+                new Port(OverheadPort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(DistillatePort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(BottomsPort, PortKind.Material, PortCount.Exactly(count: 1)),
+                new Port(ReboilerPort, PortKind.Energy, PortCount.Exactly(count: 1)),
             ];
         }
 

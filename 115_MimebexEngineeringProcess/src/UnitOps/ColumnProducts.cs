@@ -1,7 +1,6 @@
 using Mimebex.Engineering.Core;
 using Mimebex.Engineering.Thermodynamics.Flash;
 using Mimebex.Engineering.Thermodynamics.Models;
-using Mimebex.Engineering.Thermodynamics.PropertyPackage;
 
 namespace Mimebex.Engineering.Process.UnitOps;
 

@@ -1,5 +1,7 @@
 namespace Mimebex.Engineering.Process.UnitOps;
 
+using Mimebex.Engineering.Thermodynamics.Flash;
+
 /// <summary>
 /// Two material inlets and one outlet, each taking exactly one stream. The motive jet entrains the
 /// suction at the spec's mixing pressure, and a diffuser raises the mix to the discharge pressure.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Mimebex.Engineering.Thermodynamics;
-using Mimebex.Engineering.Thermodynamics.Errors;
 using Mimebex.Engineering.Thermodynamics.Flash;
 
 namespace Mimebex.Engineering.Process.UnitOps;
@@ -53,7 +52,7 @@ public sealed class Expander : IUnitOperation
   {
     MaterialStream inlet = UnitFeeds.Single(Name, Inlets, inlets, context, InletPort);
     IsentropicMachine.Step step = IsentropicMachine.Solve(
-      Name, OutletPort, WorkPort, inlet, Spec, dropsPressure: true, context: context);
+      Name, OutletPort, WorkPort, inlet, Spec, extracts: true, inletPower: null, context: context);
     var diag = new List<Diagnostic>();
     UnitResult result = IsentropicMachine.ToResult(OutletPort, WorkPort, step, diag);
     return MachineReport.From(step, result);

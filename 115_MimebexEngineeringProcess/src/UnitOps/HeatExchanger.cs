@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Mimebex.Engineering.Process.Streams;
 using Mimebex.Engineering.Thermodynamics.Flash;
 using Mimebex.Engineering.Thermodynamics.Models;
 using Mimebex.Numerics.RootFinding;
@@ -297,7 +296,7 @@ public sealed class HeatExchanger : IUnitOperation
         var coldSpec = new FlashSpec.PH(coldPressure, cold.Enthalpy + duty / cold.TotalMolarFlow);
         var coldOut = UnitFlash.Once(unit, ColdPort, cold.Package, coldSpec, UnitFeeds.Fractions(cold), context);
 
-        return (duty, new Side(hotOut, hotOut.Enthalpy, hotSpec), new Side(coldOut, coldSpec.Enthalpy, coldSpec));
+        return (duty, new Side(hotOut, hotOut.Enthalpy, hotSpec), new Side(coldOut, coldSpec.H, coldSpec));
     }
 
     private static (double Duty, Side Hot, Side Cold) FromColdTemperature(
@@ -318,7 +317,7 @@ public sealed class HeatExchanger : IUnitOperation
         var hotSpec = new FlashSpec.PH(hotPressure, hot.Enthalpy - duty / hot.TotalMolarFlow);
         var hotOut = UnitFlash.Once(unit, HotPort, hot.Package, hotSpec, UnitFeeds.Fractions(hot), context);
 
-        return (duty, new Side(hotOut, hotSpec.Enthalpy, hotSpec), new Side(coldOut, coldOut.Enthalpy, coldSpec));
+        return (duty, new Side(hotOut, hotSpec.H, hotSpec), new Side(coldOut, coldOut.Enthalpy, coldSpec));
     }
 
     private static (double Duty, Side Hot, Side Cold) AtDuty(

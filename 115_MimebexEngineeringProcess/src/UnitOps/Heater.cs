@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Mimebex.Engineering.Errors;
 using Mimebex.Engineering.Thermodynamics;
-using Mimebex.Engineering.Thermodynamics.Errors;
 using Mimebex.Engineering.Thermodynamics.Flash;
 
 namespace Mimebex.Engineering.Process.UnitOps;

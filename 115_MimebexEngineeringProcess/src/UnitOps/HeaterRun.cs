@@ -12,7 +12,7 @@ internal static class HeaterRun {
 	/// duty placed at the inlet.</summary>
 	internal static HeaterReport Evaluate(string name, HeaterSpec spec, IReadOnlyList<Port> inlets,
 		UnitInputs inputs, UnitContext context) {
-		var inlet = UnitFeeds.Single(name, inlets, inputs, context);
+		var inlet = UnitFeeds.Single(name, inlets, inputs, context, Heater.InletPort);
 		// Pressure drop is subtracted from the inlet: 101325 − 5000 gives 96325 Pa. The negated
 		// test also rejects NaN, which a plain "<= 0" test would let through.
 		double outletPressure = inlet.Pressure - spec.PressureDrop;

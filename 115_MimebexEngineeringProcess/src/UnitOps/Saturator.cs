@@ -1,7 +1,6 @@
 using Mimebex.Engineering.Core;
 using Mimebex.Engineering.Thermodynamics.Flash;
 using Mimebex.Engineering.Thermodynamics.Models;
-using Mimebex.Engineering.Thermodynamics.Thermo;
 using Mimebex.UnitsOfMeasure;
 
 namespace Mimebex.Engineering.Process.UnitOps;
@@ -198,7 +197,7 @@ public sealed class Saturator : IUnitOperation
         // Only the first vapour phase found is read.
         foreach (EquilibriumPhase phase in stream.Equilibrium.Phases)
         {
-            if (phase.Kind == PhaseKind.Vapour)
+            if (phase.Kind == PhaseKind.Vapor)
             {
                 return phase.State.Mixture.GetMoleFractions()[water];
             }

@@ -1,7 +1,6 @@
 using Mimebex.Engineering.Core;
 using Mimebex.Engineering.Thermodynamics.Flash;
 using Mimebex.Engineering.Thermodynamics.Models;
-using Mimebex.Engineering.Thermodynamics.Thermo;
 using Mimebex.UnitsOfMeasure;
 
 namespace Mimebex.Engineering.Process.UnitOps;
@@ -113,7 +112,7 @@ public sealed class Separator : IUnitOperation
         double pressure = Spec.Resolve(inlet.MinimumPressure, Name);
 
         // A separator is passive: the outlet pressure may equal the inlet's but not exceed it.
-        PassivePressure.RejectRise(Name, FeedPort, pressure, inlet.MinimumPressure, allowEquality: true);
+        PassivePressure.RejectRise(Name, FeedPort, pressure, inlet.MinimumPressure, lowest: true);
 
         // The flash runs at the resolved pressure and at the inlet's enthalpy plus the specified heat.
         double inletEnthalpy = inlet.Enthalpy;
@@ -130,8 +129,8 @@ public sealed class Separator : IUnitOperation
             inlet.Fractions,
             context);
 
-        List<EquilibriumPhase> gas = OfKind(equilibrium, PhaseKind.Vapour);
-        List<EquilibriumPhase> hydrocarbon = OfKind(equilibrium, PhaseKind.Hydrocarbon);
+        List<EquilibriumPhase> gas = OfKind(equilibrium, PhaseKind.Vapor);
+        List<EquilibriumPhase> hydrocarbon = OfKind(equilibrium, PhaseKind.Liquid);
         List<EquilibriumPhase> aqueous = OfKind(equilibrium, PhaseKind.Aqueous);
 
         List<Diagnostic> diagnostics = [];
@@ -176,7 +175,7 @@ public sealed class Separator : IUnitOperation
                 foreach (EquilibriumPhase phase in equilibrium.Phases)
                 {
                     // The reference check keeps the condensed phase from being added twice.
-                    if (phase.Fraction > 0 && phase.Kind != PhaseKind.Vapour && !ReferenceEquals(phase, condensed))
+                    if (phase.Fraction > 0 && phase.Kind != PhaseKind.Vapor && !ReferenceEquals(phase, condensed))
                     {
                         liquid.Add(phase);
                     }
@@ -223,7 +222,7 @@ public sealed class Separator : IUnitOperation
 
         double pressure = Spec.Resolve(empty.Pressure, Name);
 
-        PassivePressure.RejectRise(Name, FeedPort, pressure, empty.Pressure, allowEquality: true);
+        PassivePressure.RejectRise(Name, FeedPort, pressure, empty.Pressure, lowest: true);
 
         string[] portNames = Spec.Phases == SeparatorPhases.ThreePhase
             ? [GasPort, OilPort, WaterPort]
@@ -261,7 +260,7 @@ public sealed class Separator : IUnitOperation
         // Several duty streams are summed onto the spec duty.
         foreach (EnergyStream stream in streams)
         {
-            if (stream.Kind != EnergyStreamKind.Heat)
+            if (stream.Kind != EnergyKind.Heat)
             {
                 throw new UnitOperationException(Name, DutyPort, Name + " port 'duty' takes heat. Shaft work is not a separator duty.");
             }

@@ -1,4 +1,3 @@
-using Mimebex.Engineering.Thermodynamics.Values;
 
 namespace Mimebex.Engineering.Process.UnitOps;
 

@@ -9,7 +9,7 @@ internal static class UnitFlash
     /// <summary>
     /// Runs a unit's flash in the requested saturation branch. A pressure-vapour fraction spec that names no
     /// branch and misses with the vapour branch among its ambiguous roots is run once more on
-    /// <see cref="SaturationBranch.Vapour" />. Every other miss keeps its <see cref="FlashSpecNotConvergedException" />.
+    /// <see cref="SaturationBranch.Upper" />. Every other miss keeps its <see cref="FlashSpecNotConvergedException" />.
     /// </summary>
     internal static PhaseEquilibrium Flash(
         IFluidPackage package,
@@ -26,12 +26,12 @@ internal static class UnitFlash
         }
         catch (FlashSpecNotConvergedException miss)
             when (spec is FlashSpec.PVF pvf
-                && pvf.Branch == SaturationBranch.Any
-                && miss.AmbiguousRoots.Contains(SaturationBranch.Vapour))
+                && pvf.Branch == SaturationBranch.Auto
+                && miss.AmbiguousRoots.Contains(SaturationBranch.Upper))
         {
             // The retry reuses the same guess. A miss here is not caught again and reaches the
             // caller.
-            return package.Flash(pvf with { Branch = SaturationBranch.Vapour }, composition, guess);
+            return package.Flash(pvf with { Branch = SaturationBranch.Upper }, composition, guess);
         }
     }
 

@@ -78,7 +78,7 @@ public sealed class Valve : IUnitOperation
         // The outlet pressure is resolved and checked against the inlet before any branch runs, so
         // an invalid spec throws even at zero flow.
         var outlet = Spec.Resolve(inlet.Pressure, Name);
-        PassivePressure.RejectRise(Name, OutletPort, outlet, inlet.Pressure);
+        PassivePressure.RejectRise(Name, OutletPort, outlet, inlet.Pressure, false);
         // Taken from the inlet state whichever branch follows. It may be null and is reported as
         // it is.
         var jouleThomson = SinglePhase.JouleThomson(inlet.Equilibrium);
