@@ -45,10 +45,10 @@ using Mimebex.XllExpress.Hosting;
 using Mimebex.XllExpress.Licensing;
 using Mimebex.XllExpress.Module.About;
 using Mimebex.XllExpress.Module.AddinSearch;
-// using Mimebex.XllExpress.Module.Blueprints;
-// using Mimebex.XllExpress.Module.ContentRefresh;
+using Mimebex.XllExpress.Module.Blueprints;
+using Mimebex.XllExpress.Module.ContentRefresh;
 using Mimebex.XllExpress.Module.ExcelInterop;
-// using Mimebex.XllExpress.Module.Functions;
+using Mimebex.XllExpress.Module.Functions;
 using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
 using Mimebex.XllExpress.Module.ProductFeedback;
@@ -125,15 +125,15 @@ public class VelneBexAddIn : ExcelDnaBootstrap
         yield return typeof(UdfLibraryModule);
         yield return typeof(UpdatesModule);
         yield return typeof(UnitConverterModule);
-//         yield return typeof(FunctionBrowserModule);
+        yield return typeof(FunctionBrowserModule);
         yield return typeof(LambdaManagerModule);
-//         yield return typeof(BlueprintManagerModule);
+        yield return typeof(BlueprintManagerModule);
         yield return typeof(SimResultImportModule);
         yield return typeof(LasImportModule);
         yield return typeof(CaseGeneratorModule);
         yield return typeof(AboutModule);
         yield return typeof(ProductFeedbackModule);
-//         yield return typeof(ContentRefreshModule);
+        yield return typeof(ContentRefreshModule);
     }
 
     protected override void ConfigureServices(IServiceCollection services)

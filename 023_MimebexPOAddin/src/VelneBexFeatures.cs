@@ -29,10 +29,10 @@ using Mimebex.PO.Module.UnitConverter;
 using Mimebex.XllExpress.Hosting;
 using Mimebex.XllExpress.Module.About;
 using Mimebex.XllExpress.Module.AddinSearch;
-// using Mimebex.XllExpress.Module.Blueprints;
-// using Mimebex.XllExpress.Module.ContentRefresh;
+using Mimebex.XllExpress.Module.Blueprints;
+using Mimebex.XllExpress.Module.ContentRefresh;
 using Mimebex.XllExpress.Module.ExcelInterop;
-// using Mimebex.XllExpress.Module.Functions;
+using Mimebex.XllExpress.Module.Functions;
 using Mimebex.XllExpress.Module.Lambdas;
 using Mimebex.XllExpress.Module.Licensing;
 using Mimebex.XllExpress.Module.ProductFeedback;
@@ -80,9 +80,9 @@ public static class VelneBexFeatures
 //         [typeof(SfFunctionsModule)] = FeatureRules.Always,
         [typeof(UdfLibraryModule)] = FeatureRules.Always,
         [typeof(UnitConverterModule)] = FeatureRules.Always,
-//         [typeof(FunctionBrowserModule)] = FeatureRules.Always,
+        [typeof(FunctionBrowserModule)] = FeatureRules.Always,
         [typeof(LambdaManagerModule)] = FeatureRules.Always,
-//         [typeof(BlueprintManagerModule)] = FeatureRules.Always,
+        [typeof(BlueprintManagerModule)] = FeatureRules.Always,
         [typeof(SimResultImportModule)] = FeatureRules.Always,
         [typeof(LasImportModule)] = FeatureRules.Always,
         [typeof(CaseGeneratorModule)] = FeatureRules.Always,
@@ -96,7 +96,7 @@ public static class VelneBexFeatures
         [typeof(ExcelInteropModule)] = FeatureRules.Always,
         [typeof(UdfRuntimeModule)] = FeatureRules.Always,
         [typeof(AddinSearchModule)] = FeatureRules.Always,
-//         [typeof(ContentRefreshModule)] = FeatureRules.Always
+        [typeof(ContentRefreshModule)] = FeatureRules.Always
     };
 
     /// <summary>

@@ -4,6 +4,7 @@ using System.Windows.Documents;
 using Mimebex.Wpf.Markdown.Markdig.Renderers.Blocks;
 using Mimebex.Wpf.Markdown.Markdig.Renderers.Inlines;
 using MarkdigRenderer = Markdig.Renderers.RendererBase;
+using Block = System.Windows.Documents.Block;
 
 namespace Mimebex.Wpf.Markdown.Markdig;
 

@@ -13,6 +13,7 @@ using Mimebex.XllExpress.Extensibility.Builders;
 using Mimebex.XllExpress.Extensibility.Contracts;
 using Mimebex.XllExpress.Extensibility.Hosting;
 using Mimebex.XllExpress.Extensibility.Messages;
+using Mimebex.XllExpress.Extensibility.Ribbon;
 using Mimebex.XllExpress.Extensibility.Ribbon.Models;
 using Mimebex.XllExpress.Module.Blueprints.Contracts;
 using Mimebex.XllExpress.Module.Blueprints.Services;
@@ -86,11 +87,11 @@ public sealed class BlueprintManagerModule : ExcelModuleBase, ITaskPaneContribut
         // target group.
         if (!string.IsNullOrEmpty(refId))
         {
-            builder.Ribbon.AddButtonToGroup(cfg.TargetGroupId, button, RibbonPosition.Before, refId);
+            builder.Ribbon.AddButtonToGroup(cfg.TargetGroupId, button, RibbonPosition.After, refId);
         }
         else
         {
-            builder.Ribbon.AddButtonToGroup(cfg.TargetGroupId, button, RibbonPosition.AfterAll);
+            builder.Ribbon.AddButtonToGroup(cfg.TargetGroupId, button, RibbonPosition.AtEnd);
         }
     }
 
@@ -119,9 +120,9 @@ public sealed class BlueprintManagerModule : ExcelModuleBase, ITaskPaneContribut
             ToolDockSide.Right,
             imageMso: _config.ToolImageMso,
             order: _config.ToolOrder,
-            accessoryImage: PaneToolBarIcons.Get(MaterialIconKind.FileTableOutline),
+            icon: PaneToolBarIcons.Get(MaterialIconKind.FileTableOutline),
             description: "Browse, search, and insert reusable Excel worksheet blueprints",
-            toolBarItems: BuildToolBar(_config));
+            toolBar: BuildToolBar(_config));
     }
 
     private static IReadOnlyList<PaneToolBarItem> BuildToolBar(IBlueprintConfiguration config)

@@ -129,7 +129,7 @@ public sealed class FunctionBrowserModule : ExcelModuleBase, ITaskPaneContributo
             builder.Ribbon.AddButtonToGroup(
                 _config.TargetGroupId,
                 button,
-                RibbonPosition.AfterBuiltIn,
+                RibbonPosition.After,
                 refId);
         }
         else
@@ -137,7 +137,7 @@ public sealed class FunctionBrowserModule : ExcelModuleBase, ITaskPaneContributo
             builder.Ribbon.AddButtonToGroup(
                 _config.TargetGroupId,
                 button,
-                RibbonPosition.Default);
+                RibbonPosition.AtEnd);
         }
     }
 
@@ -160,7 +160,7 @@ public sealed class FunctionBrowserModule : ExcelModuleBase, ITaskPaneContributo
             _config.PaneTitle,
             TaskPanePosition.Right,
             _config.PaneDefaultWidth,
-            requiredAssemblies:
+            assemblyHints:
             [
                 typeof(Wpf.Markdown.Markdig.Controls.MarkdownView),  // Mimebex.Wpf.Markdown
                 typeof(Material.Icons.WPF.MaterialIcon),              // Material.Icons.WPF
@@ -170,17 +170,17 @@ public sealed class FunctionBrowserModule : ExcelModuleBase, ITaskPaneContributo
         // toolPaneId must equal the grouped pane id registered above. ShowLibraryPane opens the
         // tool by the same pane id and ToolId.
         builder.RegisterDockingTool(
-            toolPaneId: _config.TargetPaneId,
+            paneId: _config.TargetPaneId,
             toolId: ToolId,
-            toolTitle: _config.ToolTitle,
+            title: _config.ToolTitle,
             viewFactory: () => new FunctionBrowserView(),
             viewModelFactory: sp => sp.GetRequiredService<FunctionBrowserViewModel>(),
-            side: ToolDockSide.Right,
-            preferredWidth: null,
-            toolImageMso: _config.ToolImageMso,
-            toolOrder: _config.ToolOrder,
-            toolIcon: PaneToolBarIcons.Get(MaterialIconKind.FunctionVariant),
-            toolDescription: "Browse, search, and learn about functions with rich documentation",
+            dockSide: ToolDockSide.Right,
+            dockSize: null,
+            imageMso: _config.ToolImageMso,
+            order: _config.ToolOrder,
+            icon: PaneToolBarIcons.Get(MaterialIconKind.FunctionVariant),
+            description: "Browse, search, and learn about functions with rich documentation",
             toolBar: BuildToolBar(_config));
     }
 

@@ -18,4 +18,11 @@ namespace Mimebex.XllExpress.Module.ContentRefresh;
 public sealed record RefreshState(
     IReadOnlyDictionary<string, CacheRefreshState> Caches,
     DateTimeOffset? LastCycleCompletedAt,
-    DateTimeOffset? NextCycleAt);
+    DateTimeOffset? NextCycleAt)
+{
+    /// <summary>The current phase of the refresh cycle. Nothing sets it yet.</summary>
+    public string Phase { get; init; } = string.Empty;
+
+    /// <summary>Set by nothing yet; kept from the other declaration of this record.</summary>
+    public DateOnly Iterator { get; init; }
+}

@@ -2,9 +2,10 @@ using ExcelDna.Integration;
 using Mimebex.Excel.Blueprints.OpenXml;
 using Mimebex.Excel.Core;
 using Mimebex.XllExpress.Extensibility.Services;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Mimebex.XllExpress.Module.Blueprints.Services;
+
+using Excel = Microsoft.Office.Interop.Excel;
 
 public sealed class BlueprintValidator(IExcelApplicationProvider appProvider) : IBlueprintValidator
 {

@@ -77,7 +77,7 @@ public sealed partial class BlueprintManagerViewModel : TreeSearchableToolViewMo
         bool enableSearch = true,
         IBlueprintTreeSource? treeSource = null)
         : base(
-            viewType: "BlueprintManager",
+            serializationId: "BlueprintManager",
             title: "Blueprint Manager",
             dispatcher: dispatcher,
             logger: logger,

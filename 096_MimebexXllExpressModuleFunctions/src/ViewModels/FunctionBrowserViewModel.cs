@@ -124,7 +124,7 @@ public sealed partial class FunctionBrowserViewModel : TreeSearchableToolViewMod
                                      && !string.IsNullOrWhiteSpace(_effectiveSnippet);
     public bool HasTheory         => !string.IsNullOrWhiteSpace(SelectedFunction?.Theory);
     public bool HasReferences     => SelectedFunction?.References.Count > 0;
-    public bool IsUdfFallback     => SelectedFunction?.Source == FunctionDocSource.UserUdf;
+    public bool IsUdfFallback     => SelectedFunction?.Source == FunctionDocSource.UdfFallback;
 
     /// <summary>Pre-built rows for the parameters table.</summary>
     public System.Collections.Generic.IReadOnlyList<ParameterRowData>? ParameterRows =>

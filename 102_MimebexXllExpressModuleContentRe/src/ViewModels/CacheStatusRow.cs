@@ -88,6 +88,13 @@ public sealed partial class CacheStatusRow : ObservableObject
     public bool HasError => LastError is not null;
 
     /// <summary>
+    /// Gets a value indicating whether the cache has ever refreshed successfully, i.e.
+    /// <see cref="LastSuccess"/> is non-null; with <see cref="HasError"/> it tells a failed refresh
+    /// over cached data from a cache that never loaded.
+    /// </summary>
+    public bool HasEverSucceeded => LastSuccess is not null;
+
+    /// <summary>
     /// Updates the row to reflect the engine's latest
     /// <c>RefreshState.Caches[Name]</c> snapshot.
     /// </summary>
