@@ -30,7 +30,7 @@ using Mimebex.PO.Module.Udf.Category.PTA;
 using Mimebex.PO.Module.Udf.Category.PVT;
 using Mimebex.PO.Module.Udf.Category.RP;
 using Mimebex.PO.Module.Udf.Category.SCAL;
-// using Mimebex.PO.Module.Udf.Category.SF;
+using Mimebex.PO.Module.Udf.Category.SF;
 using Mimebex.PO.Module.Udf.Category.Utilities;
 // using Mimebex.PO.Module.Udf.Category.VFP;
 using Mimebex.PO.Module.Udf.Library;
@@ -121,7 +121,7 @@ public class VelneBexAddIn : ExcelDnaBootstrap
         yield return typeof(FaFunctionsModule);
         yield return typeof(FracFunctionsModule);
         yield return typeof(RpFunctionsModule);
-//         yield return typeof(SfFunctionsModule);
+        yield return typeof(SfFunctionsModule);
         yield return typeof(UdfLibraryModule);
         yield return typeof(UpdatesModule);
         yield return typeof(UnitConverterModule);

@@ -21,7 +21,7 @@ using Mimebex.PO.Module.Udf.Category.PTA;
 using Mimebex.PO.Module.Udf.Category.PVT;
 using Mimebex.PO.Module.Udf.Category.RP;
 using Mimebex.PO.Module.Udf.Category.SCAL;
-// using Mimebex.PO.Module.Udf.Category.SF;
+using Mimebex.PO.Module.Udf.Category.SF;
 using Mimebex.PO.Module.Udf.Category.Utilities;
 // using Mimebex.PO.Module.Udf.Category.VFP;
 using Mimebex.PO.Module.Udf.Library;
@@ -77,7 +77,7 @@ public static class VelneBexFeatures
         [typeof(FaFunctionsModule)] = FeatureRules.Always,
         [typeof(FracFunctionsModule)] = FeatureRules.Always,
         [typeof(RpFunctionsModule)] = FeatureRules.Always,
-//         [typeof(SfFunctionsModule)] = FeatureRules.Always,
+        [typeof(SfFunctionsModule)] = FeatureRules.Always,
         [typeof(UdfLibraryModule)] = FeatureRules.Always,
         [typeof(UnitConverterModule)] = FeatureRules.Always,
         [typeof(FunctionBrowserModule)] = FeatureRules.Always,

@@ -85,7 +85,7 @@ namespace Mimebex.PetroleumEngineering.Production
             Requires(Ct, nameof(Ct)).IsGreaterThan(0);
             Requires(K, nameof(K)).IsGreaterThan(0);
 
-            // Example: φ = 0.2, μ = 1, ct = 1e-5, Re = 745 ft, K = 10 gives about 4.2 hours. The
+            // Example: φ = 0.2, μ = 1, ct = 1e-5, Re = 745 ft, K = 10 gives about 132 hours. The
             // result scales with Re²/K.
             var tPss = porosity * Ul * Ct * PI * Re * Re * 0.1 / (0.000264 * K);
             Ensures(tPss).IsGreaterOrEqual(0);
@@ -215,8 +215,8 @@ namespace Mimebex.PetroleumEngineering.Production
                 var a22 = a21 <= 1 ? formula(a21) : formula(2 - a21);
                 var a31 = 0.5 * (4.0 * x0 - l) / b;
                 var a32 = a31 <= 1 ? formula(a31) : formula(2 - a31);
-                // Sqrt(kz / kz) is always 1, so this factor does not change the result.
-                result = 2 * b * b / (l * h) * Sqrt(kz / kz) * (a1 + 0.5 * (a22 + a32)) + delta_pa;
+                // Babu-Odeh weight sqrt(kz / k along the well); the well runs along x here.
+                result = 2 * b * b / (l * h) * Sqrt(kz / kx) * (a1 + 0.5 * (a22 + a32)) + delta_pa;
             }
 
             return result;

@@ -216,7 +216,7 @@ namespace Mimebex.PetroleumEngineering.Production
             var r = L / 2 * Sqrt(0.5 + Sqrt(0.25 + Pow(2 * Re / L, 4)));
             // Acosh comes from the numerics library's Trig class. Its argument 2r/L is always ≥ 1,
             // because r ≥ L/2.
-            var j = a / (Acosh(2 * r / L) + Lkhv * h / L * Log(h / (2 * PI * Rh)));
+            var j = a / (MathNet.Numerics.Trig.Acosh(2 * r / L) + Lkhv * h / L * Log(h / (2 * PI * Rh)));
 
             Ensures(j).IsGreaterThan(0);
 

@@ -55,8 +55,8 @@ namespace Mimebex.PipeFlow.MultiPhase
 
         public Pressure OutletPressure(Pressure inletPressure, FlowRate Ql, GasLiquidRatio GOR) {
             // Converts gas-liquid ratio to gas rate in MMscf/d. For example, 1000 bbl/d at 500
-            // scf/bbl gives 1000*500/1e7 = 0.05. The 1e7 divisor is kept as written.
-            double Qg = Ql.BblPerD*GOR.ScfPerBbl/(1*Math.Pow(10, 7));
+            // scf/bbl gives 1000*500/1e6 = 0.5.
+            double Qg = Ql.BblPerD*GOR.ScfPerBbl/(1*Math.Pow(10, 6));
             return GetOutletPressure(inletPressure, Ql, FlowRate.FromMmscfPerD(Qg));
         }
 
@@ -66,7 +66,7 @@ namespace Mimebex.PipeFlow.MultiPhase
         }
 
         public Pressure InletPressure(Pressure outletPressure, FlowRate Ql, GasLiquidRatio GOR) {
-            double Qg = Ql.BblPerD*GOR.ScfPerBbl/(1*Math.Pow(10, 7));
+            double Qg = Ql.BblPerD*GOR.ScfPerBbl/(1*Math.Pow(10, 6));
             return GetInletPressure(outletPressure, Ql, FlowRate.FromMmscfPerD(Qg));
         }
 

@@ -85,7 +85,7 @@ namespace Mimebex.PipeFlow.SinglePhase
             var g = Acceleration.Gravity.FtPerS2;
 
             // Moody-type form 2·f·ρ·v²·L/(g·D) in lbf/ft², with D converted from inches to feet
-            // and /144 giving psi. Example: f 0.02, 62.4 lb/ft³, 5 ft/s, 1000 ft, 2 in gives about
+            // and /144 giving psi. Example: f 0.02, 62.4 lb/ft³, 5 ft/s, 1000 ft, 6 in gives about
             // 26.9 psi.
             var dp = 2 * frictionFactor.Dmnl * density.LbPerFt3
                 * Math.Pow(velocity.FtPerS, 2) * length.Feet

@@ -21,16 +21,17 @@ namespace Mimebex.PO.FileReaders.Eclipse.Models
         }
 
         /// <summary>
-        /// Turns a 1-based index into a position. With a 10×5 grid per layer, index 57 falls in
-        /// layer k = 2, and the remaining index 7 gives i = 2 and j = 1.
+        /// Turns a 1-based index into a position; cells are numbered i fastest, then j, then k. With a
+        /// 10×5 grid per layer, index 57 falls in layer k = 2, and the remaining index 7 gives i = 7
+        /// and j = 1.
         /// </summary>
         public EclipsePosition GetPositionByIndex(int index)
         {
             if (DivX == 0 || DivY == 0 || DivZ == 0) { return null; }
             int k = (int)Math.Ceiling((double)index / (DivX * DivY));
             index -= DivX * DivY * (k - 1);
-            int i = (int)Math.Ceiling((double)index / DivY);
-            int j = (int)Math.Ceiling((double)index / DivX);
+            int i = (index - 1) % DivX + 1;
+            int j = (index - 1) / DivX + 1;
             return new EclipsePosition(i, j, k);
         }
     }

@@ -18,7 +18,9 @@ namespace Mimebex.PO.FileReaders.Eclipse.Readers
         public UnformattedReader(string fileName)
         {
             _stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            // This uses code page 1251 for keyword and name text.
+            // This uses code page 1251 for keyword and name text; .NET needs the code-page provider
+            // registered before it can give that encoding.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             _reader = new BinaryReader(_stream, Encoding.GetEncoding(1251));
         }
 

@@ -34,7 +34,7 @@ namespace Mimebex.PVT.Correlations
             // Branch boundary: 0.75 itself uses the second curve.
             if (SGgas.Dmnl < 0.75)
             {
-                criticalPressureInPsi = (667.0 + 15.0 * SGgas.Dmnl - 37.5 * SGgas.Dmnl * SGgas.Dmnl);
+                criticalPressureInPsi = (677.0 + 15.0 * SGgas.Dmnl - 37.5 * SGgas.Dmnl * SGgas.Dmnl);
             }
             else
             {

@@ -38,7 +38,7 @@ namespace Mimebex.PVT.Correlations
             }
             else
             {
-                criticalTemperatureInDegR = (187.0 + 330.0 * SGgas.Dmnl - 75.1 * SGgas.Dmnl * SGgas.Dmnl);
+                criticalTemperatureInDegR = (187.0 + 330.0 * SGgas.Dmnl - 71.5 * SGgas.Dmnl * SGgas.Dmnl);
             }
 
             Ensures(criticalTemperatureInDegR, "result").IsGreaterThan(0);

@@ -48,13 +48,13 @@ namespace Mimebex.PVT.Correlations
         {
             var Co1 = 4.677E-04;
             var Co2 = 1.751E-05;
-            var Co3 = 1.811E-08;
+            var Co3 = -1.811E-08;
             // Coefficients switch at 30 API; exactly 30 uses the heavy-oil set.
             if (SGoilAPI.Dmnl > 30)
             {
                 Co1 = 4.67E-04;
                 Co2 = 1.100E-05;
-                Co3 = 1.337E-08;
+                Co3 = 1.337E-09;
             }
             // Ranges are checked after the coefficient choice, so out-of-range API still throws.
             Condition.Requires(SGgas.Dmnl, "SGgas").IsInRange(0.511, 1.351);

@@ -33,23 +33,24 @@ namespace Mimebex.PVT.Measures
             var Tpr3 = System.Math.Pow(Tpr.Dmnl, 3);
             var Tpr4 = System.Math.Pow(Tpr.Dmnl, 4);
             var Tpr5 = System.Math.Pow(Tpr.Dmnl, 5);
-            var Ppr2 = System.Math.Pow(Ppr.Dmnl, 2);
-            var Ppr4 = System.Math.Pow(Ppr.Dmnl, 4);
+            var rhoPr = 0.27 * Ppr.Dmnl / (zFactor.Dmnl * Tpr.Dmnl);
+            var rhoPr2 = System.Math.Pow(rhoPr, 2);
+            var rhoPr4 = System.Math.Pow(rhoPr, 4);
             var zFactor2 = System.Math.Pow(zFactor.Dmnl, 2);
 
             var C1 = A1 + A2 / Tpr.Dmnl + A3 / Tpr3 + A4 / Tpr4 + A5 / Tpr5;
             var C2 = A6 + A7 / Tpr.Dmnl + A8 / Tpr2;
             var C3 = A9 * (A7 / Tpr.Dmnl + A8 / Tpr2);
 
-            // Ppr stands where reduced density appears in the z-factor derivative.
+            // dz/drhoPr of the Dranchuk-Abou-Kassem equation, at the reduced density of the z root.
             var c4_rhoPr =
-                2 * A10 * Ppr.Dmnl / Tpr3 * (1 + A11 * Ppr2 - System.Math.Pow(A11 * Ppr2, 2)) * System.Math.Exp(-A11 * Ppr2);
+                2 * A10 * rhoPr / Tpr3 * (1 + A11 * rhoPr2 - System.Math.Pow(A11 * rhoPr2, 2)) * System.Math.Exp(-A11 * rhoPr2);
 
-            var f = C1 + 2 * C2 * Ppr.Dmnl - 5 * C3 * Ppr4 + c4_rhoPr;
+            var f = C1 + 2 * C2 * rhoPr - 5 * C3 * rhoPr4 + c4_rhoPr;
 
             // cr = 1/Ppr minus a correction term; at low Ppr the 1/Ppr term dominates, giving the
             // ideal-gas limit.
-            return new GasPseudoReducedCompressibility(1 / Ppr.Dmnl - (0.27 / (zFactor2 * Tpr.Dmnl)) * (f / (1 + (Ppr.Dmnl / zFactor.Dmnl) * f)));
+            return new GasPseudoReducedCompressibility(1 / Ppr.Dmnl - (0.27 / (zFactor2 * Tpr.Dmnl)) * (f / (1 + (rhoPr / zFactor.Dmnl) * f)));
         }
     }
 }

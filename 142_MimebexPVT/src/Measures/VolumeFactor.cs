@@ -6,7 +6,7 @@ namespace Mimebex.PVT.Measures
     /// Both unit views return the same stored number, so no conversion happens between rcf/scf and
     /// bbl/STB.
     /// </summary>
-    public class VolumeFactor : Mimebex.UnitsOfMeasure.Measures.DimensionlessBase
+    public class VolumeFactor : DimensionlessBase
     {
         public double RcfPerScf { get { return Value; } }
         public double BblPerStb { get { return Value; } }
