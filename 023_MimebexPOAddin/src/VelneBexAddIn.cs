@@ -32,7 +32,7 @@ using Mimebex.PO.Module.Udf.Category.RP;
 using Mimebex.PO.Module.Udf.Category.SCAL;
 using Mimebex.PO.Module.Udf.Category.SF;
 using Mimebex.PO.Module.Udf.Category.Utilities;
-// using Mimebex.PO.Module.Udf.Category.VFP;
+using Mimebex.PO.Module.Udf.Category.VFP;
 using Mimebex.PO.Module.Udf.Library;
 using Mimebex.PO.Module.UnitConverter;
 using Mimebex.Setting;
@@ -60,6 +60,9 @@ using Mimebex.XllExpress.TaskPane;
 
 namespace Mimebex.PO.Addin;
 
+// Inside Mimebex.PO, the name Version would otherwise be the namespace Mimebex.PO.Version.
+using Version = System.Version;
+
 /// <summary>
 /// Excel-DNA entry point. It lists the add-in modules, registers services and the feature catalog,
 /// logs license changes and cleans up on process exit.
@@ -76,7 +79,7 @@ public class VelneBexAddIn : ExcelDnaBootstrap
     private                 ILogger?                     _logger;
 
     protected override string ProductName    => "VelneBex";
-    protected override System.Version ProductVersion => Product.Version;
+    protected override Version ProductVersion => Product.Version;
 
     /// <summary>
     /// Unlike ModuleTaskPaneManager, these look up the service on every access and give null while
@@ -109,7 +112,7 @@ public class VelneBexAddIn : ExcelDnaBootstrap
         yield return typeof(PvtFunctionsModule);
         yield return typeof(DcaFunctionsModule);
         yield return typeof(EosFunctionsModule);
-//         yield return typeof(VfpFunctionsModule);
+        yield return typeof(VfpFunctionsModule);
         yield return typeof(IprFunctionsModule);
         yield return typeof(PtaFunctionsModule);
         yield return typeof(ScalFunctionsModule);

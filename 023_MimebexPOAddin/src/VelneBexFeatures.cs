@@ -23,7 +23,7 @@ using Mimebex.PO.Module.Udf.Category.RP;
 using Mimebex.PO.Module.Udf.Category.SCAL;
 using Mimebex.PO.Module.Udf.Category.SF;
 using Mimebex.PO.Module.Udf.Category.Utilities;
-// using Mimebex.PO.Module.Udf.Category.VFP;
+using Mimebex.PO.Module.Udf.Category.VFP;
 using Mimebex.PO.Module.Udf.Library;
 using Mimebex.PO.Module.UnitConverter;
 using Mimebex.XllExpress.Hosting;
@@ -65,7 +65,7 @@ public static class VelneBexFeatures
         [typeof(PvtFunctionsModule)] = FeatureRules.Always,
         [typeof(DcaFunctionsModule)] = FeatureRules.Always,
         [typeof(EosFunctionsModule)] = FeatureRules.Always,
-//         [typeof(VfpFunctionsModule)] = FeatureRules.Always,
+        [typeof(VfpFunctionsModule)] = FeatureRules.Always,
         [typeof(IprFunctionsModule)] = FeatureRules.Always,
         [typeof(PtaFunctionsModule)] = FeatureRules.Always,
         [typeof(ScalFunctionsModule)] = FeatureRules.Always,

@@ -100,9 +100,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
                     liquidDensity: Density.FromLbPerFt3(Rho_l),
                     liquidViscosity: Viscosity.FromCP(Ul),
                     surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
-                    bo: VolumeFactor.FromBblPerStb(Bl),
-                    bg: VolumeFactor.FromRcfPerScf(Bg),
-                    rs: SolutionRelation.FromScfPerStb(Rs)
+                    oilFVF: VolumeFactor.FromBblPerStb(Bl),
+                    gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+                    solutionGOR: SolutionRelation.FromScfPerStb(Rs)
                 );
 
             // The model holds only geometry and fluid properties; rates and pressure are given per
@@ -113,9 +113,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // the function description.
             return pipeFlowModel
                 .PressureGradient(
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg),
-                    pressure: Pressure.FromPsi(P)
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg),
+                    P: Pressure.FromPsi(P)
                     )
                 .PsiPerFt;
         }
@@ -210,9 +210,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // the method's parameter order.
             return pipeFlowModel
                 .InletPressure(
-                    pressure: Pressure.FromPsi(P_out),
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg))
+                    outletPressure: Pressure.FromPsi(P_out),
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg))
                 .Psi;
         }
 
@@ -299,9 +299,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // the outlet.
             return pipeFlowModel
                 .OutletPressure(
-                    pressure: Pressure.FromPsi(P_in),
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg))
+                    inletPressure: Pressure.FromPsi(P_in),
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg))
                 .Psi;
         }
     }

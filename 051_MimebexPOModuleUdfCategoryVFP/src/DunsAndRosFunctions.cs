@@ -98,9 +98,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
                     liquidDensity: Density.FromLbPerFt3(Rho_l),
                     liquidViscosity: Viscosity.FromCP(Ul),
                     surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
-                    bo: VolumeFactor.FromBblPerStb(Bl),
-                    bg: VolumeFactor.FromRcfPerScf(Bg),
-                    rs: SolutionRelation.FromScfPerStb(Rs)
+                    oilFVF: VolumeFactor.FromBblPerStb(Bl),
+                    gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+                    solutionGOR: SolutionRelation.FromScfPerStb(Rs)
                 );
 
             // Only the model class differs from BeggsBrillGrad. Any change to the pipe or provider
@@ -110,9 +110,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // The result is read back in psi/ft, the unit stated in the function description.
             return pipeFlowModel
                 .PressureGradient(
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg),
-                    pressure: Pressure.FromPsi(P)
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg),
+                    P: Pressure.FromPsi(P)
                     )
                 .PsiPerFt;
         }
@@ -201,9 +201,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // P_out is the known end; the model works back to the inlet pressure.
             return pipeFlowModel
                 .InletPressure(
-                    pressure: Pressure.FromPsi(P_out),
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg))
+                    outletPressure: Pressure.FromPsi(P_out),
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg))
                 .Psi;
         }
 
@@ -285,9 +285,9 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // P_in is the known end; the model works forward to the outlet pressure.
             return pipeFlowModel
                 .OutletPressure(
-                    pressure: Pressure.FromPsi(P_in),
-                    qLiquid: FlowRate.FromBblPerD(Ql),
-                    qGas: FlowRate.FromMmscfPerD(Qg))
+                    inletPressure: Pressure.FromPsi(P_in),
+                    Ql: FlowRate.FromBblPerD(Ql),
+                    Qg: FlowRate.FromMmscfPerD(Qg))
                 .Psi;
         }
     }

@@ -53,10 +53,10 @@ public static class GrayFunctions
 			gasViscosity: Viscosity.FromCP(Ug),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			oilBo: VolumeFactor.FromBblPerStb(Bl),
-			gasBg: VolumeFactor.FromRcfPerScf(Bg),
-			solubility: SolutionRelation.FromScfPerStb(Rs)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			oilFVF: VolumeFactor.FromBblPerStb(Bl),
+			gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+			solutionGOR: SolutionRelation.FromScfPerStb(Rs)
 		);
 
 		// The arguments here are liquid rate, gas rate, then pressure. InletPressure and
@@ -97,11 +97,11 @@ public static class GrayFunctions
 		// for the whole traverse, while pressure changes along it.
 		var fluids = new TraverseFluidProvider
 		(
-			gasSpecificGravity: GasSpecificGravity.From(SGgas),
+			gasSG: GasSpecificGravity.From(SGgas),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			liquidInterfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			averageTemperature: Temperature.FromDegF(T)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			temperature: Temperature.FromDegF(T)
 		);
 
 		return new GrayPipeFlowModel(pipe, fluids)
@@ -138,11 +138,11 @@ public static class GrayFunctions
 		var pipe = new Pipe(Length.FromFeet(pipeLength), Angle.FromDegrees(pipeAngle), Roughness.From(pipeRoughness), Length.FromInches(pipeID));
 		var fluids = new TraverseFluidProvider
 		(
-			gasSpecificGravity: GasSpecificGravity.From(SGgas),
+			gasSG: GasSpecificGravity.From(SGgas),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			liquidInterfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			averageTemperature: Temperature.FromDegF(T)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			temperature: Temperature.FromDegF(T)
 		);
 
 		return new GrayPipeFlowModel(pipe, fluids)

@@ -50,10 +50,10 @@ public static class HagedornAndBrownFunctions
 			gasViscosity: Viscosity.FromCP(Ug),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			oilBo: VolumeFactor.FromBblPerStb(Bl),
-			gasBg: VolumeFactor.FromRcfPerScf(Bg),
-			solubility: SolutionRelation.FromScfPerStb(Rs)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			oilFVF: VolumeFactor.FromBblPerStb(Bl),
+			gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+			solutionGOR: SolutionRelation.FromScfPerStb(Rs)
 		);
 
 		// The arguments here are liquid rate, gas rate, then pressure. InletPressure and
@@ -95,11 +95,11 @@ public static class HagedornAndBrownFunctions
 		// are not inputs on this path.
 		var fluids = new TraverseFluidProvider
 		(
-			gasSpecificGravity: GasSpecificGravity.From(SGgas),
+			gasSG: GasSpecificGravity.From(SGgas),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			liquidInterfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			averageTemperature: Temperature.FromDegF(T)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			temperature: Temperature.FromDegF(T)
 		);
 
 		return new HagedornAndBrownPipeFlowModel(pipe, fluids)
@@ -136,11 +136,11 @@ public static class HagedornAndBrownFunctions
 		var pipe = new Pipe(Length.FromFeet(pipeLength), Angle.FromDegrees(90), Roughness.From(pipeRoughness), Length.FromInches(pipeID));
 		var fluids = new TraverseFluidProvider
 		(
-			gasSpecificGravity: GasSpecificGravity.From(SGgas),
+			gasSG: GasSpecificGravity.From(SGgas),
 			liquidDensity: Density.FromLbPerFt3(Rho_l),
 			liquidViscosity: Viscosity.FromCP(Ul),
-			liquidInterfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-			averageTemperature: Temperature.FromDegF(T)
+			surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+			temperature: Temperature.FromDegF(T)
 		);
 
 		return new HagedornAndBrownPipeFlowModel(pipe, fluids)

@@ -4,7 +4,6 @@ using Mimebex.Engineering.VFP.Abstractions;
 using Mimebex.Engineering.VFP.MultiPhase;
 using Mimebex.Engineering.VFP.Models;
 using Mimebex.Engineering.VFP.Providers;
-using Mimebex.ModuleExpress.Abstractions;
 
 // ReSharper disable InconsistentNaming
 
@@ -47,17 +46,17 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
                 gasViscosity: Viscosity.FromCP(Ug),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-                Bl: VolumeFactor.FromBblPerStb(Bl),
-                Bg: VolumeFactor.FromRcfPerScf(Bg),
-                Rs: SolutionRelation.FromScfPerStb(Rs));
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                oilFVF: VolumeFactor.FromBblPerStb(Bl),
+                gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+                solutionGOR: SolutionRelation.FromScfPerStb(Rs));
 
             var flowModel = new HasanKabirPipeFlowModel(pipe, fluid);
 
             // Named arguments keep the two rates and the pressure from being swapped. Qg is in
             // mmscf/d, so an input of 1.5 means 1,500,000 scf/d. Ql is in bbl/d.
             var grad = flowModel.PressureGradient(
-                ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg), pressure: Pressure.FromPsi(P));
+                Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg), P: Pressure.FromPsi(P));
 
             // The result is returned in psi per foot, the unit given in the function description.
             return grad.PsiPerFt;
@@ -90,10 +89,10 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // mid-point temperature holds for the whole length. Liquid density, viscosity and
             // tension stay fixed along it.
             var fluid = new TraverseFluidProvider(
-                gasGravity: GasSpecificGravity.From(SGgas),
+                gasSG: GasSpecificGravity.From(SGgas),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
                 temperature: Temperature.FromDegF(T));
 
             var flowModel = new HasanKabirPipeFlowModel(pipe, fluid);
@@ -101,7 +100,7 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // Solves for the upstream pressure from a known outlet pressure. The outlet value is
             // passed first here, unlike in the gradient call.
             var pin = flowModel.InletPressure(
-                pout: Pressure.FromPsi(P_out), ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg));
+                outletPressure: Pressure.FromPsi(P_out), Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg));
 
             return pin.Psi;
         }
@@ -130,10 +129,10 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // Same traverse provider as the inlet case. Keep the two in step so that Pin and Pout
             // use identical fluid assumptions.
             var fluid = new TraverseFluidProvider(
-                gasGravity: GasSpecificGravity.From(SGgas),
+                gasSG: GasSpecificGravity.From(SGgas),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
                 temperature: Temperature.FromDegF(T));
 
             var flowModel = new HasanKabirPipeFlowModel(pipe, fluid);
@@ -141,7 +140,7 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // This is the reverse of the inlet case: the inlet pressure is known and the
             // downstream pressure is returned.
             var pout = flowModel.OutletPressure(
-                pin: Pressure.FromPsi(P_in), ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg));
+                inletPressure: Pressure.FromPsi(P_in), Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg));
 
             return pout.Psi;
         }

@@ -4,7 +4,6 @@ using Mimebex.Engineering.VFP.Abstractions;
 using Mimebex.Engineering.VFP.MultiPhase;
 using Mimebex.Engineering.VFP.Models;
 using Mimebex.Engineering.VFP.Providers;
-using Mimebex.ModuleExpress.Abstractions;
 
 // ReSharper disable InconsistentNaming
 
@@ -47,17 +46,17 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
                 gasViscosity: Viscosity.FromCP(Ug),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
-                Bl: VolumeFactor.FromBblPerStb(Bl),
-                Bg: VolumeFactor.FromRcfPerScf(Bg),
-                Rs: SolutionRelation.FromScfPerStb(Rs));
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                oilFVF: VolumeFactor.FromBblPerStb(Bl),
+                gasFVF: VolumeFactor.FromRcfPerScf(Bg),
+                solutionGOR: SolutionRelation.FromScfPerStb(Rs));
 
             var flowModel = new MukherjeeBrillPipeFlowModel(pipe, fluid);
 
             // Named arguments guard the order of the rates and the pressure. Qg is in mmscf/d, so
             // 0.5 stands for 500,000 scf/d.
             var grad = flowModel.PressureGradient(
-                ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg), pressure: Pressure.FromPsi(P));
+                Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg), P: Pressure.FromPsi(P));
 
             // The returned value is expressed in psi per foot, the unit stated in the description.
             return grad.PsiPerFt;
@@ -88,10 +87,10 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // which applies over the whole pipe. Liquid density, viscosity and interfacial tension
             // are held constant along the length.
             var fluid = new TraverseFluidProvider(
-                gasGravity: GasSpecificGravity.From(SGgas),
+                gasSG: GasSpecificGravity.From(SGgas),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
                 temperature: Temperature.FromDegF(T));
 
             var flowModel = new MukherjeeBrillPipeFlowModel(pipe, fluid);
@@ -99,7 +98,7 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // Known outlet pressure in, upstream pressure out. The outlet value comes first here,
             // unlike in the gradient call.
             var pin = flowModel.InletPressure(
-                pout: Pressure.FromPsi(P_out), ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg));
+                outletPressure: Pressure.FromPsi(P_out), Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg));
 
             return pin.Psi;
         }
@@ -128,10 +127,10 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // Same provider as the inlet case. Changing one without the other would give Pin and
             // Pout different fluid assumptions.
             var fluid = new TraverseFluidProvider(
-                gasGravity: GasSpecificGravity.From(SGgas),
+                gasSG: GasSpecificGravity.From(SGgas),
                 liquidDensity: Density.FromLbPerFt3(Rho_l),
                 liquidViscosity: Viscosity.FromCP(Ul),
-                interfacialTension: InterfacialTension.FromDynesPerCm(IFTgl),
+                surfaceTension: InterfacialTension.FromDynesPerCm(IFTgl),
                 temperature: Temperature.FromDegF(T));
 
             var flowModel = new MukherjeeBrillPipeFlowModel(pipe, fluid);
@@ -139,7 +138,7 @@ namespace Mimebex.PO.Module.Udf.Category.VFP
             // Opposite direction to the inlet function: the inlet pressure is given and the outlet
             // pressure is returned.
             var pout = flowModel.OutletPressure(
-                pin: Pressure.FromPsi(P_in), ql: FlowRate.FromBblPerD(Ql), qg: FlowRate.FromMmscfPerD(Qg));
+                inletPressure: Pressure.FromPsi(P_in), Ql: FlowRate.FromBblPerD(Ql), Qg: FlowRate.FromMmscfPerD(Qg));
 
             return pout.Psi;
         }

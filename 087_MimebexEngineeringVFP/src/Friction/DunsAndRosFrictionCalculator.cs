@@ -81,12 +81,13 @@ namespace Mimebex.Engineering.VFP.Friction
             double effectiveRoughnessFeet = CalculateEffectiveRoughness(conditions);
 
             // Above a relative effective roughness of 0.05 this explicit expression replaces Chen;
-            // e.g. a ratio of 0.1 gives about 0.107.
+            // it is the Moody form divided by 4, so it stays Fanning like Chen: a ratio of 0.1 gives
+            // about 0.0267.
             if (effectiveRoughnessFeet / conditions.DiameterFeet > 0.05)
             {
                 double re = effectiveRoughnessFeet / conditions.DiameterFeet;
-                return FrictionFactor.From(4.0 *
-                    (1.0 / Math.Pow(4.0 * Math.Log10(0.27 * re), 2.0) + 0.067 * Math.Pow(re, 1.73)));
+                return FrictionFactor.From(
+                    1.0 / Math.Pow(4.0 * Math.Log10(0.27 * re), 2.0) + 0.067 * Math.Pow(re, 1.73));
             }
 
             // Chen receives the effective roughness as a ratio over the diameter, not the pipe's
@@ -153,8 +154,9 @@ namespace Mimebex.Engineering.VFP.Friction
         {
             double pg = conditions.GasDensityLbPerFt3;
             double vg = conditions.GasVelocityFtPerS;
-            double sigma = conditions.SurfaceTensionDynesPerCm;
-            double uL = conditions.LiquidViscosityCP;
+            // Consistent field units: σ in lbm/s² and μL in lbm/(ft·s), so the roughness comes out in feet.
+            double sigma = FieldUnitConversions.SurfaceTensionLbmPerS2(conditions.SurfaceTensionDynesPerCm);
+            double uL = conditions.LiquidViscosityCP / 1488.0;
             double rhoL = conditions.LiquidDensityLbPerFt3;
             double d = conditions.DiameterFeet;
 
@@ -170,11 +172,11 @@ namespace Mimebex.Engineering.VFP.Friction
             {
                 // At zero gas density or velocity this is infinite, and the Min below then caps it
                 // at half the diameter.
-                eeff = 0.0749 * sigma / (pg * vg * vg * d);
+                eeff = 0.0749 * sigma / (pg * vg * vg);
             }
             else
             {
-                eeff = 0.3713 * sigma / (pg * vg * vg * d) *
+                eeff = 0.3713 * sigma / (pg * vg * vg) *
                        Math.Pow(t, 0.302);
             }
 

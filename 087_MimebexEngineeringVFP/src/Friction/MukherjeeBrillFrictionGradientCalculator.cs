@@ -160,7 +160,7 @@ namespace Mimebex.Engineering.VFP.Friction
             return Solver.FindRootNewton(
                 delta => (delta - Math.Sin(delta)) / twoPi - hl,
                 delta => (1.0 - Math.Cos(delta)) / twoPi,
-                guess: Math.PI,
+                initialGuess: Math.PI,
                 lowerBound: 1e-6,
                 upperBound: twoPi - 1e-6,
                 options: new SolverOptions { Tolerance = 1e-10, MaxIterations = 100 }).Value;

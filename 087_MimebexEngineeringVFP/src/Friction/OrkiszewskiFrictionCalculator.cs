@@ -66,8 +66,8 @@ namespace Mimebex.Engineering.VFP.Friction
                 conditions.LiquidVelocityFtPerS,
                 conditions.GasVelocityFtPerS,
                 conditions.MixtureVelocityFtPerS,
-                GasInSituFraction: 1.0 - conditions.LiquidInputFraction,
-                LiquidInSituFraction: conditions.LiquidInputFraction);
+                GasInputFraction: 1.0 - conditions.LiquidInputFraction,
+                LiquidInputFraction: conditions.LiquidInputFraction);
         }
 
         /// <summary>

@@ -264,8 +264,8 @@ public class AnsariHoldup : ILiquidHoldupCalculator
         var function = new BubbleHoldupFunction(vSG, vm, harmathyVelocity);
         // Newton starts at the no-slip liquid fraction and is bounded to [0.01, 0.99]. At divides
         // by 1 − hl, so hl must stay below 1.
-        var hlResult = Mimebex.Numerics.RootFinding.Solver.FindRootNewton(ref function,
-            x0: flow.LiquidInputFraction, minBound: 0.01d, maxBound: 0.99d);
+        var hlResult = Mimebex.Numerics.RootFinding.Solver.FindRootNewton(function.At, function.DerivativeAt,
+            flow.LiquidInputFraction, 0.01d, 0.99d);
         HL = hlResult.Value;
         // The result lies between the liquid input fraction and 1; a root below the no-slip
         // fraction is raised to it.
@@ -391,17 +391,17 @@ public class AnsariHoldup : ILiquidHoldupCalculator
         double raw = (slugSlipVelocity * bubbleHoldup - vSL) / denom;
         double slugHoldup = Math.Max(0.0, Math.Min(1.0, raw));
 
-        // Field names do not follow the locals. Beta takes the Taylor term, VTB the film velocity
-        // and VSlugLiquidSlip the clamped slug holdup.
+        // Field names do not follow the locals. HgLS takes the Taylor term, VLTB the film velocity
+        // and Beta the clamped slug holdup.
         return new AnsariSlugUnit(
-            VSlug: slugVelocity,
-            Beta: taylorHoldup,
-            Beta1: bubbleHoldup,
-            VTrueSlug: bubbleVelocity,
+            VTB: slugVelocity,
+            HgLS: taylorHoldup,
+            HLLS: bubbleHoldup,
+            VgLS: bubbleVelocity,
             HLTB: HLtb,
-            VTB: filmVelocity,
-            VSlip: slugSlipVelocity,
-            VSlugLiquidSlip: slugHoldup);
+            VLTB: filmVelocity,
+            VLLS: slugSlipVelocity,
+            Beta: slugHoldup);
     }
 
     /// <summary>
@@ -417,15 +417,15 @@ public class AnsariHoldup : ILiquidHoldupCalculator
         var function = new TaylorBubbleHoldupFunction(coeff * sqrtgD, vTB, Abar);
         // Starts at 0.15. The bounds keep hltb off 0 and 1, where the derivative's sqrtTerm is
         // zero.
-        var hltbResult = Mimebex.Numerics.RootFinding.Solver.FindRootNewton(ref function,
-            x0: 0.15d, minBound: 0.01d, maxBound: 0.99d);
+        var hltbResult = Mimebex.Numerics.RootFinding.Solver.FindRootNewton(function.At, function.DerivativeAt,
+            0.15d, 0.01d, 0.99d);
         return hltbResult.Value;
     }
 
     /// <summary>
     /// Ansari bubble-flow holdup function (Eq. 14) and its derivative with respect to hl.
     /// </summary>
-    private readonly struct BubbleHoldupFunction : Mimebex.Numerics.RootFinding.INewtonFunction
+    private readonly struct BubbleHoldupFunction
     {
         private readonly double _vSg;
         private readonly double _vm;
@@ -440,13 +440,13 @@ public class AnsariHoldup : ILiquidHoldupCalculator
 
         public double At(double hl) => _vSg / (1.0 - hl) - 1.2 * _vm - _vsBase * Math.Sqrt(hl);
 
-        public double DerivativeAt(double hl) => _vSg / ((1.0 - hl) * (1.0 - hl)) + _vsBase / (2.0 * Math.Sqrt(hl));
+        public double DerivativeAt(double hl) => _vSg / ((1.0 - hl) * (1.0 - hl)) - _vsBase / (2.0 * Math.Sqrt(hl));
     }
 
     /// <summary>
     /// Slug-region Taylor bubble film holdup equation (Eq. 27) and its derivative.
     /// </summary>
-    private readonly struct TaylorBubbleHoldupFunction : Mimebex.Numerics.RootFinding.INewtonFunction
+    private readonly struct TaylorBubbleHoldupFunction
     {
         private readonly double _coeff;
         private readonly double _vTB;

@@ -219,7 +219,7 @@ public class OrkiszewskiHoldup : ILiquidHoldupCalculator
     /// <summary>
     /// Function object for bubble rise velocity fixed-point iteration
     /// </summary>
-    private readonly struct BubbleRiseFunction(double rhoL, double d, double muL, double sqrtGD, double nReL) : IFixedPointFunction
+    private readonly struct BubbleRiseFunction(double rhoL, double d, double muL, double sqrtGD, double nReL)
     {
         /// <summary>
         /// Only the regime choice depends on the current guess through nReVb. The coefficient

@@ -186,12 +186,12 @@ public class CompositeFlowModel : IMultiPhaseFlowModel
 		return (
 				state, 
 				FlowVelocities.FromInSitu(
-					liquidBblPerDay: Ql.BblPerD,
-					gasMmscfPerDay: Qg.MmscfPerD,
-					pipeAreaSquareFeet: _areaFt2,
-					oilFormationVolumeFactor: state.OilFVF.BblPerStb,
-					gasFormationVolumeFactor: state.GasFVF.RcfPerScf,
-					solutionGasOilRatio: state.SolutionGOR.ScfPerStb
+					qlBblPerD: Ql.BblPerD,
+					qgMmscfPerD: Qg.MmscfPerD,
+					areaFt2: _areaFt2,
+					boBblPerStb: state.OilFVF.BblPerStb,
+					bgRcfPerScf: state.GasFVF.RcfPerScf,
+					rsScfPerStb: state.SolutionGOR.ScfPerStb
 				)
 			);
 	}
@@ -269,8 +269,8 @@ public class CompositeFlowModel : IMultiPhaseFlowModel
 		// Holdup is computed from the raised-tension state, the same state that supplies the
 		// densities and viscosities below.
 		double liquidHoldup = _holdupCalculator.Calculate(
-			fluidState: correlationState,
-			flowVelocities: flow,
+			state: correlationState,
+			flow: flow,
 			pipe: _pipe,
 			pressure: P
 		);
@@ -279,19 +279,19 @@ public class CompositeFlowModel : IMultiPhaseFlowModel
 		double gasDensity = correlationState.GasDensity.LbPerFt3;
 
 		var conditions = new FlowConditions(
-			liquidSuperficialFtPerS: flow.LiquidFtPerS,
-			gasSuperficialFtPerS: flow.GasFtPerS,
-			mixtureSuperficialFtPerS: flow.MixtureFtPerS,
-			liquidInputFraction: flow.LiquidInputFraction,
-			liquidHoldup: liquidHoldup,
-			liquidDensityLbPerFt3: liquidDensity,
-			gasDensityLbPerFt3: gasDensity,
-			liquidViscosityCP: correlationState.LiquidViscosity.CP,
-			gasViscosityCP: correlationState.GasViscosity.CP,
-			surfaceTensionDynesPerCm: correlationState.SurfaceTension.DynesPerCm,
-			pipeDiameterFt: _diameterFeet,
-			inclinationDegreesFromVertical: _angleDegrees,
-			roughnessDimensionless: _roughnessDmnl
+			LiquidVelocityFtPerS: flow.LiquidFtPerS,
+			GasVelocityFtPerS: flow.GasFtPerS,
+			MixtureVelocityFtPerS: flow.MixtureFtPerS,
+			LiquidInputFraction: flow.LiquidInputFraction,
+			LiquidHoldup: liquidHoldup,
+			LiquidDensityLbPerFt3: liquidDensity,
+			GasDensityLbPerFt3: gasDensity,
+			LiquidViscosityCP: correlationState.LiquidViscosity.CP,
+			GasViscosityCP: correlationState.GasViscosity.CP,
+			SurfaceTensionDynesPerCm: correlationState.SurfaceTension.DynesPerCm,
+			DiameterFeet: _diameterFeet,
+			AngleDegrees: _angleDegrees,
+			RoughnessDmnl: _roughnessDmnl
 		);
 
 		double friction = _frictionGradientCalculator.Calculate(conditions).PsiPerFt;
@@ -317,12 +317,12 @@ public class CompositeFlowModel : IMultiPhaseFlowModel
 		// This path always rebuilds velocities from FVF and GOR; it has no equilibrium branch,
 		// because the provider here is exactly a TraverseFluidProvider.
 		var flow = FlowVelocities.FromInSitu(
-			liquidBblPerDay: Ql.BblPerD,
-			gasMmscfPerDay: Qg.MmscfPerD,
-			pipeAreaSquareFeet: _areaFt2,
-			oilFormationVolumeFactor: traverse.OilVolumeFactorBblPerStb,
-			gasFormationVolumeFactor: gas.VolumeFactorRcfPerScf,
-			solutionGasOilRatio: traverse.SolutionGorScfPerStb
+			qlBblPerD: Ql.BblPerD,
+			qgMmscfPerD: Qg.MmscfPerD,
+			areaFt2: _areaFt2,
+			boBblPerStb: traverse.OilVolumeFactorBblPerStb,
+			bgRcfPerScf: gas.VolumeFactorRcfPerScf,
+			rsScfPerStb: traverse.SolutionGorScfPerStb
 		);
 
 		var values = new FluidValues(
@@ -338,19 +338,19 @@ public class CompositeFlowModel : IMultiPhaseFlowModel
 		double liquidHoldup = _valuesHoldup!.Calculate(in values, flow, _pipe, P);
 
 		var conditions = new FlowConditions(
-			liquidSuperficialFtPerS: flow.LiquidFtPerS,
-			gasSuperficialFtPerS: flow.GasFtPerS,
-			mixtureSuperficialFtPerS: flow.MixtureFtPerS,
-			liquidInputFraction: flow.LiquidInputFraction,
-			liquidHoldup: liquidHoldup,
-			liquidDensityLbPerFt3: values.LiquidDensityLbPerFt3,
-			gasDensityLbPerFt3: values.GasDensityLbPerFt3,
-			liquidViscosityCP: values.LiquidViscosityCP,
-			gasViscosityCP: values.GasViscosityCP,
-			surfaceTensionDynesPerCm: values.SurfaceTensionDynesPerCm,
-			pipeDiameterFt: _diameterFeet,
-			inclinationDegreesFromVertical: _angleDegrees,
-			roughnessDimensionless: _roughnessDmnl
+			LiquidVelocityFtPerS: flow.LiquidFtPerS,
+			GasVelocityFtPerS: flow.GasFtPerS,
+			MixtureVelocityFtPerS: flow.MixtureFtPerS,
+			LiquidInputFraction: flow.LiquidInputFraction,
+			LiquidHoldup: liquidHoldup,
+			LiquidDensityLbPerFt3: values.LiquidDensityLbPerFt3,
+			GasDensityLbPerFt3: values.GasDensityLbPerFt3,
+			LiquidViscosityCP: values.LiquidViscosityCP,
+			GasViscosityCP: values.GasViscosityCP,
+			SurfaceTensionDynesPerCm: values.SurfaceTensionDynesPerCm,
+			DiameterFeet: _diameterFeet,
+			AngleDegrees: _angleDegrees,
+			RoughnessDmnl: _roughnessDmnl
 		);
 
 		double friction = _frictionGradientCalculator.Calculate(conditions).PsiPerFt;

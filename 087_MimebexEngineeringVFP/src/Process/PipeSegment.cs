@@ -95,8 +95,8 @@ public sealed class PipeSegment : IUnitOperation
         this.u = heatTransferCoefficient;
         this.ambient = ambientTemperatureK;
         this.steps = steps;
-        Inlets = [new Port(InletPort, PortKind.MaterialAndEnergy, PortCount.Exactly(1))];
-        Outlets = [new Port(OutletPort, PortKind.MaterialAndEnergy, PortCount.Exactly(1))];
+        Inlets = [new Port(InletPort, PortKind.Material, PortCount.Exactly(1))];
+        Outlets = [new Port(OutletPort, PortKind.Material, PortCount.Exactly(1))];
     }
 
     /// <inheritdoc />
@@ -186,7 +186,7 @@ public sealed class PipeSegment : IUnitOperation
         // Whole-pipe value, e.g. 10 kg/s rising 100 m gives about 9807 W.
         var potentialEnergyChange = inlet.MassFlow * Gravity * elevation;
         // Only the provider for the selected correlation is built; the other stays null.
-        FlashedGas? thermoGas = Correlation == PipeCorrelation.Moody ? new FlashedGas(inlet) : null;
+        FlashedGas? thermoGas = Correlation == PipeCorrelation.Gas ? new FlashedGas(inlet) : null;
         EquilibriumFluidProvider? equilibriumFluid = Correlation == PipeCorrelation.BeggsBrill ? new EquilibriumFluidProvider(inlet, null) : null;
         // Describes one increment, with roughness given relative to diameter.
         var pipe = new Pipe(
