@@ -14,7 +14,6 @@ public sealed class ContentPackShape<TPackage, TItem>
     private readonly Func<PackedContentItem, string, TItem> _fromPacked;
     private readonly Func<TPackage, PackedContentPackage> _envelope;
     private readonly Func<PackedContentPackage, IReadOnlyList<TItem>, TPackage> _assemble;
-    private readonly Func<PackedContentPackage, IReadOnlyDictionary<string, string>, string> _digest;
 
     public ContentPackShape(
         Func<TPackage, IReadOnlyList<TItem>> items,
@@ -31,7 +30,6 @@ public sealed class ContentPackShape<TPackage, TItem>
         _fromPacked = fromPacked;
         _envelope = envelope;
         _assemble = assemble;
-        _digest = digest;
     }
 
     /// <summary>
@@ -61,7 +59,4 @@ public sealed class ContentPackShape<TPackage, TItem>
         var items = packed.Items.Select(p => _fromPacked(p, docs.GetValueOrDefault(p.Id, ""))).ToList();
         return _assemble(packed, items);
     }
-
-    /// <summary>The digest of a packed package and its docs.</summary>
-    public string Digest(PackedContentPackage packed, IReadOnlyDictionary<string, string> docs) => _digest(packed, docs);
 }

@@ -59,8 +59,6 @@ public sealed class EclipseFileReader : IDisposable
 
     public double[] GetDoubArray(int index) => Get(index, EclipseArrayType.DOUB, h => _binary?.ReadDoubArray(h) ?? _text!.ReadDoubArray(h));
 
-    public bool[] GetLogiArray(int index) => Get(index, EclipseArrayType.LOGI, h => _binary?.ReadLogiArray(h) ?? _text!.ReadLogiArray(h));
-
     public string[] GetCharArray(int index) => Get(index, EclipseArrayType.CHAR, h => _binary?.ReadCharArray(h) ?? _text!.ReadCharArray(h));
 
     /// <summary>The <paramref name="index"/>-th occurrence (0-based) of <paramref name="keyword"/>.</summary>

@@ -114,7 +114,7 @@ public abstract class DockingWindow : ContentControl
     protected DockingWindow(DockSite dockSite) => DockSite = dockSite;
 
     /// <summary>The dock site the window belongs to.</summary>
-    public DockSite DockSite { get; }
+    internal DockSite DockSite { get; }
 
     /// <summary>The id the layout is saved under.</summary>
     public string? SerializationId { get; set; }

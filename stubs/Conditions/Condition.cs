@@ -48,14 +48,10 @@ namespace Conditions
         private static bool IsNaN<T>(T value) => value is double d ? double.IsNaN(d) : value is float f && float.IsNaN(f);
     }
 
-    /// <summary>The same entry points called on the value: x.Requires("x"), x.Ensures("result").</summary>
+    /// <summary>The same entry points called on the value, with its name: x.Requires("x"), x.Ensures("result").</summary>
     public static class ValidatorExtensions
     {
-        public static ConditionValidator<T> Requires<T>(this T value) => Condition.Requires(value);
-
         public static ConditionValidator<T> Requires<T>(this T value, string argumentName) => Condition.Requires(value, argumentName);
-
-        public static ConditionValidator<T> Ensures<T>(this T value) => Condition.Ensures(value);
 
         public static ConditionValidator<T> Ensures<T>(this T value, string argumentName) => Condition.Ensures(value, argumentName);
     }
@@ -64,8 +60,8 @@ namespace Conditions
 
     public class ConditionValidator<T>
     {
-        public readonly T Value;
-        public readonly string ArgumentName;
+        internal readonly T Value;
+        internal readonly string ArgumentName;
         private readonly bool _postcondition;
 
         internal ConditionValidator(T value, string argumentName, bool postcondition)
@@ -78,7 +74,7 @@ namespace Conditions
         internal ConditionValidator<T> Check(bool holds, string condition, ConditionKind kind = ConditionKind.OutOfRange)
         {
             if (holds) return this;
-            var message = $"{ArgumentName} should {condition}. The actual value is {(Value is null ? "null" : Value.ToString())}.";
+            var message = $"{ArgumentName} ({(Value is null ? "null" : Value.ToString())}) fails: must {condition}.";
             if (_postcondition) throw new PostconditionException(message);
             throw kind switch
             {

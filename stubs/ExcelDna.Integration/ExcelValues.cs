@@ -36,13 +36,12 @@ public sealed class ExcelEmpty
 /// <summary>A rectangular block of cells on one sheet (row and column indices are zero-based).</summary>
 public sealed class ExcelReference
 {
-    public ExcelReference(int rowFirst, int rowLast, int columnFirst, int columnLast, IntPtr sheetId)
+    internal ExcelReference(int rowFirst, int rowLast, int columnFirst, int columnLast)
     {
         RowFirst = rowFirst;
         RowLast = rowLast;
         ColumnFirst = columnFirst;
         ColumnLast = columnLast;
-        SheetId = sheetId;
     }
 
     public int RowFirst { get; }
@@ -52,8 +51,6 @@ public sealed class ExcelReference
     public int ColumnFirst { get; }
 
     public int ColumnLast { get; }
-
-    public IntPtr SheetId { get; }
 
     /// <summary>The cells' current contents, read from Excel (xlCoerce).</summary>
     public object GetValue() => XlCall.Excel(XlCall.xlCoerce, this);

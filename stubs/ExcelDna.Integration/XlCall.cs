@@ -7,7 +7,7 @@ public static class XlCall
 {
     // Function numbers of the Excel C API (xlfCaller; xlSheetNm and xlCoerce carry the xlSpecial bit 0x4000).
     public const int xlfCaller = 89;
-    public const int xlCoerce = 0x4000 | 2;
+    internal const int xlCoerce = 0x4000 | 2;
     public const int xlSheetNm = 0x4000 | 5;
 
     public static object Excel(int xlFunction, params object[] parameters) =>

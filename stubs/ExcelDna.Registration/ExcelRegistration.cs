@@ -78,7 +78,7 @@ public sealed class RegisteredFunction
 
     public IReadOnlyList<string> ArgumentNames { get; }
 
-    public Delegate Function { get; }
+    private Delegate Function { get; }
 
     /// <summary>
     /// Calls the function with worksheet-style values (numbers as double, text, bool, object[,]

@@ -114,18 +114,12 @@ Namespace Microsoft.Office.Interop.Excel
 
     Public Enum XlDVAlertStyle
         xlValidAlertStop = 1
-        xlValidAlertWarning = 2
-        xlValidAlertInformation = 3
     End Enum
 
     Public Enum XlDVType
-        xlValidateInputOnly = 0
         xlValidateWholeNumber = 1
         xlValidateDecimal = 2
         xlValidateList = 3
-        xlValidateDate = 4
-        xlValidateTime = 5
-        xlValidateTextLength = 6
         xlValidateCustom = 7
     End Enum
 
@@ -143,7 +137,6 @@ Namespace Microsoft.Office.Interop.Excel
     Public Enum XlFormatConditionType
         xlCellValue = 1
         xlExpression = 2
-        xlColorScale = 3
         xlDataBar = 4
         xlIconSet = 6
     End Enum
@@ -170,7 +163,6 @@ Namespace Microsoft.Office.Interop.Excel
         xlLegendPositionLeft = -4131
         xlLegendPositionRight = -4152
         xlLegendPositionTop = -4160
-        xlLegendPositionCustom = -4161
     End Enum
 
     Public Enum XlListObjectSourceType
@@ -184,7 +176,6 @@ Namespace Microsoft.Office.Interop.Excel
         xlMarkerStyleStar = 5
         xlMarkerStyleCircle = 8
         xlMarkerStylePlus = 9
-        xlMarkerStyleAutomatic = -4105
         xlMarkerStyleDash = -4115
         xlMarkerStyleDot = -4118
         xlMarkerStyleNone = -4142
@@ -198,7 +189,6 @@ Namespace Microsoft.Office.Interop.Excel
 
     Public Enum XlPictureAppearance
         xlScreen = 1
-        xlPrinter = 2
     End Enum
 
     Public Enum XlReferenceStyle
@@ -219,7 +209,6 @@ Namespace Microsoft.Office.Interop.Excel
     Public Enum XlSheetVisibility
         xlSheetHidden = 0
         xlSheetVisible = -1
-        xlSheetVeryHidden = 2
     End Enum
 
     Public Enum XlTickLabelPosition

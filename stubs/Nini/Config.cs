@@ -28,8 +28,6 @@ namespace Nini.Config
     {
         private readonly List<IConfig> _configs = new();
 
-        public int Count => _configs.Count;
-
         public IConfig? this[string name] => _configs.FirstOrDefault(c => c.Name == name);
 
         internal void Add(IConfig config)
@@ -60,7 +58,7 @@ namespace Nini.Config
 
         public string Name { get; }
 
-        public string? Get(string key)
+        private string? Get(string key)
         {
             var index = Keys.FindIndex(k => k.Key == key);
             return index < 0 ? null : Keys[index].Value;

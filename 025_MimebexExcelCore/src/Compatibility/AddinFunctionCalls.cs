@@ -38,7 +38,7 @@ public static partial class AddinFunctionCalls
     [GeneratedRegex(@"(?<![\w.])(?:_xludf\.)?(?<name>PO\.[A-Za-z_][\w.]*)\s*\(", RegexOptions.IgnoreCase)]
     private static partial Regex CallRegex();
 
-    // An Excel string literal, with "" standing for a quote inside it.
+    // An Excel string literal, with "" standing for a quote inside it (NewerThan2016Functions uses it too).
     [GeneratedRegex("\"(?:[^\"]|\"\")*\"")]
-    private static partial Regex StringLiteralRegex();
+    internal static partial Regex StringLiteralRegex();
 }

@@ -23,7 +23,7 @@ public static partial class NewerThan2016Functions
         {
             if (string.IsNullOrEmpty(formula))
                 continue;
-            foreach (Match m in CallRegex().Matches(StringLiteralRegex().Replace(formula, "\"\"")))
+            foreach (Match m in CallRegex().Matches(AddinFunctionCalls.StringLiteralRegex().Replace(formula, "\"\"")))
             {
                 var name = ExcelFormulaPrefixes.Strip(m.Groups["name"].Value);
                 if (Names.TryGetValue(name, out var known) && !found.Contains(known))
@@ -63,8 +63,4 @@ public static partial class NewerThan2016Functions
     // A name directly followed by '(' — not the tail of a longer or dotted name.
     [GeneratedRegex(@"(?<![\w.])(?<name>[A-Za-z_][\w.]*)\s*\(")]
     private static partial Regex CallRegex();
-
-    // An Excel string literal, with "" standing for a quote inside it.
-    [GeneratedRegex("\"(?:[^\"]|\"\")*\"")]
-    private static partial Regex StringLiteralRegex();
 }
