@@ -6,6 +6,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Mimebex.Account.Client;
 using Mimebex.Licensing.Contracts;
+using Mimebex.Tests.Modules;
 
 namespace Mimebex.Tests.AccountClient;
 
@@ -17,19 +18,6 @@ public class AccountClientRefusalTests
 {
     private const string Server = "https://accounts.example";
 
-    private sealed class Handler(Func<HttpRequestMessage, HttpResponseMessage> reply) : HttpMessageHandler
-    {
-        public int Calls;
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-        {
-            Calls++;
-            return Task.FromResult(reply(request));
-        }
-    }
-
-    private static HttpResponseMessage Json(string json, HttpStatusCode code = HttpStatusCode.OK) =>
-        new(code) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
-
     private static HttpResponseMessage Unreachable(HttpRequestMessage _) =>
         throw new HttpRequestException("Name or service not known");
 
@@ -39,7 +27,7 @@ public class AccountClientRefusalTests
          "callback_port_range":[53987,53997],"token_storage_key":"po:tokens"}
         """;
 
-    private static IAccountClient Account(Handler handler, ISecureTokenStore? store = null)
+    private static IAccountClient Account(ReplyingHandler handler, ISecureTokenStore? store = null)
     {
         var services = new ServiceCollection().AddLogging();
         if (store is not null) services.AddSingleton(store);
@@ -51,7 +39,7 @@ public class AccountClientRefusalTests
     [Fact]
     public async Task NoStoredToken_StaysSignedOut_AndHandsOutNoToken()
     {
-        var account = Account(new Handler(_ => Json(WellKnown)));
+        var account = Account(new ReplyingHandler(_ => ReplyingHandler.Json(WellKnown)));
         await account.InitializeAsync();
 
         Assert.False(account.IsSignedIn);
@@ -62,7 +50,7 @@ public class AccountClientRefusalTests
     [Fact]
     public async Task ServerUnreachable_InitializeFails_AndSignInIsRefused()
     {
-        var account = Account(new Handler(Unreachable));
+        var account = Account(new ReplyingHandler(Unreachable));
 
         await Assert.ThrowsAsync<HttpRequestException>(() => account.InitializeAsync());
         Assert.False(account.IsSignedIn);
@@ -72,7 +60,7 @@ public class AccountClientRefusalTests
     [Fact]
     public async Task WellKnownConfigWithoutSigningKeys_IsRejected()
     {
-        var account = Account(new Handler(_ => Json(WellKnown.Replace("""[{"kid":"k1","public_key":"AAAA"}]""", "[]"))));
+        var account = Account(new ReplyingHandler(_ => ReplyingHandler.Json(WellKnown.Replace("""[{"kid":"k1","public_key":"AAAA"}]""", "[]"))));
 
         var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => account.InitializeAsync());
         Assert.Contains("license_signing_keys", ex.Message);
@@ -83,7 +71,7 @@ public class AccountClientRefusalTests
     {
         var store = new InMemoryTokenStore();
         await store.SaveAsync("po:tokens", new TokenBag("old", string.Empty, string.Empty, DateTime.UtcNow.AddMinutes(-5)));
-        var account = Account(new Handler(_ => Json(WellKnown)), store);
+        var account = Account(new ReplyingHandler(_ => ReplyingHandler.Json(WellKnown)), store);
         await account.InitializeAsync();
 
         Assert.False(account.IsSignedIn);
@@ -93,13 +81,6 @@ public class AccountClientRefusalTests
     // --- licence client ---
 
     /// <summary>A verifier with no key material: it cannot sign and accepts no signature.</summary>
-    private sealed class KeylessVerifier : ECDsa
-    {
-        public KeylessVerifier() => KeySizeValue = 256;
-        public override byte[] SignHash(byte[] hash) => throw new CryptographicException("no key");
-        public override bool VerifyHash(byte[] hash, byte[] signature) => false;
-    }
-
     private sealed class Fakes : IAccessTokenSource, IUserIdentityProvider, ILicenseVerificationKeys, ILicenseEnvelopeStore
     {
         public string Token = "bearer";
@@ -119,7 +100,7 @@ public class AccountClientRefusalTests
         }
     }
 
-    private static LicenseClient License(Handler handler, Fakes fakes) => new(
+    private static LicenseClient License(ReplyingHandler handler, Fakes fakes) => new(
         new HttpClient(handler),
         Options.Create(new LicenseClientOptions()),
         Options.Create(new Team76AccountClientOptions { ServerUrl = Server, ProductId = "po_addin" }),
@@ -134,7 +115,7 @@ public class AccountClientRefusalTests
     public async Task LicenseRequest_Sends_Bearer_And_ProductId_401_MeansReauthenticate()
     {
         HttpRequestMessage? seen = null;
-        var client = License(new Handler(r => { seen = r; return Json("""{"error":"token_expired"}""", HttpStatusCode.Unauthorized); }), new Fakes());
+        var client = License(new ReplyingHandler(r => { seen = r; return ReplyingHandler.Json("""{"error":"token_expired"}""", HttpStatusCode.Unauthorized); }), new Fakes());
 
         await Assert.ThrowsAsync<LicenseAuthExpiredException>(() => client.GetCurrentAsync(forceRefresh: true));
         Assert.Equal($"{Server}/api/license", seen!.RequestUri!.ToString());
@@ -147,9 +128,9 @@ public class AccountClientRefusalTests
     {
         var fakes = new Fakes();
         var down = await Assert.ThrowsAsync<LicenseClientUnavailableException>(
-            () => License(new Handler(Unreachable), fakes).GetCurrentAsync(forceRefresh: true));
+            () => License(new ReplyingHandler(Unreachable), fakes).GetCurrentAsync(forceRefresh: true));
         var busy = await Assert.ThrowsAsync<LicenseClientUnavailableException>(
-            () => License(new Handler(_ => Json("{}", HttpStatusCode.ServiceUnavailable)), fakes).GetCurrentAsync(forceRefresh: true));
+            () => License(new ReplyingHandler(_ => ReplyingHandler.Json("{}", HttpStatusCode.ServiceUnavailable)), fakes).GetCurrentAsync(forceRefresh: true));
 
         Assert.Null(down.StatusCode);
         Assert.Equal(503, busy.StatusCode);
@@ -159,7 +140,7 @@ public class AccountClientRefusalTests
     [Fact]
     public async Task NoAccessToken_IsRefused_WithoutCallingTheServer()
     {
-        var handler = new Handler(_ => Json("{}"));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("{}"));
         var fakes = new Fakes { Token = string.Empty };
 
         await Assert.ThrowsAsync<LicenseAuthExpiredException>(() => License(handler, fakes).GetCurrentAsync(forceRefresh: true));
@@ -180,7 +161,7 @@ public class AccountClientRefusalTests
 
         foreach (var json in replies)
         {
-            Assert.Null(await License(new Handler(_ => Json(json)), fakes).GetCurrentAsync(forceRefresh: true));
+            Assert.Null(await License(new ReplyingHandler(_ => ReplyingHandler.Json(json)), fakes).GetCurrentAsync(forceRefresh: true));
         }
         Assert.Equal(0, fakes.Saves);
     }
@@ -189,7 +170,7 @@ public class AccountClientRefusalTests
     public async Task CachedEnvelopeThatFailsVerification_IsNotServed_ServerIsAsked()
     {
         var now = DateTime.UtcNow;
-        var handler = new Handler(_ => Json("{}", HttpStatusCode.ServiceUnavailable));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("{}", HttpStatusCode.ServiceUnavailable));
         var fakes = new Fakes
         {
             Stored = new LicenseEnvelope
@@ -209,7 +190,7 @@ public class AccountClientRefusalTests
     [Fact]
     public async Task IdentityEndpointError_IsUserIdentityUnavailable_WithStatus()
     {
-        var me = new ApiMeUserIdentityProvider(new HttpClient(new Handler(_ => Json("{}", HttpStatusCode.InternalServerError))),
+        var me = new ApiMeUserIdentityProvider(new HttpClient(new ReplyingHandler(_ => ReplyingHandler.Json("{}", HttpStatusCode.InternalServerError))),
             new Fakes(), Options.Create(new Team76AccountClientOptions { ServerUrl = Server }));
 
         var ex = await Assert.ThrowsAsync<UserIdentityUnavailableException>(() => me.GetVerifiedEmailsAsync());

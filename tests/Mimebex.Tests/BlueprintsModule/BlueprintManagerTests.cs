@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimebex.Excel.Blueprints.Core;
@@ -22,8 +21,6 @@ namespace Mimebex.Tests.BlueprintsModule;
 [Collection("RunningExcelFunctions")]
 public class BlueprintManagerTests
 {
-    sealed class Sync : IUIDispatcher { public void BeginInvoke(Action a) => a(); }
-
     sealed class Inserter : IBlueprintInserter
     {
         public List<string> Inserted { get; } = [];
@@ -44,31 +41,6 @@ public class BlueprintManagerTests
         }
     }
 
-    sealed class Dialogs : IDialogService
-    {
-        public List<string> Shown { get; } = [];
-        public void ShowDialog(string n, DialogCallback c) { }
-        public void ShowDialog(string n, IDialogParameters p, DialogCallback c) { }
-        public Task<IDialogResult> ShowDialogAsync(string n) => throw new NotSupportedException();
-        public Task<IDialogResult> ShowDialogAsync(string n, IDialogParameters p) { Shown.Add(n); return Task.FromResult<IDialogResult>(new DialogResult(ButtonResult.OK)); }
-    }
-
-    sealed class App(XL.Workbook? workbook) : IExcelApplicationProvider { public object? GetApplication() => Com<XL.Application>(("get_ActiveWorkbook", workbook)); }
-
-    /// <summary>A COM interface answered from a member table; unlisted members return null.</summary>
-    class ComProxy : DispatchProxy
-    {
-        public Dictionary<string, object?> Members = [];
-        protected override object? Invoke(MethodInfo? m, object?[]? a) => Members.GetValueOrDefault(m!.Name);
-    }
-
-    static T Com<T>(params (string Member, object? Value)[] members) where T : class
-    {
-        var proxy = DispatchProxy.Create<T, ComProxy>();
-        foreach (var (m, v) in members) ((ComProxy)(object)proxy).Members[m] = v;
-        return proxy;
-    }
-
     static BlueprintItem Item(string slug, string hub, BlueprintShape shape) => new(new BlueprintDetail
     {
         Listing = new BlueprintListing { Id = "id-" + slug, Slug = slug, Title = slug.ToUpperInvariant(), Hub = hub },
@@ -84,7 +56,7 @@ public class BlueprintManagerTests
     static async Task<BlueprintManagerViewModel> Open(Inserter inserter, Validator validator, IDialogService? dialogs = null)
     {
         var vm = new BlueprintManagerViewModel(new InMemoryBlueprintProvider(Catalog), validator, inserter,
-            NullLogger<BlueprintManagerViewModel>.Instance, new Sync(), dialogService: dialogs);
+            NullLogger<BlueprintManagerViewModel>.Instance, new InlineDispatcher(), dialogService: dialogs);
         await vm.PendingWork;
         return vm;
     }
@@ -101,7 +73,7 @@ public class BlueprintManagerTests
         var host = ModuleHost.Start(s => s
             .AddSingleton<IBlueprintConfiguration>(new BlueprintConfiguration { TargetGroupId = "ToolsGroup", TargetPaneId = "Library", ButtonReferenceId = "LambdaManagerButton" })
             .AddSingleton<IBlueprintProvider>(new InMemoryBlueprintProvider(Catalog)).AddSingleton<IBlueprintInserter>(new Inserter())
-            .AddSingleton<IUIDispatcher>(new Sync()).AddSingleton<IExcelApplicationProvider>(new App(null)),
+            .AddSingleton<IUIDispatcher>(new InlineDispatcher()).AddSingleton<IExcelApplicationProvider>(new ActiveWorkbookApp(null)),
             c => new BlueprintManagerModule(c));
 
         var group = new RibbonGroup("ToolsGroup", "Tools").AddButton(new RibbonButton("LambdaManagerButton")).AddButton(new RibbonButton("B"));
@@ -135,7 +107,7 @@ public class BlueprintManagerTests
     public async Task Insert_WithASheetClash_ShowsTheErrorsAndInsertsNothing()
     {
         var inserter = new Inserter();
-        var dialogs = new Dialogs();
+        var dialogs = new AnsweringDialogs();
         using var vm = await Open(inserter, new Validator(ValidationResult.WithErrors([ValidationError.SheetConflict("Decline")])), dialogs);
         await Select(vm, "decline");
 
@@ -178,14 +150,14 @@ public class BlueprintManagerTests
     [Fact]
     public async Task Validator_FlagsSheetsTheActiveWorkbookHas_IgnoringCase()
     {
-        var sheets = new List<XL.Worksheet> { Com<XL.Worksheet>(("get_Name", "DECLINE")) };
-        var workbook = Com<XL.Workbook>(
-            ("get_Worksheets", Com<XL.Sheets>(("GetEnumerator", sheets.GetEnumerator()))),
-            ("get_Names", Com<XL.Names>(("GetEnumerator", new List<XL.Name>().GetEnumerator()))));
+        var sheets = new List<XL.Worksheet> { FakeCom.Of<XL.Worksheet>(("get_Name", "DECLINE")) };
+        var workbook = FakeCom.Of<XL.Workbook>(
+            ("get_Worksheets", FakeCom.Of<XL.Sheets>(("GetEnumerator", sheets.GetEnumerator()))),
+            ("get_Names", FakeCom.Of<XL.Names>(("GetEnumerator", new List<XL.Name>().GetEnumerator()))));
 
-        var result = await new BlueprintValidator(new App(workbook)).ValidateAsync(["Decline", "Summary"], new Dictionary<string, string>());
+        var result = await new BlueprintValidator(new ActiveWorkbookApp(workbook)).ValidateAsync(["Decline", "Summary"], new Dictionary<string, string>());
 
         Assert.Equal("Decline", Assert.Single(result.SheetConflicts).ConflictingName);
-        Assert.True((await new BlueprintValidator(new App(null)).ValidateAsync(["Decline"], new Dictionary<string, string>())).IsValid);
+        Assert.True((await new BlueprintValidator(new ActiveWorkbookApp(null)).ValidateAsync(["Decline"], new Dictionary<string, string>())).IsValid);
     }
 }

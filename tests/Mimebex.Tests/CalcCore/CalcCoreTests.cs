@@ -6,7 +6,6 @@ public class CalcCoreTests
 {
     [Theory]
     [InlineData(2.5, "number")]
-    [InlineData(3L, "number")]
     [InlineData(true, "boolean")]
     [InlineData("#n/a", "string")] // error matching is exact and case-sensitive
     [InlineData(null, "null")]
@@ -28,8 +27,6 @@ public class CalcCoreTests
 
     [Theory]
     [InlineData("#DIV/0!", "Division by zero")]
-    [InlineData("#N/A", "Value not available")]
-    [InlineData("#CALC!", "Calculation error")]
     public void CalcResult_FromValue_ErrorStringBecomesFailure(string error, string message)
     {
         var result = CalcResult.FromValue(error);

@@ -50,8 +50,6 @@ public class ContentRefreshTests
         public void Remove(string key) => Values.Remove(key);
     }
 
-    sealed class Sync : IUIDispatcher { public void BeginInvoke(Action a) => a(); }
-
     static ContentRefreshService Service(IEnumerable<IRefreshableContentCache> caches, IContentManifestProvider? manifest = null, IContentRefreshGate? gate = null, ISettingService? settings = null) =>
         new(caches, NullLogger<ContentRefreshService>.Instance, manifest, gate, settings);
 
@@ -158,7 +156,7 @@ public class ContentRefreshTests
         var messenger = new StrongReferenceMessenger();
         var restarts = 0;
         messenger.Register<RestartExcelMessage>(this, (_, _) => restarts++);
-        using var vm = new ContentRefreshSectionViewModel(service, new Sync(), NullLogger<ContentRefreshSectionViewModel>.Instance, settings: settings, messenger: messenger);
+        using var vm = new ContentRefreshSectionViewModel(service, new InlineDispatcher(), NullLogger<ContentRefreshSectionViewModel>.Instance, settings: settings, messenger: messenger);
         var rows = vm.Caches.ToList();
         Assert.Equal("Not yet checked.", vm.StatusText);
 

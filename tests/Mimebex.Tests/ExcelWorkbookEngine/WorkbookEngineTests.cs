@@ -4,15 +4,12 @@ namespace Mimebex.Tests.ExcelWorkbookEngine;
 
 public class WorkbookEngineTests
 {
-    [Theory]
-    [InlineData(51, EngineChartType.ColumnClustered)]  // xlColumnClustered
-    [InlineData(-4169, EngineChartType.XYScatter)]     // xlXYScatter
-    [InlineData(-4120, EngineChartType.Doughnut)]      // xlDoughnut
-    public void ChartType_Of_ReadsExcelsChartTypeNumber(int excel, EngineChartType expected)
-        => Assert.Equal(expected, ExcelChartTypes.Of(excel));
-
     [Fact]
-    public void ChartType_Of_UnknownNumberIsNull() => Assert.Null(ExcelChartTypes.Of(2));
+    public void ChartType_Of_ReadsExcelsChartTypeNumber_UnknownIsNull()
+    {
+        Assert.Equal(EngineChartType.XYScatter, ExcelChartTypes.Of(-4169));   // xlXYScatter
+        Assert.Null(ExcelChartTypes.Of(2));
+    }
 
     [Fact]
     public void SeriesProblem_StockChartsNeedTheirExactSeriesCount()

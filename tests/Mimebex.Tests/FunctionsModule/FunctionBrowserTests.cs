@@ -15,8 +15,6 @@ namespace Mimebex.Tests.FunctionsModule;
 
 public class FunctionBrowserTests
 {
-    sealed class Sync : IUIDispatcher { public void BeginInvoke(Action a) => a(); }
-
     sealed class Repo(params FunctionDoc[] docs) : IFunctionDocRepository
     {
         public Task<IReadOnlyList<FunctionDoc>> GetAllAsync(CancellationToken ct = default) => Task.FromResult<IReadOnlyList<FunctionDoc>>(docs);
@@ -31,19 +29,9 @@ public class FunctionBrowserTests
         public void InsertRange(object[,] v) => throw new NotSupportedException();
     }
 
-    sealed class Inserter : ISnippetInserter { public List<string> Inserted { get; } = []; public void InsertSnippet(string s) => Inserted.Add(s); }
-
     sealed class Occupied : ISnippetValidator
     {
         public Task<ValidationResult> ValidateAsync(string s) => Task.FromResult(ValidationResult.WithErrors([ValidationError.CellConflict("A1", "x", "y")]));
-    }
-
-    sealed class Dialogs(ButtonResult answer) : IDialogService
-    {
-        public void ShowDialog(string n, DialogCallback c) => throw new NotSupportedException();
-        public void ShowDialog(string n, IDialogParameters p, DialogCallback c) => throw new NotSupportedException();
-        public Task<IDialogResult> ShowDialogAsync(string n) => throw new NotSupportedException();
-        public Task<IDialogResult> ShowDialogAsync(string n, IDialogParameters p) => Task.FromResult<IDialogResult>(new DialogResult(answer));
     }
 
     sealed class Cleaner : IFunctionCacheCleaner { public int Cleared { get; private set; } public void Clear() => Cleared++; }
@@ -66,7 +54,7 @@ public class FunctionBrowserTests
         IDialogService? dialogs = null, IFunctionCacheCleaner? cleaner = null, IMessenger? messenger = null)
     {
         var vm = new FunctionBrowserViewModel(Docs, new InMemoryFunctionDocCatalog(Docs), NullLogger<FunctionBrowserViewModel>.Instance,
-            messenger ?? new StrongReferenceMessenger(), new Sync(), excelService: writer, snippetInserter: inserter,
+            messenger ?? new StrongReferenceMessenger(), new InlineDispatcher(), excelService: writer, snippetInserter: inserter,
             cacheCleaner: cleaner, snippetValidator: validator, dialogService: dialogs);
         await vm.PendingWork;
         return vm;
@@ -96,7 +84,7 @@ public class FunctionBrowserTests
         var host = ModuleHost.Start(s => s
             .AddSingleton<IFunctionBrowserConfiguration>(new FunctionBrowserConfiguration { TargetGroupId = "ToolsGroup", TargetPaneId = "Mimebex.Library" })
             .AddSingleton<IFunctionDocRepository>(Docs).AddSingleton<IFunctionDocCatalog>(new InMemoryFunctionDocCatalog(Docs))
-            .AddSingleton<IUIDispatcher>(new Sync()).AddSingleton<ISnippetInserter>(new Inserter()),
+            .AddSingleton<IUIDispatcher>(new InlineDispatcher()).AddSingleton<ISnippetInserter>(new RecordingSnippetInserter()),
             c => new FunctionBrowserModule(c));
         using var vm = host.Services.GetRequiredService<FunctionBrowserViewModel>();
         await vm.PendingWork;
@@ -156,8 +144,8 @@ public class FunctionBrowserTests
     [InlineData(true, ButtonResult.OK, 1)]     // "Insert anyway"
     public async Task InsertSnippet_OverOccupiedCells_NeedsAnExplicitOk(bool dialog, ButtonResult answer, int inserted)
     {
-        var inserter = new Inserter();
-        using var vm = await Open(inserter: inserter, validator: new Occupied(), dialogs: dialog ? new Dialogs(answer) : null);
+        var inserter = new RecordingSnippetInserter();
+        using var vm = await Open(inserter: inserter, validator: new Occupied(), dialogs: dialog ? new AnsweringDialogs(answer) : null);
         vm.SelectedFunction = vm.FilteredFunctions[0];
         Assert.True(vm.CanInsertSnippet);
 

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimebex.Excel.Core;
@@ -24,8 +23,6 @@ public sealed class RunningExcelFunctionsCollection;
 [Collection("RunningExcelFunctions")]
 public class LambdaManagerTests
 {
-    sealed class Sync : IUIDispatcher { public void BeginInvoke(Action a) => a(); }
-
     sealed class Installer : ILambdaInstaller
     {
         public List<(string Name, LambdaScope Scope)> Calls { get; } = [];
@@ -48,33 +45,6 @@ public class LambdaManagerTests
         public Task<LambdaInstallResult> InstallByIdAsync(string id, CancellationToken ct = default) => Task.FromResult(result);
     }
 
-    sealed class Inserter : ISnippetInserter { public List<string> Inserted { get; } = []; public void InsertSnippet(string s) => Inserted.Add(s); }
-
-    sealed class Dialogs(ButtonResult answer) : IDialogService
-    {
-        public int Shown { get; private set; }
-        public void ShowDialog(string n, DialogCallback c) { }
-        public void ShowDialog(string n, IDialogParameters p, DialogCallback c) { }
-        public Task<IDialogResult> ShowDialogAsync(string n) => throw new NotSupportedException();
-        public Task<IDialogResult> ShowDialogAsync(string n, IDialogParameters p) { Shown++; return Task.FromResult<IDialogResult>(new DialogResult(answer)); }
-    }
-
-    sealed class App(XL.Workbook? workbook) : IExcelApplicationProvider { public object? GetApplication() => Com<XL.Application>(("get_ActiveWorkbook", workbook)); }
-
-    /// <summary>A COM interface answered from a member table; unlisted members return null.</summary>
-    class ComProxy : DispatchProxy
-    {
-        public Dictionary<string, object?> Members = [];
-        protected override object? Invoke(MethodInfo? m, object?[]? a) => Members.GetValueOrDefault(m!.Name);
-    }
-
-    static T Com<T>(params (string Member, object? Value)[] members) where T : class
-    {
-        var proxy = DispatchProxy.Create<T, ComProxy>();
-        foreach (var (m, v) in members) ((ComProxy)(object)proxy).Members[m] = v;
-        return proxy;
-    }
-
     static NamedRange Entry(string name, string formula) => new() { Name = name, RefersTo = formula };
 
     static LambdaItem Item(string slug, string hub, params NamedRange[] entries) => new(new LambdaDetail
@@ -95,7 +65,7 @@ public class LambdaManagerTests
         IDialogService? dialogs = null, ILambdaPackInstaller? pack = null, ISnippetInserter? inserter = null)
     {
         var vm = new LambdaManagerViewModel(new InMemoryLambdaProvider(Catalog), installer, conflicts ?? new Conflicts(),
-            NullLogger<LambdaManagerViewModel>.Instance, new Sync(), dialogService: dialogs, packInstaller: pack, snippetInserter: inserter);
+            NullLogger<LambdaManagerViewModel>.Instance, new InlineDispatcher(), dialogService: dialogs, packInstaller: pack, snippetInserter: inserter);
         await vm.PendingWork;
         return vm;
     }
@@ -112,7 +82,7 @@ public class LambdaManagerTests
         var host = ModuleHost.Start(s => s
             .AddSingleton<ILambdaConfiguration>(new LambdaConfiguration { TargetGroupId = "ToolsGroup", TargetPaneId = "Library", ButtonReferenceId = "FunctionBrowserButton" })
             .AddSingleton<ILambdaProvider>(new InMemoryLambdaProvider(Catalog)).AddSingleton<ILambdaInstaller>(new Installer())
-            .AddSingleton<IUIDispatcher>(new Sync()).AddSingleton<IExcelApplicationProvider>(new App(null)),
+            .AddSingleton<IUIDispatcher>(new InlineDispatcher()).AddSingleton<IExcelApplicationProvider>(new ActiveWorkbookApp(null)),
             c => new LambdaManagerModule(c));
 
         var group = new RibbonGroup("ToolsGroup", "Tools").AddButton(new RibbonButton("FunctionBrowserButton")).AddButton(new RibbonButton("B"));
@@ -161,20 +131,20 @@ public class LambdaManagerTests
     public async Task NameConflict_CancelsEvenWhenTheDialogAnswersOk()
     {
         var installer = new Installer();
-        var dialogs = new Dialogs(ButtonResult.OK);
+        var dialogs = new AnsweringDialogs(ButtonResult.OK);
         using var vm = await Open(installer, new Conflicts(ValidationError.NameConflict("GOR", "=1", "=LAMBDA(r, r*5.615)")), dialogs);
         await Select(vm, "gor");
 
         await vm.AddToWorkbookCommand.ExecuteAsync(null);
 
-        Assert.Equal(1, dialogs.Shown);
+        Assert.Single(dialogs.Shown);
         Assert.Empty(installer.Calls);
     }
 
     [Fact]
     public async Task InsertSnippet_InsertsTheFormulaOnlyWhenThePackInstalled()
     {
-        var inserter = new Inserter();
+        var inserter = new RecordingSnippetInserter();
         using (var vm = await Open(new Installer(), pack: new Pack(LambdaInstallResult.Done), inserter: inserter))
         {
             await Select(vm, "gor");
@@ -220,16 +190,16 @@ public class LambdaManagerTests
     {
         var names = new List<XL.Name>
         {
-            Com<XL.Name>(("get_Name", "SAME"), ("get_RefersTo", "=LAMBDA(x,x+1)")),
-            Com<XL.Name>(("get_Name", "Other"), ("get_RefersTo", "=LAMBDA(x,x*2)")),
+            FakeCom.Of<XL.Name>(("get_Name", "SAME"), ("get_RefersTo", "=LAMBDA(x,x+1)")),
+            FakeCom.Of<XL.Name>(("get_Name", "Other"), ("get_RefersTo", "=LAMBDA(x,x*2)")),
         };
-        var workbook = Com<XL.Workbook>(("get_Names", Com<XL.Names>(("GetEnumerator", names.GetEnumerator()))));
+        var workbook = FakeCom.Of<XL.Workbook>(("get_Names", FakeCom.Of<XL.Names>(("GetEnumerator", names.GetEnumerator()))));
 
-        var result = new LambdaConflictValidator(new App(workbook)).CheckConflicts(
+        var result = new LambdaConflictValidator(new ActiveWorkbookApp(workbook)).CheckConflicts(
             [Entry("same", "=LAMBDA(x, x + 1)"), Entry("OTHER", "=LAMBDA(x, x*3)"), Entry("NEW", "=LAMBDA(x, x)")]);
 
         var error = Assert.Single(result.Errors);
         Assert.Equal(("OTHER", "=LAMBDA(x,x*2)"), (error.ConflictingName, error.ExistingFormula));
-        Assert.True(new LambdaConflictValidator(new App(null)).CheckConflicts([Entry("A", "=1")]).IsValid);
+        Assert.True(new LambdaConflictValidator(new ActiveWorkbookApp(null)).CheckConflicts([Entry("A", "=1")]).IsValid);
     }
 }

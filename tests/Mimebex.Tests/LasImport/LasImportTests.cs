@@ -17,11 +17,6 @@ namespace Mimebex.Tests.LasImport;
 public class LasImportTests
 {
     /// <summary>Runs the queued work at once, as the UI thread would.</summary>
-    private sealed class InlineDispatcher : IUIDispatcher
-    {
-        public void BeginInvoke(Action action) => action();
-    }
-
     private static (LasImportViewModel Vm, FakeWorkbookEngine Book) Load(string lasText, string fileName)
     {
         var (engine, fake) = FakeWorkbookEngine.Create();

@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using Mimebex.Licensing.Contracts;
+using Mimebex.Tests.Modules;
 
 namespace Mimebex.Tests.Licensing;
 
@@ -8,19 +9,6 @@ namespace Mimebex.Tests.Licensing;
 /// </summary>
 public class LicenseEnvelopeRefusalTests
 {
-    /// <summary>A verifier with no key material: it cannot sign and accepts no signature.</summary>
-    private sealed class KeylessVerifier : ECDsa
-    {
-        public int? SignatureLength;
-        public KeylessVerifier() => KeySizeValue = 256;
-        public override byte[] SignHash(byte[] hash) => throw new CryptographicException("no key");
-        public override bool VerifyHash(byte[] hash, byte[] signature)
-        {
-            SignatureLength = signature.Length;
-            return false;
-        }
-    }
-
     private static readonly DateTime Now = new(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
 
     private static LicenseEnvelope Envelope(string signature = "AAAA", DateTime? issued = null, DateTime? expires = null) => new()

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimebex.Excel.Core;
 using Mimebex.Licensing.Contracts;
+using Mimebex.Tests.Modules;
 using Mimebex.ModuleExpress;
 using Mimebex.XllExpress.Extensibility.Builders;
 using Mimebex.XllExpress.Extensibility.Dialogs;
@@ -25,18 +26,6 @@ using LicenseChangedMessage = Mimebex.XllExpress.Extensibility.Messages.LicenseC
 [Collection("Aspects")]
 public class LicensingModuleTests
 {
-    private sealed class Context : IAddinContext
-    {
-        public IServiceProvider Services { get; set; } = null!;
-        public IMessenger Messenger { get; } = new StrongReferenceMessenger();
-        public IRibbonItemMetadataProvider MetadataProvider { get; } = new RibbonItemMetadataProvider();
-        public IDialogService DialogService => throw new NotSupportedException();
-        public ILogger CreateLogger<T>() => NullLogger.Instance;
-        public ILogger CreateLogger(Type type) => NullLogger.Instance;
-    }
-
-    private sealed class InlineDispatcher : IUIDispatcher { public void BeginInvoke(Action action) => action(); }
-
     private static LicenseConfiguration Config(string server) => new()
     {
         ProductSku = "sku", ProductDisplayName = "VelneBex", GatingMode = LicenseGatingMode.EntitlementRequired,
@@ -44,24 +33,13 @@ public class LicensingModuleTests
     };
 
     // As the module manager runs it: services, contributions, initialize.
-    private static (Context Context, ServiceCollection Services) Start(Action<IServiceCollection> parent)
+    private static (ModuleHost Context, ServiceCollection Services) Start(Action<IServiceCollection> parent)
     {
-        var context = new Context();
-        var services = new ServiceCollection();
-        services.AddLogging().AddSingleton(context.Messenger).AddSingleton(context.MetadataProvider)
-            .AddSingleton<IUdfBuilder>(new UdfBuilder()).AddSingleton<IRibbonBuilder>(new RibbonBuilder())
-            .AddSingleton<IContextMenuBuilder>(new ContextMenuBuilder()).AddSingleton<ISettingsPanelBuilder>(new SettingsPanelBuilder())
-            .AddSingleton<IMcpToolBuilder>(new McpToolBuilder());
-        parent(services);
-
-        var module = new Module(context);
-        module.ConfigureServices(services);
-        IAppModule app = module;
-        app.OnInitialized(context.Services = services.BuildServiceProvider());
-        return (context, services);
+        var host = ModuleHost.Start(parent, c => new Module(c));
+        return (host, host.Collection);
     }
 
-    private static void AssertSignedOutRibbon(Context context)
+    private static void AssertSignedOutRibbon(ModuleHost context)
     {
         Assert.False(LicenseGate.IsEnabled);
         var ribbon = context.MetadataProvider;

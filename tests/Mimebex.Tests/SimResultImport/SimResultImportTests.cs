@@ -23,15 +23,10 @@ public class SimResultImportTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, true);
 
-    private sealed class NowDispatcher : IUIDispatcher
-    {
-        public void BeginInvoke(Action action) => action();
-    }
-
     private SimResultImportViewModel NewViewModel()
     {
         _book.Fake.On["AddSheet"] = a => { _book.Fake.Sheets.Add(new EngineSheet((string)a[0]!, false, true)); return null; };
-        return new(NullLogger<SimResultImportViewModel>.Instance, new NowDispatcher(),
+        return new(NullLogger<SimResultImportViewModel>.Instance, new InlineDispatcher(),
             new FakeEngineFactory(_book.Engine), new SimulationResultsReaderFactory());
     }
 
@@ -44,7 +39,7 @@ public class SimResultImportTests : IDisposable
     [Fact]
     public void Module_StartsWithoutDesktop_PlacingItsButtonAfterTheCaseGenerator()
     {
-        var host = ModuleHost.Start(s => s.AddSingleton<IUIDispatcher>(new NowDispatcher())
+        var host = ModuleHost.Start(s => s.AddSingleton<IUIDispatcher>(new InlineDispatcher())
             .AddSingleton<IWorkbookEngineFactory>(new FakeEngineFactory(_book.Engine)), c => new SimResultImportModule(c));
         var group = new RibbonGroup("ToolsPanelGroup", "Tools").AddButton(new RibbonButton("CaseGeneratorButton")).AddButton(new RibbonButton("B"));
 

@@ -7,24 +7,13 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimebex.PO.Web.Api.Client;
+using Mimebex.Tests.Modules;
 using Mimebex.PO.Web.Api.Contracts.Manifest;
 
 namespace Mimebex.Tests.WebApiClient;
 
 public class WebApiClientTests
 {
-    /// <summary>Answers every request in memory and keeps what was sent; no network.</summary>
-    private sealed class FakeHandler(Func<HttpRequestMessage, HttpResponseMessage> answer) : HttpMessageHandler
-    {
-        public List<HttpRequestMessage> Requests { get; } = [];
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-        {
-            Requests.Add(request);
-            return Task.FromResult(answer(request));
-        }
-    }
-
     private sealed class FixedToken(string token) : IAccessTokenProvider
     {
         public Task<string> GetAccessTokenAsync(CancellationToken cancellationToken = default) => Task.FromResult(token);
@@ -32,9 +21,6 @@ public class WebApiClientTests
 
     private static HttpClient Client(HttpMessageHandler handler, string baseUrl = "http://content.test/")
         => new(handler) { BaseAddress = new Uri(baseUrl) };
-
-    private static HttpResponseMessage Json(string json, HttpStatusCode status = HttpStatusCode.OK)
-        => new(status) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
 
     private static HttpResponseMessage Gzip(string json)
     {
@@ -49,7 +35,7 @@ public class WebApiClientTests
     [Fact]
     public async Task VersionCall_GetsRootedRoute_AndBindsCamelCaseJson()
     {
-        var handler = new FakeHandler(_ => Json("""{"hash":"abc","count":3,"lastModified":"2024-01-02"}"""));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("""{"hash":"abc","count":3,"lastModified":"2024-01-02"}"""));
         // A base path is dropped because the route starts with '/'.
         var client = new BlueprintApiClient(Client(handler, "http://content.test/app/"), NullLogger<BlueprintApiClient>.Instance);
 
@@ -66,7 +52,7 @@ public class WebApiClientTests
     [InlineData(HttpStatusCode.NotFound)]
     public async Task UnauthorizedOrNotFound_GivesNull_SoCallerKeepsCache(HttpStatusCode status)
     {
-        var handler = new FakeHandler(_ => Json("{}", status));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("{}", status));
         var client = new LambdaApiClient(Client(handler), NullLogger<LambdaApiClient>.Instance);
 
         Assert.Null(await client.GetV2PackageVersionAsync());
@@ -76,7 +62,7 @@ public class WebApiClientTests
     [Fact]
     public async Task ServerError_IsNotSwallowed()
     {
-        var handler = new FakeHandler(_ => Json("{}", HttpStatusCode.InternalServerError));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("{}", HttpStatusCode.InternalServerError));
         var client = new LambdaApiClient(Client(handler), NullLogger<LambdaApiClient>.Instance);
 
         var ex = await Assert.ThrowsAsync<HttpRequestException>(() => client.GetV2PackageAsync());
@@ -86,7 +72,7 @@ public class WebApiClientTests
     [Fact]
     public async Task Package_IsGunzippedAndParsed()
     {
-        var handler = new FakeHandler(_ => Gzip("""{"hash":"h1","createdAt":"t","snippets":[{"id":"s1","cells":[["A","B"],["C"]]}]}"""));
+        var handler = new ReplyingHandler(_ => Gzip("""{"hash":"h1","createdAt":"t","snippets":[{"id":"s1","cells":[["A","B"],["C"]]}]}"""));
         var client = new SnippetsApiClient(Client(handler), NullLogger<SnippetsApiClient>.Instance);
 
         var package = await client.GetV2PackageAsync();
@@ -101,7 +87,7 @@ public class WebApiClientTests
     [Fact]
     public async Task Package_ThatIsNotGzip_Throws()
     {
-        var handler = new FakeHandler(_ => Json("""{"hash":"h1"}"""));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json("""{"hash":"h1"}"""));
         var client = new TaxonomyApiClient(Client(handler), NullLogger<TaxonomyApiClient>.Instance);
 
         await Assert.ThrowsAnyAsync<InvalidDataException>(() => client.GetV2PackageAsync());
@@ -111,9 +97,9 @@ public class WebApiClientTests
     public async Task Manifest_AnyFailure_GivesNull()
     {
         var errorClient = new ManifestApiClient(
-            Client(new FakeHandler(_ => Json("{}", HttpStatusCode.ServiceUnavailable))), NullLogger<ManifestApiClient>.Instance);
+            Client(new ReplyingHandler(_ => ReplyingHandler.Json("{}", HttpStatusCode.ServiceUnavailable))), NullLogger<ManifestApiClient>.Instance);
         var offlineClient = new ManifestApiClient(
-            Client(new FakeHandler(_ => throw new HttpRequestException("no route"))), NullLogger<ManifestApiClient>.Instance);
+            Client(new ReplyingHandler(_ => throw new HttpRequestException("no route"))), NullLogger<ManifestApiClient>.Instance);
 
         Assert.Null(await errorClient.GetManifestAsync());
         Assert.Null(await offlineClient.GetManifestAsync());
@@ -128,7 +114,7 @@ public class WebApiClientTests
               "content.blueprints.v2.version":"not an object",
               "addin.release.latest":{"version":"1.2.3","publishedAt":"2024-04-30T12:00:00Z","downloadUrl":"u"}}}
             """;
-        var handler = new FakeHandler(_ => Json(body));
+        var handler = new ReplyingHandler(_ => ReplyingHandler.Json(body));
         var client = new ManifestApiClient(Client(handler), NullLogger<ManifestApiClient>.Instance);
 
         ManifestResponse manifest = (await client.GetManifestAsync())!;
@@ -143,7 +129,7 @@ public class WebApiClientTests
     [Fact]
     public async Task BearerHandler_AddsTokenOnlyWhenMissingAndNonEmpty()
     {
-        var inner = new FakeHandler(_ => Json("{}"));
+        var inner = new ReplyingHandler(_ => ReplyingHandler.Json("{}"));
         using var withToken = new HttpClient(new BearerTokenHandler(new FixedToken("tok"), inner));
         using var emptyToken = new HttpClient(new BearerTokenHandler(new FixedToken(""), inner));
 
