@@ -1,12 +1,15 @@
 using System;
 using CommunityToolkit.Mvvm.Messaging;
+using Material.Icons;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mimebex.ModuleExpress;
 using Mimebex.PO.Module.UnitConverter.Services;
 using Mimebex.PO.Module.UnitConverter.ViewModels;
+using Mimebex.PO.Module.UnitConverter.Views;
 using Mimebex.XllExpress.Extensibility;
 using Mimebex.XllExpress.Extensibility.Builders;
+using Mimebex.XllExpress.Extensibility.Contracts;
 using Mimebex.XllExpress.Extensibility.Hosting;
 using Mimebex.XllExpress.Extensibility.Messages;
 using Mimebex.XllExpress.Extensibility.Ribbon.Models;
@@ -15,7 +18,7 @@ using Mimebex.XllExpress.TaskPane;
 namespace Mimebex.PO.Module.UnitConverter
 {
     [AppModule(Id = "Mimebex.UnitConverter", Name = "Unit Converter", LoadOrder = 151)]
-    public class UnitConverterModule : ExcelModuleBase
+    public class UnitConverterModule : ExcelModuleBase, ITaskPaneContributor
     {
         /// <summary>
         /// The serialization id UnitConverterPaneViewModel gives its tool, and the id shown in the
@@ -56,6 +59,25 @@ namespace Mimebex.PO.Module.UnitConverter
             };
             // First button of the Tools group; the other tools are placed after it.
             builder.Ribbon.AddButtonToGroup("ToolsPanelGroup", unitConverterButton, RibbonPosition.AtStart);
+        }
+
+        public void ConfigureTaskPanes(ITaskPaneBuilder builder)
+        {
+            // The Tools pane is shared with the other tool modules; a repeated registration is merged.
+            builder.RegisterGroupedPane("Mimebex.Tools", "Tools", TaskPanePosition.Right, 600);
+
+            builder.RegisterDockingTool(
+                paneId: "Mimebex.Tools",
+                toolId: ToolId,
+                title: "Unit Converter",
+                viewFactory: () => new UnitConverterPaneView(),
+                viewModelFactory: sp => sp.GetRequiredService<UnitConverterPaneViewModel>(),
+                dockSide: ToolDockSide.Right,
+                dockSize: null,
+                imageMso: null,
+                order: 0,
+                icon: PaneToolBarIcons.Get(MaterialIconKind.SwapHorizontal),
+                description: "Convert values between units");
         }
 
         public override void OnInitialized(IServiceProvider serviceProvider)
