@@ -612,24 +612,22 @@ public partial class FlashCalculator
         int water, bool converged, int iterations, bool limitReached, FlashScratch scratch, bool merged)
     {
         var states = phases.Select(p => new State(_eos, Mixture.CreateUnchecked(components, p.X), T, P, p.Root)).ToArray();
-        bool[] tangentPlaneStable = phases.Select(p =>
-        {
-            double[] z = _eos.Z(T, P, Mixture.CreateUnchecked(components, p.X));
-            return z[^1] < 1;
-        }).ToArray();
+        // Vapour-like by phase identification on the phase's own root (not above 1); only these may
+        // be the vapour, and only the others the aqueous phase.
+        bool[] vapourLike = states.Select(s => !(PhaseIdentification(s) > 1)).ToArray();
 
         int vapour = -1;
         int aqueous = -1;
         // Ties on water fraction keep the earlier phase index.
         if (water >= 0)
             for (int i = 0; i < phases.Count; i++)
-                if (!tangentPlaneStable[i] && phases[i].X[water] > 0.5 && (aqueous < 0 || phases[i].X[water] > phases[aqueous].X[water]))
+                if (!vapourLike[i] && phases[i].X[water] > 0.5 && (aqueous < 0 || phases[i].X[water] > phases[aqueous].X[water]))
                     aqueous = i;
         var nonAqueous = Enumerable.Range(0, phases.Count).Where(i => i != aqueous).ToList();
         double bestV = double.NegativeInfinity;
         foreach (int i in nonAqueous)
         {
-            if (!tangentPlaneStable[i]) continue;
+            if (!vapourLike[i]) continue;
             var compressibility = _eos.Z(T, P, Mixture.CreateUnchecked(components, phases[i].X));
             double v = compressibility[^1];
             if (v > bestV) { bestV = v; vapour = i; }

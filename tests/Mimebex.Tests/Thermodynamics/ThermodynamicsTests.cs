@@ -119,6 +119,23 @@ public class ThermodynamicsTests
         Assert.Throws<ArgumentException>(() => FlashCalculator.CalculateDefault(eos, Pure(C3), 280, 4e6));
     }
 
+    [Fact]
+    public void Flash_MethaneDecaneWater_WaterRichPhaseIsAqueous()
+    {
+        // PR, 320 K, 2 MPa, z = (0.4, 0.3, 0.3): gas, oil and a near-pure water liquid. The water
+        // liquid must take the aqueous slot; the hydrocarbon phases hold only a few percent of
+        // the water, so W lies just under z_water = 0.3.
+        var comps = ComponentDatabase.Get("methane", "n-decane", "water");
+        var r = FlashCalculator.CalculateDefault(CubicEoSBuilder.PengRobinson(comps),
+            Mixture.FromFractions(comps, [0.4, 0.3, 0.3]), 320, 2e6);
+        Assert.Equal(3, r.PhaseCount);
+        Assert.True(r.HasAqueous);
+        Assert.InRange(r.W, 0.27, 0.3);
+        Assert.True(r.Aqueous!.Mixture.GetMoleFractions()[2] > 0.99);
+        Assert.True(r.Vapor.Mixture.GetMoleFractions()[0] > 0.9);
+        Assert.True(r.Liquid.Mixture.GetMoleFractions()[1] > 0.5);
+    }
+
     // ── Saturation ──
 
     [Fact]
