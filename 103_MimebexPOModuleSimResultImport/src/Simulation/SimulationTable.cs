@@ -47,7 +47,7 @@ namespace Mimebex.PO.Module.SimResultImport.Simulation
                 table[row++, col] = vector.Unit;
                 table[row++, col] = vector.Identifier == SimulationDataVector.EmptyIdentifier
                     ? "" : vector.Identifier;
-                table[row++, col] = vector.Cell;
+                table[row++, col] = vector.Cell?.ToString() ?? "";
                 // A Num of zero is written as a blank, not "0".
                 table[row, col] = vector.Num == 0 ? "" : vector.Num.ToString();
 

@@ -244,10 +244,10 @@ public sealed class FormattedDataReader : IDisposable
 
     private float ReadFormattedReal()
     {
-        // A real field is 3 leading chars followed by 14 value chars. A value that fails to parse
-        // becomes NaN instead of throwing.
-        Read(3);
-        string value = Read(14);
+        // A real field is 2 leading chars followed by 15 value chars, the first of them the sign
+        // ("  -0.50000000E+02"). A value that fails to parse becomes NaN instead of throwing.
+        Read(2);
+        string value = Read(15);
         ConsumeNewline();
         
         return float.TryParse(
@@ -259,8 +259,9 @@ public sealed class FormattedDataReader : IDisposable
 
     private double ReadFormattedDoub()
     {
-        Read(3);
-        string value = Read(20);
+        // A double field is 2 leading chars followed by 21 value chars, the first of them the sign.
+        Read(2);
+        string value = Read(21);
         ConsumeNewline();
 
         // Example: "0.12345678901234D+03" becomes "0.12345678901234E+03", which is

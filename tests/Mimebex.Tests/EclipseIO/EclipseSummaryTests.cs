@@ -97,6 +97,20 @@ public class EclipseSummaryTests : IDisposable
     }
 
     [Fact]
+    public void FormattedArrays_KeepTheSignOfNegativeRealAndDoubValues()
+    {
+        var path = Path.Combine(_dir, "CASE.FUNSMRY");
+        File.WriteAllText(path,
+            " 'PARAMS  '           2 'REAL'\n  -0.50000000E+02   0.25000000E+01\n" +
+            " 'VALUES  '           1 'DOUB'\n  -0.12345678901234D+03\n");
+
+        using var reader = new EclipseFileReader(path);
+
+        Assert.Equal([-50f, 2.5f], reader.GetRealArray("PARAMS", 0));
+        Assert.Equal([-123.45678901234], reader.GetDoubArray("VALUES", 0));
+    }
+
+    [Fact]
     public void GetVectors_WindowByStepsSlicesEverySeries_AndATimeWindowOutsideTheRunThrows()
     {
         var spec = EclipseSummaryFiles.Write(_dir);

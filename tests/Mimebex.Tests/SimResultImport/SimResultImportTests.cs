@@ -68,6 +68,19 @@ public class SimResultImportTests : IDisposable
     }
 
     [Fact]
+    public void ImportEclipseSummary_WritesTheCellRowAsText_BlankWithoutACell()
+    {
+        var vm = NewViewModel();
+        vm.AddFile(EclipseSummaryFiles.Write(_dir));
+        vm.VectorGroups.Single(g => g.Key == "B").IsChecked = true;
+        vm.ImportCommand.Execute(null);
+
+        // BPR block 63 of 10x5x3 is cell 3,2,2; FOPR has no cell.
+        Assert.Equal(["FOPR", "BPR"], new[] { "A1", "C1" }.Select(a => Cell("CASE", a)));
+        Assert.Equal(["", "3 2 2"], new[] { "A4", "C4" }.Select(a => Cell("CASE", a)));
+    }
+
+    [Fact]
     public void ImportSr3_WritesOneSheetPerCategoryAxis_NamedAfterFileAndCategory()
     {
         var vm = NewViewModel();
