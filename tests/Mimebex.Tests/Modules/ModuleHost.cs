@@ -18,7 +18,7 @@ internal sealed class ModuleHost : IAddinContext
     public IServiceProvider Services { get; private set; } = null!;
     public IMessenger Messenger { get; } = new StrongReferenceMessenger();
     public IRibbonItemMetadataProvider MetadataProvider { get; } = new RibbonItemMetadataProvider();
-    public IDialogService DialogService => throw new NotSupportedException();
+    public IDialogService DialogService => Services.GetRequiredService<IDialogService>();
     public ILogger CreateLogger<T>() => NullLogger.Instance;
     public ILogger CreateLogger(Type type) => NullLogger.Instance;
 

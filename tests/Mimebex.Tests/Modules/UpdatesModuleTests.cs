@@ -1,7 +1,9 @@
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
+using Mimebex.XllExpress.Extensibility.Dialogs;
 using Mimebex.XllExpress.Extensibility.Hosting;
 using Mimebex.XllExpress.Extensibility.Messages;
+using Mimebex.XllExpress.Module.About.Contracts;
 using Mimebex.XllExpress.Module.Settings;
 using Mimebex.XllExpress.Module.Settings.Contracts;
 using Mimebex.XllExpress.Module.Updates;
@@ -18,13 +20,20 @@ public class UpdatesModuleTests
         protected override void OpenUrl(string url) => Opened.Add(url);
     }
 
-    private static (ModuleHost Host, Recording Module) Start(string? downloadPage)
+    /// <summary>Answers the update check from the given function.</summary>
+    private sealed class Manifest(Func<UpdateInfo?> latest) : IUpdateManifestSource
+    {
+        public Task<UpdateInfo?> GetLatestAsync(CancellationToken ct = default) => Task.FromResult(latest());
+    }
+
+    private static (ModuleHost Host, Recording Module) Start(string? downloadPage, Action<IServiceCollection>? more = null)
     {
         Recording module = null!;
         var host = ModuleHost.Start(s =>
         {
             s.AddSingleton<ISettingsConfiguration>(new SettingsConfiguration { TabId = "VelneBexTab" });
             if (downloadPage is not null) s.AddSingleton<IUpdateConfiguration>(new UpdateConfiguration { DownloadPageUrl = downloadPage });
+            more?.Invoke(s);
         }, c => new SettingsModule(c), c => module = new Recording(c));
         return (host, module);
     }
@@ -44,6 +53,26 @@ public class UpdatesModuleTests
         Assert.Empty(module.Opened);
         Click(host, UpdatesModule.CheckForUpdatesButtonId);
         Assert.Equal(new[] { page }, module.Opened);
+    }
+
+    [Fact]
+    public void Click_OffersANewerRelease_SaysTheSameIsLatest_AndOffersThePageWhenTheCheckFails()
+    {
+        const string page = "https://product.example/go/update?v=1.15.0", release = "https://product.example/releases/9.9.9";
+        UpdateInfo? latest = new() { Version = "9.9.9", DownloadUrl = release };
+        var dialogs = new AnsweringDialogs();
+        var (host, module) = Start(page, s => s.AddSingleton<IDialogService>(dialogs)
+            .AddSingleton<IAboutConfiguration>(new AboutConfiguration { ProductName = "VelneBex", Description = "", Version = "1.15.0", WebsiteUrl = "", Copyright = "" })
+            .AddSingleton<IUpdateManifestSource>(new Manifest(() => latest ?? throw new HttpRequestException("unreachable"))));
+
+        Click(host, UpdatesModule.CheckForUpdatesButtonId);
+        latest = new() { Version = "1.15.0" };
+        Click(host, UpdatesModule.CheckForUpdatesButtonId);
+        latest = null;
+        Click(host, UpdatesModule.CheckForUpdatesButtonId);
+
+        Assert.Equal(new[] { StandardDialogs.Confirmation, StandardDialogs.Message, StandardDialogs.Confirmation }, dialogs.Shown);
+        Assert.Equal(new[] { release, page }, module.Opened);
     }
 
     [Fact]
