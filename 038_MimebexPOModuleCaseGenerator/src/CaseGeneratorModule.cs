@@ -38,6 +38,9 @@ namespace Mimebex.PO.Module.CaseGenerator
 
         public override void ConfigureServices(IServiceCollection services)
         {
+            // What the view model's base takes; the program offers no menu items or preferences yet.
+            services.AddSingleton<IMenuItems, ToolOptions>();
+            services.AddSingleton<IPreferences, ToolOptions>();
             // Transient, so each resolve from the docking tool's factory gets a new view model
             // that starts collapsed.
             services.AddTransient<CaseGeneratorViewModel>();

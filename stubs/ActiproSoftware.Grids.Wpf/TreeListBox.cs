@@ -6,12 +6,21 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace ActiproSoftware.Windows.Controls.Grids;
 
 /// <summary>A list box whose items form a tree.</summary>
 public class TreeListBox : ListBox
 {
+    public static readonly DependencyProperty RootItemProperty = DependencyProperty.Register(
+        nameof(RootItem), typeof(object), typeof(TreeListBox), new PropertyMetadata(null));
+
+    /// <summary>The item at the top of the tree.</summary>
+    public object? RootItem { get => GetValue(RootItemProperty); set => SetValue(RootItemProperty, value); }
+
+    /// <summary>Tells the tree how to walk its items.</summary>
+    public TreeListBoxItemAdapter? ItemAdapter { get; set; }
 }
 
 /// <summary>A tree list box that shows each item's values in columns.</summary>
@@ -41,6 +50,9 @@ public class TreeListViewColumn : DependencyObject
 
     /// <summary>The narrowest the column may be, in pixels.</summary>
     public double MinWidth { get => (double)GetValue(MinWidthProperty); set => SetValue(MinWidthProperty, value); }
+
+    /// <summary>The binding that gives each item's value in this column.</summary>
+    public BindingBase? DisplayMemberBinding { get; set; }
 }
 
 /// <summary>
