@@ -2,6 +2,7 @@ using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Mimebex.Content.V2.Packs.ExcelDna;
+using Mimebex.Excel.Blueprints.Core;
 using Mimebex.Excel.Core;
 using Mimebex.Excel.FunctionDocs.Core;
 using Mimebex.Excel.FunctionDocs.XllExpress;
@@ -63,7 +64,13 @@ public static class ServiceCollectionExtensions
     {
         AddClientUnlessPresent<IBlueprintApiClientV2>(services, s => s.AddProductionBlueprintApiClient());
         AddCache<CachedV2BlueprintSource>(services);
-        // The Blueprint Manager's IBlueprintProvider: the embedded V2 pack.
+        // The Blueprint Manager's IBlueprintProvider: the cache over the embedded V2 pack, registered before the
+        // pack's own provider, which then stands aside.
+        services.AddSingleton(sp => new BlueprintSourceManager(
+            sp.GetRequiredService<CachedV2BlueprintSource>(),
+            BlueprintV2Pack.Reader.Provider(),
+            sp.GetRequiredService<ILogger<BlueprintSourceManager>>()));
+        services.AddSingleton<IBlueprintProvider>(sp => sp.GetRequiredService<BlueprintSourceManager>());
         return services.AddPOBlueprintsV2Packs();
     }
 

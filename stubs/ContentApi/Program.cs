@@ -14,26 +14,25 @@ using System.Text.Json.Nodes;
 var folder = Path.GetFullPath(args.Length > 0 && !args[0].StartsWith('-') ? args[0] : Path.Combine(AppContext.BaseDirectory, "content"));
 var app = WebApplication.CreateBuilder(args.Length > 0 && !args[0].StartsWith('-') ? args[1..] : args).Build();
 
-// Route -> (content file, array property whose length is the package count (none: one item), manifest key).
-var packages = new Dictionary<string, (string File, string? Items, string ManifestKey)>(StringComparer.OrdinalIgnoreCase)
+// Route -> (content file, array property whose length is the package count, manifest key).
+var packages = new Dictionary<string, (string File, string Items, string ManifestKey)>(StringComparer.OrdinalIgnoreCase)
 {
     ["v2/blueprints"] = ("blueprints.json", "blueprints", "content.blueprints.v2.version"),
     ["v2/lambdas"] = ("lambdas.json", "lambdas", "content.lambdas.v2.version"),
     ["v2/snippets"] = ("snippets.json", "snippets", "content.snippets.v2.version"),
     ["v2/taxonomy"] = ("taxonomy.json", "roots", "content.taxonomy.v2.version"),
     ["functions"] = ("functions.json", "functionDocs", "content.functions.version"),
-    ["docs"] = ("docs.json", null, "content.docs.version"),
 };
-const string ReadMeFile = "readme.md", ReadMeKey = "content.readme.version", ManifestExtrasFile = "manifest.json";
+const string ManifestExtrasFile = "manifest.json";
 
 string PathOf(string file) => Path.Combine(folder, file);
 string HashOf(byte[] bytes) => Convert.ToHexString(SHA256.HashData(bytes)).ToLowerInvariant();
 string LastModified(string file) => File.GetLastWriteTimeUtc(PathOf(file)).ToString("O");
 
-JsonObject Version(string file, string? items)
+JsonObject Version(string file, string items)
 {
     var bytes = File.ReadAllBytes(PathOf(file));
-    var count = items is null ? 1 : (JsonNode.Parse(bytes)?[items] as JsonArray)?.Count ?? 0;
+    var count = (JsonNode.Parse(bytes)?[items] as JsonArray)?.Count ?? 0;
     return new JsonObject { ["hash"] = HashOf(bytes), ["count"] = count, ["lastModified"] = LastModified(file) };
 }
 
@@ -57,11 +56,6 @@ IResult PackageOf(string route)
 
 app.MapGet("/api/v2/{kind}/version", (string kind) => VersionOf("v2/" + kind));
 app.MapGet("/api/v2/{kind}/package", (string kind) => PackageOf("v2/" + kind));
-app.MapGet("/api/readme/version", () => File.Exists(PathOf(ReadMeFile))
-    ? Results.Content(Version(ReadMeFile, null).ToJsonString(), "application/json") : Results.NotFound());
-app.MapGet("/api/readme/template", () => File.Exists(PathOf(ReadMeFile))
-    ? Results.Content(new JsonObject { ["hash"] = HashOf(File.ReadAllBytes(PathOf(ReadMeFile))), ["template"] = File.ReadAllText(PathOf(ReadMeFile)) }.ToJsonString(), "application/json")
-    : Results.NotFound());
 app.MapGet("/api/{kind}/version", (string kind) => VersionOf(kind));
 app.MapGet("/api/{kind}/package", (string kind) => PackageOf(kind));
 
@@ -72,7 +66,6 @@ app.MapGet("/api/manifest", () =>
     var entries = new JsonObject();
     foreach (var (_, p) in packages)
         if (File.Exists(PathOf(p.File))) entries[p.ManifestKey] = Version(p.File, p.Items);
-    if (File.Exists(PathOf(ReadMeFile))) entries[ReadMeKey] = Version(ReadMeFile, null);
     if (File.Exists(PathOf(ManifestExtrasFile)))
         foreach (var (key, value) in JsonNode.Parse(File.ReadAllBytes(PathOf(ManifestExtrasFile)))!.AsObject())
             entries[key] = value?.DeepClone();

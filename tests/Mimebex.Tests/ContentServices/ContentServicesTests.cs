@@ -4,6 +4,7 @@ using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Mimebex.Content.V2.Packs.ExcelDna;
+using Mimebex.Excel.Blueprints.Core;
 using Mimebex.Excel.Core;
 using Mimebex.Excel.FunctionDocs.Core;
 using Mimebex.Excel.Lambdas.Core;
@@ -200,6 +201,24 @@ public sealed class ContentServicesTests : IDisposable
         var manager = sp.GetRequiredService<LambdaSourceManager>();
         Assert.Empty(await manager.ListAsync()); // the built-in pack is empty
         Assert.Equal("No lambdas available", manager.StatusMessage);
+    }
+
+    [Fact]
+    public async Task Blueprints_TheDownloadServesOverTheBuiltInPack_AndTheStatusSaysWhich()
+    {
+        using var sp = Build(s => s.AddPoBlueprintContent());
+        var blueprints = sp.GetRequiredService<IBlueprintProvider>();
+        var status = (ISourceStatusProvider)blueprints;
+        Assert.Empty(await blueprints.ListAsync()); // no download yet, and the built-in pack is empty
+        Assert.Equal((DataSourceStatus.Unavailable, "No blueprints available"), (status.Status, status.StatusMessage));
+
+        _api.Package("v2/blueprints", "b1", new { hash = "b1", createdAt = "2026-01-01", blueprints = new[] { new { contentHash = "c1",
+            prose = new { id = "po.bp.pvt.z-table", slug = "pvt-z-table", title = "Z table" }, excel = new { sheets = Array.Empty<object>() } } } });
+        await sp.GetRequiredService<CachedV2BlueprintSource>().CheckAndUpdateCacheAsync();
+
+        Assert.Equal("pvt-z-table", Assert.Single(await blueprints.ListAsync()).Slug);
+        Assert.Equal("Z table", (await blueprints.GetAsync("po.bp.pvt.z-table"))!.Heading);
+        Assert.Equal((DataSourceStatus.CacheUpToDate, "Cache up to date"), (status.Status, status.StatusMessage));
     }
 
     [Fact]

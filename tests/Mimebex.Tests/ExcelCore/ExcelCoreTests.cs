@@ -192,7 +192,7 @@ public class ExcelCoreTests
             Legend = ChartLegendPlacement.Bottom,
         };
         var sheet = new SheetState("S",
-            [new CellState("A1", null, "=_xlfn.CONCAT(B1)", new CellFormat { Bold = true })],
+            [new CellState("A1", null, "_xlfn.CONCAT(B1)", new CellFormat { Bold = true })],
             [chart], new Dictionary<int, double> { [2] = 12.5 }, new Dictionary<int, double>());
         var snapshot = new ExcelStateSnapshot([sheet], [new NamedRange { Name = "N", RefersTo = "=_xlfn._xlws.FILTER(A:A,A:A>0)" }]);
 
@@ -204,7 +204,7 @@ public class ExcelCoreTests
 
         var back = ExcelStateSnapshotJson.Deserialize(json);
         var backChart = back.Sheets[0].Charts[0];
-        Assert.Equal("=CONCAT(B1)", back.Sheets[0].Cells[0].Formula);
+        Assert.Equal("CONCAT(B1)", back.Sheets[0].Cells[0].Formula);
         Assert.Equal(new CellFormat { Bold = true }, back.Sheets[0].Cells[0].Format);
         Assert.Equal(12.5, back.Sheets[0].ColumnWidths[2]);
         Assert.Equal(ChartAxisGroup.Secondary, backChart.Series![0].AxisGroup);
@@ -212,6 +212,16 @@ public class ExcelCoreTests
         Assert.Equal(chart.ValueAxis, backChart.ValueAxis);
         Assert.Equal(ChartLegendPlacement.Bottom, backChart.Legend);
         Assert.Equal("=FILTER(A:A,A:A>0)", back.Names[0].RefersTo);
+    }
+
+    [Fact]
+    public void SnapshotJson_ACellFormulaReadsWithoutTheWiresLeadingEquals()
+    {
+        const string json = """
+            {"sheets":[{"name":"S","cells":[{"address":"B4","formula":"=PO.PVT.Z.ByDAK(A4,$B$1)"}]}]}
+            """;
+
+        Assert.Equal("PO.PVT.Z.ByDAK(A4,$B$1)", ExcelStateSnapshotJson.Deserialize(json).Sheets[0].Cells[0].Formula);
     }
 
     [Fact]

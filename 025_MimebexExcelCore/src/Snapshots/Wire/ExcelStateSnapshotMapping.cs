@@ -259,9 +259,10 @@ public static class ExcelStateSnapshotMapping
 
     /// <summary>
     /// Coerce turns a JsonElement into a plain value; any other value passes through unchanged.
+    /// The wire formula's leading "=" is dropped, as a cell's formula has none.
     /// </summary>
     private static CellState ToCell(CellStateDto dto)
-        => new(dto.Address, Coerce(dto.Value), dto.Formula, dto.Format is null ? null : ToFormat(dto.Format))
+        => new(dto.Address, Coerce(dto.Value), dto.Formula is ['=', .. var formula] ? formula : dto.Formula, dto.Format is null ? null : ToFormat(dto.Format))
         {
             Cached = Coerce(dto.Cached),
             ArrayRange = dto.ArrayRange,
