@@ -14,13 +14,17 @@ namespace ActiproSoftware.Windows.Controls.Grids;
 public class TreeListBox : ListBox
 {
     public static readonly DependencyProperty RootItemProperty = DependencyProperty.Register(
-        nameof(RootItem), typeof(object), typeof(TreeListBox), new PropertyMetadata(null));
+        nameof(RootItem), typeof(object), typeof(TreeListBox),
+        new PropertyMetadata(null, (d, e) => ((TreeListBox)d).ItemsSource = e.NewValue is null ? null : ((TreeListBox)d).Walk(e.NewValue)));
 
-    /// <summary>The item at the top of the tree.</summary>
+    /// <summary>The item at the top of the tree; the list shows it and, through the adapter, all below it.</summary>
     public object? RootItem { get => GetValue(RootItemProperty); set => SetValue(RootItemProperty, value); }
 
     /// <summary>Tells the tree how to walk its items.</summary>
     public TreeListBoxItemAdapter? ItemAdapter { get; set; }
+
+    private IEnumerable<object> Walk(object item) =>
+        [item, .. (ItemAdapter?.GetChildren(this, item) ?? Array.Empty<object>()).Cast<object>().SelectMany(Walk)];
 }
 
 /// <summary>A tree list box that shows each item's values in columns.</summary>
