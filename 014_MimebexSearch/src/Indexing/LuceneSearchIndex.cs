@@ -106,63 +106,76 @@ public sealed class LuceneSearchIndex<TDocument> : Abstractions.ISearchIndex<TDo
         var stopwatch = Stopwatch.StartNew();
 
         var searcher = GetSearcher();
-
-        // An empty index returns the shared Empty result, whose SearchTime is zero.
-        if (searcher.IndexReader.NumDocs == 0)
-            return SearchResult<TDocument>.Empty;
-
-        // BoundText returns the same instance when no trimming happened, so the record is only
-        // copied when the text actually changed.
-        var bounded = QueryLimits.BoundText(query.Text);
-        if (!ReferenceEquals(bounded, query.Text))
-            query = query with { Text = bounded };
-
-        var luceneQuery = BuildQuery(query);
-        // Lucene only returns the top N, so paging fetches Skip + MaxResults and drops the first
-        // Skip; e.g. Skip 20, MaxResults 10 fetches 30 and keeps hits 21–30.
-        var fetchLimit = query.Skip + query.MaxResults;
-        var topDocs = searcher.Search(luceneQuery, fetchLimit);
-
-        // No hits: retry with per-word relaxed terms so one-word typos still
-        // find matches.
-        if (topDocs.TotalHits == 0 && CanRelax(query))
-            topDocs = searcher.Search(BuildQuery(query, relaxTerms: true), fetchLimit);
-
-        stopwatch.Stop();
-
-        var hits = new List<SearchHit<TDocument>>();
-
-        foreach (var scoreDoc in topDocs.ScoreDocs.Skip(query.Skip).Take(query.MaxResults))
+        try
         {
-            // MinScore is applied after paging, so a page can hold fewer than MaxResults hits
-            // while TotalCount still counts every match.
-            if (query.MinScore > 0 && scoreDoc.Score < query.MinScore)
-                continue;
+            // An empty index returns the shared Empty result, whose SearchTime is zero.
+            if (searcher.IndexReader.NumDocs == 0)
+                return SearchResult<TDocument>.Empty;
 
-            var luceneDoc = searcher.Doc(scoreDoc.Doc);
-            var id = luceneDoc.Get(IdFieldName);
+            // BoundText returns the same instance when no trimming happened, so the record is only
+            // copied when the text actually changed.
+            var bounded = QueryLimits.BoundText(query.Text);
+            if (!ReferenceEquals(bounded, query.Text))
+                query = query with { Text = bounded };
 
-            if (id != null)
+            var luceneQuery = BuildQuery(query);
+            // Lucene only returns the top N, so paging fetches Skip + MaxResults and drops the first
+            // Skip; e.g. Skip 20, MaxResults 10 fetches 30 and keeps hits 21–30.
+            var fetchLimit = query.Skip + query.MaxResults;
+            var topDocs = searcher.Search(luceneQuery, fetchLimit);
+
+            // No hits: retry with per-word relaxed terms so one-word typos still
+            // find matches.
+            if (topDocs.TotalHits == 0 && CanRelax(query))
+                topDocs = searcher.Search(BuildQuery(query, relaxTerms: true), fetchLimit);
+
+            stopwatch.Stop();
+
+            var hits = new List<SearchHit<TDocument>>();
+
+            foreach (var scoreDoc in topDocs.ScoreDocs.Skip(query.Skip).Take(query.MaxResults))
             {
-                var document = _documentResolver(id);
-                // A null from the resolver drops the hit without changing TotalCount.
-                if (document != null)
-                    hits.Add(new SearchHit<TDocument>(document, scoreDoc.Score));
-            }
-        }
+                // MinScore is applied after paging, so a page can hold fewer than MaxResults hits
+                // while TotalCount still counts every match.
+                if (query.MinScore > 0 && scoreDoc.Score < query.MinScore)
+                    continue;
 
-        return new SearchResult<TDocument>(hits, topDocs.TotalHits, stopwatch.Elapsed);
+                var luceneDoc = searcher.Doc(scoreDoc.Doc);
+                var id = luceneDoc.Get(IdFieldName);
+
+                if (id != null)
+                {
+                    var document = _documentResolver(id);
+                    // A null from the resolver drops the hit without changing TotalCount.
+                    if (document != null)
+                        hits.Add(new SearchHit<TDocument>(document, scoreDoc.Score));
+                }
+            }
+
+            return new SearchResult<TDocument>(hits, topDocs.TotalHits, stopwatch.Elapsed);
+        }
+        finally
+        {
+            searcher.IndexReader.DecRef();
+        }
     }
 
     /// <inheritdoc />
     public TDocument? GetById(string id)
     {
         var searcher = GetSearcher();
-        var term = new Term(IdFieldName, id);
-        var query = new TermQuery(term);
-        var topDocs = searcher.Search(query, 1);
+        try
+        {
+            var term = new Term(IdFieldName, id);
+            var query = new TermQuery(term);
+            var topDocs = searcher.Search(query, 1);
 
-        return topDocs.TotalHits > 0 ? _documentResolver(id) : default;
+            return topDocs.TotalHits > 0 ? _documentResolver(id) : default;
+        }
+        finally
+        {
+            searcher.IndexReader.DecRef();
+        }
     }
 
     /// <inheritdoc />
@@ -174,7 +187,21 @@ public sealed class LuceneSearchIndex<TDocument> : Abstractions.ISearchIndex<TDo
     }
 
     /// <inheritdoc />
-    public int Count => GetSearcher().IndexReader.NumDocs;
+    public int Count
+    {
+        get
+        {
+            var reader = GetSearcher().IndexReader;
+            try
+            {
+                return reader.NumDocs;
+            }
+            finally
+            {
+                reader.DecRef();
+            }
+        }
+    }
 
     private Lucene.Net.Documents.Document CreateLuceneDocument(TDocument document)
     {
@@ -357,7 +384,10 @@ public sealed class LuceneSearchIndex<TDocument> : Abstractions.ISearchIndex<TDo
         {
             if (_searcher == null)
                 RefreshSearcherInternal();
-            return _searcher!;
+            // The caller holds its own reference on the reader and gives it back with DecRef, so
+            // a commit that reopens the searcher mid-search does not close the reader under it.
+            _searcher!.IndexReader.IncRef();
+            return _searcher;
         }
     }
 
@@ -371,7 +401,8 @@ public sealed class LuceneSearchIndex<TDocument> : Abstractions.ISearchIndex<TDo
 
     private void RefreshSearcherInternal()
     {
-        // The previous reader is released before reopening so only one stays open.
+        // The index's own reference on the previous reader is released before reopening; a search
+        // still using it keeps it open until that search gives its reference back.
         _reader?.Dispose();
         // Opening from the writer with applyAllDeletes hides deleted and replaced documents.
         _reader = DirectoryReader.Open(_writer, applyAllDeletes: true);

@@ -49,6 +49,22 @@ public class SearchTests
     }
 
     [Fact]
+    public void ACommitDuringASearch_LeavesThatSearchItsReader()
+    {
+        // The resolver indexes a third document mid-search; with auto-commit that reopens the searcher.
+        ISearchIndex<Doc>? index = null;
+        index = Index(b => b.WithDocumentResolver(id =>
+        {
+            if (index!.Count == 2) index.Index(new Doc("z3", "late", "x"));
+            return Store[id];
+        }), new Doc("z1", "gas lift", "x"), new Doc("z2", "gas lift valve", "x"));
+
+        Assert.Equal(2, index.Search(SearchQuery.ForText("lift")).Hits.Count);
+        Assert.Equal(3, index.Count);
+        index.Dispose();
+    }
+
+    [Fact]
     public void Ranking_TitleBoostWins_AndPagingKeepsTotalCount()
     {
         using var index = Index(null, new Doc("body", "flow rate", "choke"), new Doc("title", "choke", "flow rate"));
