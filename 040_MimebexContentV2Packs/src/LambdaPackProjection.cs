@@ -25,7 +25,7 @@ public static class LambdaPackProjection
         var description = prose.Description ?? "";
         var lambdas = item.Excel is null
             ? new List<ExcelLambda>()
-            : LambdaPackMapping.Entries(ExcelStateSnapshotMapping.ToSnapshot(item.Excel))
+            : LambdaPackMapping.Entries(SnapshotEpplusPrefixes.Strip(ExcelStateSnapshotMapping.ToSnapshot(item.Excel)))
                 .Select(n => new ExcelLambda { Name = n.Name, Formula = n.RefersTo ?? "", Description = string.IsNullOrWhiteSpace(n.Comment) ? null : n.Comment })
                 .ToList();
 

@@ -43,8 +43,9 @@ public class ContentV2PacksTests
         | BO.STANDING(0) | oops | |
         """;
 
+    // As the wire may deliver the names, storage prefixes included.
     static ExcelStateSnapshotDto Excel(params NamedRange[] names) =>
-        ExcelStateSnapshotMapping.ToDto(new ExcelStateSnapshot([], names));
+        new() { Names = [.. names.Select(n => new NamedRangeDto { Name = n.Name, RefersTo = n.RefersTo })] };
 
     static GetLambdaSnapshotResponse Lambda() => new()
     {
@@ -110,6 +111,8 @@ public class ContentV2PacksTests
         Assert.Equal([0.01, 0.0], pack.TestCases.Select(t => t.Tolerance));
         // Entries keep the ".SI" names, first.
         Assert.Equal(["rs.si", "BO.STANDING"], pack.Lambdas.Select(l => l.Name));
+        // The storage prefixes are stripped, as in the catalogue item.
+        Assert.Equal("=LAMBDA(rs,LET(a,rs,0.972+0.000147*a^1.175))", pack.Lambdas[1].Formula);
         Assert.Equal("Uncategorized", pack.Metadata.Category);
         Assert.Contains("BO.STANDING", pack.SourceContent);
     }
