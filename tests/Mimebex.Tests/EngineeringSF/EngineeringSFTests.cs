@@ -62,6 +62,9 @@ public class EngineeringSFTests
         Assert.Equal(154_972.8, GasPipeline.FlowRate(1000, 800, 12, 10, 0.6, 60, 0.9, 0.01), 1);
         // Weymouth's f = 0.032/D^(1/3) = 0.013977 for 12 in.
         Assert.Equal(0.013977, GasPipeline.WeymouthFrictionFactor(12), 6);
+        // A large, high-pressure, high-Reynolds line is Panhandle B's, not Weymouth's.
+        Assert.Equal(GasFlowEquation.PanhandleB, GasPipeline.RecommendEquation(30, 1200, 5e6));
+        Assert.Equal(GasFlowEquation.Weymouth, GasPipeline.RecommendEquation(16, 800, 5e6));
     }
 
     [Fact]
@@ -162,5 +165,7 @@ public class EngineeringSFTests
         // The rate is frozen below the critical ratio.
         Assert.Equal(AshfordPierceChoke.Rate(1000, 100, 0.5, 500), AshfordPierceChoke.Rate(1000, 50, 0.5, 500), 9);
         Assert.Throws<ArgumentOutOfRangeException>(() => AshfordPierceChoke.LiquidRateFromInSitu(1000, 1.0, 0.5, 1, 1.3, 62.4));
+        // A GLR below the gas still in solution at 3000 psi leaves no free gas: GLR 1 and 5 flow alike.
+        Assert.Equal(AshfordPierceChoke.Rate(3000, 2700, 0.5, 1), AshfordPierceChoke.Rate(3000, 2700, 0.5, 5), 9);
     }
 }

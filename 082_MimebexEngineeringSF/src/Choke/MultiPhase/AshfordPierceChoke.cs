@@ -317,9 +317,11 @@ public class AshfordPierceChoke : ISubcriticalChokeModel
         var bg = GasVolumeFactor.Bg2(p, tR, gg);
         // There are 5.614583 ft³ in a barrel; this converts Bg from ft³/scf to bbl/scf.
         var bgBblPerScf = bg.RcfPerScf / 5.614583;
-        // Gives in-situ gas volume per in-situ liquid volume. Example: GLR 500, Bg 0.005 ft³/scf
-        // and a factor of 1.146 give 500·0.000891/1.146 ≈ 0.39.
-        return glrScfPerStb * bgBblPerScf / liquidFactor;
+        // Gives free gas volume per in-situ liquid volume. The gas still in solution (Rs per
+        // stock-tank barrel of oil) is taken off the GLR, and a GLR below it leaves no free gas.
+        // Example: GLR 500, Rs 100, no water, Bg 0.005 ft³/scf and a factor of 1.146 give
+        // 400·0.000891/1.146 ≈ 0.31.
+        return Math.Max(glrScfPerStb - rs.ScfPerStb * (1.0 - waterCut), 0.0) * bgBblPerScf / liquidFactor;
     }
 
     /// <summary>

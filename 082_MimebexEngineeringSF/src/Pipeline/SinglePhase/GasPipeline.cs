@@ -610,11 +610,11 @@ public static class GasPipeline
     public static GasFlowEquation RecommendEquation(double pipeDiameter, double averagePressure, double reynoldsNumber)
     {
         // Rules are tested in this order and the first match wins.
-        if (pipeDiameter > 12 && averagePressure > 500)
-            return GasFlowEquation.Weymouth;
-
         if (pipeDiameter > 24 && averagePressure > 1000 && reynoldsNumber > 4e6)
             return GasFlowEquation.PanhandleB;
+
+        if (pipeDiameter > 12 && averagePressure > 500)
+            return GasFlowEquation.Weymouth;
 
         // Both the pressure range and the Reynolds range are inclusive at each end.
         if (averagePressure >= 100 && averagePressure <= 1000 && reynoldsNumber >= 5e6 && reynoldsNumber <= 11e6)
