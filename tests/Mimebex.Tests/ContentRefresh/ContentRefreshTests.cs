@@ -108,6 +108,8 @@ public class ContentRefreshTests
         public Task RefreshAllAsync(CancellationToken ct)
         {
             if (++Calls == 1) throw new InvalidOperationException("manifest exploded");
+            // A cache's request timing out is not a shutdown.
+            if (Calls == 2) throw new TaskCanceledException("request timed out");
             cts.Cancel();
             ct.ThrowIfCancellationRequested();
             return Task.CompletedTask;
@@ -115,14 +117,14 @@ public class ContentRefreshTests
     }
 
     [Fact]
-    public async Task PollingLoop_SurvivesAFailedCycle_AndClearsTheNextCycleWhenCancelled()
+    public async Task PollingLoop_SurvivesAFailedOrTimedOutCycle_AndClearsTheNextCycleWhenCancelled()
     {
         using var cts = new CancellationTokenSource();
         var service = new Scripted(cts);
 
         await PollingLoop.RunAsync(service, TimeSpan.Zero, NullLogger.Instance, cts.Token);
 
-        Assert.Equal(2, service.Calls);
+        Assert.Equal(3, service.Calls);
         Assert.NotNull(service.Next[0]);
         Assert.Null(service.Next[^1]);
     }
