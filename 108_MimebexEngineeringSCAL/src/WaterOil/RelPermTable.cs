@@ -433,9 +433,9 @@ public sealed class RelPermTable
     {
         // Support comma, semicolon, and tab delimiters
         var separators = new[] { ',', ';', '\t' };
-        // Delimiters may be mixed on one line. RemoveEmptyEntries drops empty fields, so
-        // "0.2,,0.5,0" yields three fields.
-        return line.Split(separators, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        // Delimiters may be mixed on one line. Empty fields are kept in place, so "0.2,,0.5,0"
+        // yields four fields and its empty Kro fails to parse instead of shifting Krw into it.
+        return line.Split(separators, StringSplitOptions.TrimEntries);
     }
 
     private static bool IsNumeric(string s)

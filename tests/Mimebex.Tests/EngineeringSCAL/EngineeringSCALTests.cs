@@ -182,5 +182,10 @@ public class EngineeringSCALTests
     {
         Assert.Throws<ArgumentException>(() => new RelPermTable([0.2, 0.8], [1, 0], [0, 1]));
         Assert.Throws<ArgumentException>(() => new RelPermTable([0.2, 0.5, 0.8], [1, -0.1, 0], [0, 0.2, 1]));
+        // An empty Kro cell is refused rather than shifting Krw into its column.
+        var csv = Path.GetTempFileName();
+        File.WriteAllText(csv, "Sw,Kro,Krw,Pc\n0.2,1,0,5\n0.5,,0.2,1\n0.8,0,1,0\n");
+        Assert.Throws<FormatException>(() => RelPermTable.LoadCsv(csv));
+        File.Delete(csv);
     }
 }
