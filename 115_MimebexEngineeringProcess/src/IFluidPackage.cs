@@ -36,13 +36,13 @@ public interface IFluidPackage
         {
             // Only a non-converged flash that lists Upper among its ambiguous roots is retried.
             // Any other exception, including a second failure on the upper branch, propagates.
-            return Flash(spec, z);
+            return Flash(spec, z, new FlashGuess { Temperature = temperature, K = k });
         }
         catch (FlashSpecNotConvergedException e)
             when (e.AmbiguousRoots.Contains(SaturationBranch.Upper))
         {
             // The default branch did not converge; retry on the upper root.
-            return Flash(spec with { Branch = SaturationBranch.Upper }, z);
+            return Flash(spec with { Branch = SaturationBranch.Upper }, z, new FlashGuess { Temperature = temperature, K = k });
         }
     }
 
