@@ -10,7 +10,7 @@ namespace Mimebex.Engineering.Process;
 /// </summary>
 /// <param name="Kind">Whether this phase is vapour, liquid or a free water layer.</param>
 /// <param name="Fraction">The fraction of the total moles of the stream in this phase.</param>
-/// <param name="MolecularWeight">The average molecular weight of this phase, [kg/kmol].</param>
+/// <param name="MolecularWeight">The average molecular weight of this phase, [kg/mol].</param>
 /// <param name="Density">The mass density of this phase, [kg/m³].</param>
 /// <param name="Viscosity">The dynamic viscosity of this phase, [Pa·s].</param>
 /// <param name="ThermalConductivity">The thermal conductivity of this phase, [W/m/K].</param>
@@ -66,10 +66,10 @@ public sealed record MaterialStream
     /// <summary>The pressure the flash held this stream at — its state — [Pa].</summary>
     public double Pressure { get; }
 
-    /// <summary>The component molar flows of this stream, [kmol/s], aligned with <see cref="Package"/>'s components.</summary>
+    /// <summary>The component molar flows of this stream, [mol/s], aligned with <see cref="Package"/>'s components.</summary>
     public IReadOnlyList<double> MolarFlows { get; }
 
-    /// <summary>The total molar flow of this stream, [kmol/s].</summary>
+    /// <summary>The total molar flow of this stream, [mol/s].</summary>
     public double TotalMolarFlow { get; }
 
     /// <summary>The feed composition, summing to one.</summary>
@@ -105,7 +105,8 @@ public sealed record MaterialStream
             {
                 var phase = phases[i];
                 // The phase's share of the stream's moles. For example, a fraction of 0.25 in a 4
-                // kmol/s stream gives 1 kmol/s. At a molecular weight of 18 that is 18 kg/s.
+                // mol/s stream gives 1 mol/s. At a molecular weight of 0.018 kg/mol that is 0.018
+                // kg/s.
                 var molarFlow = phase.Fraction * TotalMolarFlow;
                 var volume = phase.State.MolarVolume;
 

@@ -67,7 +67,7 @@ namespace Mimebex.PipeFlow.SinglePhase
         /// <summary>
         /// Pressure drops via fanning equation for liquid flow
         /// </summary>
-        /// <param name="frictionFactor">Friction factor (Moody friction factor)</param>
+        /// <param name="frictionFactor">Friction factor (Fanning friction factor)</param>
         /// <param name="density">Fluid density</param>
         /// <param name="velocity">Fluid velocity</param>
         /// <param name="diameter">pipe diameter</param>
@@ -84,7 +84,7 @@ namespace Mimebex.PipeFlow.SinglePhase
 
             var g = Acceleration.Gravity.FtPerS2;
 
-            // Moody-type form 2·f·ρ·v²·L/(g·D) in lbf/ft², with D converted from inches to feet
+            // Fanning form 2·f·ρ·v²·L/(g·D) in lbf/ft², with D converted from inches to feet
             // and /144 giving psi. Example: f 0.02, 62.4 lb/ft³, 5 ft/s, 1000 ft, 6 in gives about
             // 26.9 psi.
             var dp = 2 * frictionFactor.Dmnl * density.LbPerFt3
@@ -109,7 +109,7 @@ namespace Mimebex.PipeFlow.SinglePhase
         /// This equation (UNIT is US unit),
         /// L = Pipe length in feet
         /// g = acceleration of gravity (32.17 ft/s²)
-        /// f = Moody friction factor
+        /// f = Fanning friction factor
         /// Rho_l = Liquid density (lb/ft³)
         /// Ql = Liquid volumetric flow rate (BBL/D)
         /// pipeID = Internal diameter of pipe (inch)
