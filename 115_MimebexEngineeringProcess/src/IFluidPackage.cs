@@ -32,17 +32,19 @@ public interface IFluidPackage
             throw new ArgumentOutOfRangeException(nameof(temperature), "Temperature must be positive and finite, [K].");
         // The first attempt is always on the lower saturation branch.
         var spec = new FlashSpec.PVF(pressure, beta, SaturationBranch.Lower);
+        // Both attempts start near the known temperature and K-values.
+        var guess = FlashGuess.Near(temperature, null) with { K = k };
         try
         {
             // Only a non-converged flash that lists Upper among its ambiguous roots is retried.
             // Any other exception, including a second failure on the upper branch, propagates.
-            return Flash(spec, z, new FlashGuess { Temperature = temperature, K = k });
+            return Flash(spec, z, guess);
         }
         catch (FlashSpecNotConvergedException e)
             when (e.AmbiguousRoots.Contains(SaturationBranch.Upper))
         {
             // The default branch did not converge; retry on the upper root.
-            return Flash(spec with { Branch = SaturationBranch.Upper }, z, new FlashGuess { Temperature = temperature, K = k });
+            return Flash(spec with { Branch = SaturationBranch.Upper }, z, guess);
         }
     }
 
